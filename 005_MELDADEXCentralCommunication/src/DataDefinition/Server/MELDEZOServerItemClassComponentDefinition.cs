@@ -1,0 +1,17 @@
+using MELDADEX.Communication.Core.Base.DataDefinition;
+
+namespace MELDADEX.Central.Communication.DataDefinition.Server;
+
+public sealed class MELDEZOServerItemClassComponentDefinition : MELDEZOServerTableDefinition
+{
+    public MELDEZOServerItemClassComponentDefinition() : base(nameof(ItemClassComponent))
+    {
+        TableRelationships relationships = new();
+        relationships.Add(new TableRelationship(nameof(ItemClassComponent.ItemClassID), nameof(ItemClass),
+            nameof(ItemClass.ID), new[] { SyncGuidField }));
+        relationships.Add(new TableRelationship(nameof(ItemClassComponent.ItemID), nameof(Item),
+            nameof(Item.ID), new[] { SyncGuidField }));
+
+        Relationships = relationships;
+    }
+}

@@ -1,0 +1,39 @@
+using MELDADEX.Communication.Core.Models;
+using System;
+
+namespace MELDADEX.Central.Communication.Models.Parameters
+{
+    public class Worksheet501Parameter : BusinessCommandParameter
+    {
+        #region Default Value
+
+        private int _bachSize;
+        #endregion
+
+        #region Properties
+
+        public int BachSize
+        {
+            get { return this._bachSize; }
+            set
+            {
+                this._bachSize = value;
+            }
+        }
+
+        public Guid WorksheetSyncGuid { get; set; }
+        public int WorksheetID { get; set; }
+        public string WorksheetName { get; set; }
+        public Guid CentralServiceID { get; set; }
+        #endregion
+
+        #region Constructors
+
+        public Worksheet501Parameter()
+        {
+            this._bachSize = 500;
+        }
+
+        #endregion
+    }
+}

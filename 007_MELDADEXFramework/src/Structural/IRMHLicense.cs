@@ -1,0 +1,11 @@
+/*
+ * License component contract; activation and deactivation each return a string.
+ */
+namespace MELDADEX.Framework.Structural
+{
+    public interface IRMHLicense : IRMHComponent
+    {
+        string Activate(string key);
+        string Deactivate();
+    }
+}

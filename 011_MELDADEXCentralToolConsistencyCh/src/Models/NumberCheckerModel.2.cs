@@ -1,0 +1,6 @@
+namespace MELDADEX.Central.Tool.ConsistencyChecker.Common.Models;
+
+public class NumberCheckerModel : CheckerModel<int>
+{
+
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace MELDADEX.Central.Tool.ConsistencyChecker.Common.Models;
+
+public class SyncGuidCheckerModel : CheckerModel<Guid>
+{
+}

@@ -1,0 +1,7 @@
+namespace MELDADEX.Central.Tool.ConsistencyChecker.Common.Models;
+
+public class TransactionEntityCheckerModel : CheckerModel<int>
+{
+    public int FromTransactionNumber { get; set; }
+    public int ToTransactionNumber { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace MELDADEX.Central.Communication.Store.Assistant.Views;
+
+public partial class StoreInfoWidgetView
+{
+}

@@ -1,0 +1,33 @@
+namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BoBuilders;
+    using MELDADEX.Central.Tool.ConsistencyChecker.Common.Models;
+    using MELDADEX.Framework.Helpers;
+    using System.Data.SqlClient;
+    using MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Models;
+
+    public class InventoryTransferLogChecker : NumberEntityChecker
+    {
+        protected override string RuleFile => "RuleFiles\\InventoryTransferLog.xml";
+
+        protected override string Query => "SELECT * FROM [InventoryTransferLog] WITH (NOLOCK) WHERE [ID] ='{0}'";
+
+        protected override string TableName => "InventoryTransferLog";
+
+        protected override List<int> OnGetExistNumbers(DateTime fromDate, DateTime toDate)
+        {
+            List<int> results = new List<int>();
+
+            SqlCommand command = new SqlCommand("SELECT [ID] FROM [InventoryTransferLog] WITH (NOLOCK) WHERE "
+                                                + "[DateTransferred] >= @fromDate AND [DateTransferred] <= @toDate");
+            command.Parameters.AddWithValue("@fromDate", this.FromDate);
+            command.Parameters.AddWithValue("@toDate", this.ToDate);
+
+            results = DataHelpers.ExecuteQuery<int>(ConnectionString, command).OrderBy(o => o).ToList();
+            return results;
+        }
+    }
+}

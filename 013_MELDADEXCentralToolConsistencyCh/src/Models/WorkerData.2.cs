@@ -1,0 +1,6 @@
+namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Models
+{
+    public abstract class WorkerData
+    {
+    }
+}

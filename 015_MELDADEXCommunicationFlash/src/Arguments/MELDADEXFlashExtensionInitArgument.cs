@@ -1,0 +1,17 @@
+using MELDADEX.Communication.Flash.Components;
+using MELDADEX.Communication.Flash.Components.Services;
+using MELDADEX.Communication.Flash.Components.Services.Configurations;
+
+namespace MELDADEX.Communication.Flash.Arguments;
+
+/// <summary>
+/// Custom argument for initializing an extension.
+/// </summary>
+public class MELDADEXFlashExtensionInitArgument : MELDADEXFlashComponentInitArgument
+{
+    public IRMHFlashHubProxy HubProxy { get; set; }
+    public MELDADEXFlashServiceConfig Config { get; set; }
+    public IRMHFlashServiceContext ServiceContext { get; set; }
+    public IRMHFlashContext FlashContext { get; set; }
+    public MELDADEXFlashExtensionConfiguration ExtensionConfig { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace MELDADEX.Communication.Flash.Arguments;
+
+public class MELDADEXFlashHubProxyInitArgument : MELDADEXFlashServiceProxyInitArgument
+{
+}

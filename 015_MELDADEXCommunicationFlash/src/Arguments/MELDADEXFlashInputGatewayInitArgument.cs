@@ -1,0 +1,7 @@
+using MELDADEX.Communication.Flash.Components.Services.Configurations;
+
+namespace MELDADEX.Communication.Flash.Arguments;
+
+public class MELDADEXFlashInputGatewayInitArgument : MELDADEXFlashServiceInitArgument<MELDADEXFlashInputGatewayConfig>
+{
+}

@@ -1,0 +1,9 @@
+using System;
+using MELDADEX.Framework.Structural;
+
+namespace MELDADEX.Communication.Flash.Components;
+
+public interface IRMHFlashVaultEntry: IRMHVaultEntry
+{
+    Guid SyncGuid { get; set; }
+}

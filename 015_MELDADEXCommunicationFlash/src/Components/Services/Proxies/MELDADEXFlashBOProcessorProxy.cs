@@ -1,0 +1,10 @@
+using MELDADEX.Communication.Flash.Arguments;
+using MELDADEX.Communication.Flash.Components.BaseClasses;
+using MELDADEX.Communication.Flash.Components.Services.Configurations;
+
+namespace MELDADEX.Communication.Flash.Components.Services.Proxies
+{
+    public class MELDADEXFlashBOProcessorProxy : MELDADEXFlashServiceProxy<MELDADEXFlashBOProcessorConfig, MELDADEXFlashBOProcessorProxyInitArgument>, IRMHFlashBOProcessorProxy
+    {
+    }
+}

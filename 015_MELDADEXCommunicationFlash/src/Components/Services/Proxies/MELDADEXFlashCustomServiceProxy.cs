@@ -1,0 +1,14 @@
+using MELDADEX.Communication.Flash.Arguments;
+using MELDADEX.Communication.Flash.Components.BaseClasses;
+using MELDADEX.Communication.Flash.Components.Services.Configurations;
+
+namespace MELDADEX.Communication.Flash.Components.Services.Proxies
+{
+    public class MELDADEXFlashCustomServiceProxy : MELDADEXFlashServiceProxy<MELDADEXFlashCustomServiceConfig, MELDADEXFlashCustomServiceProxyInitArgument>, IRMHFlashCustomServiceProxy
+    {
+        protected override void OnInitialize(MELDADEXFlashCustomServiceProxyInitArgument argument)
+        {
+            base.OnInitialize(argument);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MELDADEX.Communication.Flash.Enums
+{
+	public enum MELDADEXFlashNodeStatusEnum
+	{
+		Unknown,
+		Connected,
+		Disconnected
+	}
+}

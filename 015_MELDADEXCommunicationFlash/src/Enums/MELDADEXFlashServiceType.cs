@@ -1,0 +1,12 @@
+namespace MELDADEX.Communication.Flash.Enums
+{
+	public enum MELDADEXFlashServiceType
+	{
+		Hub,
+		InputGateway,
+		OutputGateway,
+		BoProcessor,
+		CustomService,
+		Unknown,
+	}
+}

@@ -1,0 +1,10 @@
+using MELDADEX.Communication.Flash.Arguments;
+using MELDADEX.Framework.Structural;
+
+namespace MELDADEX.Communication.Flash.Managers
+{
+	public interface IRMHFlashMemoryCacheManager : IRMHMemoryCacheManager<IRMHMemoryCache, MELDADEXFlashMemoryCacheManagerInitArgument>
+	{
+		IRMHMemoryCache GetEventCache();
+	}
+}

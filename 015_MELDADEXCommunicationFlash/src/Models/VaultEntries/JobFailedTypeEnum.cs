@@ -1,0 +1,8 @@
+namespace MELDADEX.Communication.Flash.Models.VaultEntries
+{
+	public enum JobFailedTypeEnum
+	{
+		BrokenJob,
+		InternalError,
+	}
+}

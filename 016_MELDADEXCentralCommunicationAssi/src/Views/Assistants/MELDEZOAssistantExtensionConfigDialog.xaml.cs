@@ -1,0 +1,17 @@
+using MELDADEX.Central.Communication.Assistant.ViewModels.Assistants;
+using MELDADEX.Framework.MVVM.Attributes;
+using MELDADEX.Framework.MVVM.Enumerations;
+using MELDADEX.Framework.UI.MVVM;
+using System.Windows;
+
+namespace MELDADEX.Central.Communication.Assistant.Views.Assistants
+{
+    [ViewModel(typeof(IRMHCAssistantExtensionConfigDialogViewModel))]
+    public partial class MELDEZOAssistantExtensionConfigDialog : Window, IRMHCAssistantExtensionConfigDialog
+    {
+        public MELDEZOAssistantExtensionConfigDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

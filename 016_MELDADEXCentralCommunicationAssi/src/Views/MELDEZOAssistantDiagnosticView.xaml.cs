@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+using MELDADEX.Framework.MVVM.Attributes;
+using MELDADEX.Central.Communication.Assistant.ViewModels;
+
+namespace MELDADEX.Central.Communication.Assistant.Views
+{
+	/// <summary>
+	/// Interaction logic for MELDEZOAssistantDiagnosticView.xaml
+	/// </summary>
+	[ViewModel(typeof(IRMHCAssistantDiagnosticViewModel))]
+    public partial class MELDEZOAssistantDiagnosticView : UserControl, IRMHCAssistantDiagnosticView
+	{
+		#region -> Construtors and Destructors <-
+
+		public MELDEZOAssistantDiagnosticView()
+		{
+			this.InitializeComponent();
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+using MELDADEX.Framework.MVVM.Attributes;
+using MELDADEX.Central.Communication.Assistant.ViewModels;
+
+namespace MELDADEX.Central.Communication.Assistant.Views
+{
+	/// <summary>
+	/// Interaction logic for MELDEZOAssistantLogView.xaml
+	/// </summary>
+	[ViewModel( typeof(IRMHCAssistantLogViewModel) )]
+	public partial class MELDEZOAssistantLogView : UserControl, IRMHCAssistantLogView
+	{
+		#region -> Construtors and Destructors <-
+
+		public MELDEZOAssistantLogView()
+		{
+			this.InitializeComponent();
+		}
+		
+		#endregion
+	}
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+using MELDADEX.Framework.MVVM.Attributes;
+using MELDADEX.Central.Communication.Assistant.ViewModels.Wizards;
+
+namespace MELDADEX.Central.Communication.Assistant.Views.Wizards
+{
+    /// <summary>
+    /// Interaction logic for MELDEZOWizardFinalizeView.xaml
+    /// </summary>
+    [ViewModel(typeof(IRMHCWizardFinalizeViewModel))]
+    public partial class MELDEZOWizardFinalizeView : UserControl, IRMHCWizardFinalizeView
+    {
+        #region -> Construtors and Destructors <-
+
+        public MELDEZOWizardFinalizeView()
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,19 @@
+using MELDADEX.Central.Communication.Assistant.ViewModels.Wizards;
+using MELDADEX.Framework.MVVM.Attributes;
+using MELDADEX.Framework.MVVM.Enumerations;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MELDADEX.Central.Communication.Assistant.Views.Wizards
+{
+    [ViewModel(typeof(IRMHCWizardOutputConfigViewModel))]
+    public partial class MELDEZOWizardOutputConfigView : UserControl, IRMHCWizardOutputConfigView
+    {
+        #region Constructor
+        public MELDEZOWizardOutputConfigView()
+        {
+            InitializeComponent();
+        }
+        #endregion
+    }
+}

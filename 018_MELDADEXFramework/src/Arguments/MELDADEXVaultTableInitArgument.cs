@@ -1,0 +1,9 @@
+using MELDADEX.Framework.Structural;
+
+namespace MELDADEX.Framework.Arguments
+{
+    public class MELDADEXVaultTableInitArgument : MELDADEXArgument
+    {
+        
+    }
+}

@@ -1,0 +1,6 @@
+namespace MELDADEX.Framework.Arguments;
+
+public class MELDADEXSqlFactoryInitArgument : MELDADEXDataFactoryInitArgument
+{
+	public string ConnectionString { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace MELDADEX.Communication.Core.Models
+{
+    public class BusinessCommandParameter
+    {
+        public virtual string Description
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MELDADEX.Communication.Core.Models
+{
+    public enum DataRootType
+    {
+        BusinessObject,
+        Command
+    }
+}

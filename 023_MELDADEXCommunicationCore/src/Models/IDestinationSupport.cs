@@ -1,0 +1,7 @@
+namespace MELDADEX.Communication.Core.Models
+{
+    public interface IDestinationSupport
+    {
+        Destination Destination { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Threading.Tasks;
+using MELDADEX.Communication.Flash.Components;
+using MELDADEX.Communication.Flash.Models.DTOPackages;
+using MELDADEX.Framework.Structural.Models;
+
+namespace MELDADEX.Communication.Flash.PackageProcessors
+{
+    public class MELDADEXFlashHubNotifyNewBoProcessor : MELDADEXFlashPackageNotifyNewBoProcessor
+    {
+        public MELDADEXFlashHub Hub => (MELDADEXFlashHub) InitArgument.Service;
+
+        protected override Task<IRMHServiceResult> OnReceived(IRMHDataTransferObject package)
+        {
+            if (package.Destination != (int) Hub.CurrentDestination)
+                return Hub.ForwardDto(package);
+
+            return base.OnReceived(package);
+        }
+
+
+        protected override void OnProcessNotifyNewBO(RMHDTONotifyBOPackage package)
+        {
+            base.OnProcessNotifyNewBO(package);
+            Hub.RequestNewBO(package.FromDestination, package.TotalNotifications);
+        }
+    }
+}
