@@ -42,5 +42,13 @@ namespace MELDADEX.Framework.Logger
 
             return returnProperties;
         }
+
+        public override string GetEnumName(Type enumType, string name) => this.innerTypeDescriptor.GetEnumName(enumType, name);
+
+        public override string GetEnumValue(object enumValue) => this.innerTypeDescriptor.GetEnumValue(enumValue);
+
+        public override bool HasParseMethod(Type type) => this.innerTypeDescriptor.HasParseMethod(type);
+
+        public override object Parse(string value, Type type) => this.innerTypeDescriptor.Parse(value, type);
     }
 }

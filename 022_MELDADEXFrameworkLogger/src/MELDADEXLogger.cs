@@ -254,7 +254,7 @@ namespace MELDADEX.Framework.Logger
 
         protected virtual void OnWriteWarn(string message)
         {
-            var entry = new LogEntry(LogEntryType.Warn, message);
+            var entry = new LogEntry(LogEntryType.Warning, message);
             this.Log(entry);
         }
 
@@ -407,7 +407,7 @@ namespace MELDADEX.Framework.Logger
                     MsLogger.LogInformation(msg);
                     break;
 
-                case LogEntryType.Warn:
+                case LogEntryType.Warning:
                     MsLogger.LogWarning(msg);
                     break;
 

@@ -71,7 +71,7 @@ namespace MELDADEX.Framework.Helpers
             return Enum.Parse(type, enumVal);
         }
 
-        public static int GetIndexByEnum(object enumValue)
+        public static int GetIndexByEnum(this object enumValue)
         {
             // Convert.ToInt32 throws OverflowException for underlying values outside the int
             // range.

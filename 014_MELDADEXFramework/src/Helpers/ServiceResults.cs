@@ -64,7 +64,7 @@ namespace MELDADEX.Framework.Helpers
             return result;
         }
 
-        public static bool IsOk(IRMHServiceResult result)
+        public static bool IsOk(this IRMHServiceResult result)
         {
             var res = result != null && result.StatusResult == HttpStatusCode.OK;
             return res;

@@ -131,7 +131,7 @@ namespace MELDADEX.Framework.Structural
                 Directory.CreateDirectory(InitArgument.Location);
             }
 
-            string filePath = InitArgument.Location + "\\" + DataFile;
+            string filePath = Path.Combine(InitArgument.Location, DataFile);
             string vaultDirectory = InitArgument.Location;
 
             ConnectionString = new ConnectionString(filePath)
@@ -160,6 +160,8 @@ namespace MELDADEX.Framework.Structural
             {
                 throw new Exception($"MELDADEXFlashVault Error: Cannot create Database file ({filePath}).");
             }
+
+            if (!OperatingSystem.IsWindows()) return;
 
             try
             {

@@ -17,7 +17,6 @@ namespace MELDADEX.Framework.Helpers
     using System.Reflection;
     using System.Threading.Tasks;
     using MELDADEX.Framework.Models;
-    using Framework.Implementation;
 
     /// <summary>
     /// Has no instance state. The only state shared between calls is the per-type property cache

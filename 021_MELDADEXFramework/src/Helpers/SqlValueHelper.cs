@@ -17,7 +17,7 @@ public static class SqlValueHelper
 	/// </summary>
 	/// <param name="type">The type.</param>
 	/// <returns></returns>
-	public static SqlDbType GetSqlDbType( Type type )
+	public static SqlDbType GetSqlDbType( this Type type )
 	{
 		if ( type == typeof(byte) )
 			return SqlDbType.TinyInt;

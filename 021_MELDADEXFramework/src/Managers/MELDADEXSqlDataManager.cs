@@ -8,7 +8,6 @@ using MELDADEX.Framework.Structural;
 using System;
 using System.Data.SqlClient;
 using MELDADEX.Framework.Structural.Data;
-using MELDADEX.Framework.Structural.Data.Attributes;
 
 namespace MELDADEX.Framework.Managers
 {

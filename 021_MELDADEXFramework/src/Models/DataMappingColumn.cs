@@ -3,7 +3,6 @@
  */
 using System;
 using MELDADEX.Framework.Structural.Data;
-using MELDADEX.Framework.Structural.Data.Attributes;
 
 namespace MELDADEX.Framework.Models
 {

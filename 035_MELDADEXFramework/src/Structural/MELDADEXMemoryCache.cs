@@ -221,11 +221,13 @@ namespace MELDADEX.Framework.Structural
             {
                 try
                 {
-                    this.mappedFile = MemoryMappedFile.OpenExisting(GetMemoryMappedFileName(Name), mappedFileRights);
+                    this.mappedFile = OperatingSystem.IsWindows() ? MemoryMappedFile.OpenExisting(GetMemoryMappedFileName(Name), mappedFileRights)
+                        : File.Exists(GetMappedFilePath(Name)) ? MemoryMappedFile.CreateFromFile(GetMappedFilePath(Name), FileMode.Open, null, Capacity) : throw new FileNotFoundException();
                 }
                 catch (FileNotFoundException)
                 {
-                    this.mappedFile = MemoryMappedFile.CreateNew(GetMemoryMappedFileName(Name), Capacity);
+                    this.mappedFile = OperatingSystem.IsWindows() ? MemoryMappedFile.CreateNew(GetMemoryMappedFileName(Name), Capacity)
+                        : MemoryMappedFile.CreateFromFile(GetMappedFilePath(Name), FileMode.CreateNew, null, Capacity);
 
                     using (var viewStream = mappedFile.CreateViewStream(0, 0, MemoryMappedFileAccess.ReadWrite))
                     {
@@ -249,6 +251,8 @@ namespace MELDADEX.Framework.Structural
             base.OnDispose();
             this.mappedFile.Dispose();
         }
+
+        private static string GetMappedFilePath(string name) => Path.Combine(Path.GetTempPath(), $"{nameof(MELDADEXMemoryCache)}-{name}");
 
         private static string GetMemoryMappedFileName(string name)
         {

@@ -19,6 +19,7 @@ namespace MELDADEX.Framework.Structural
         public string FromServiceName { get => InitArgument.FromServiceName; }
         public System.Guid FromServiceID { get => InitArgument.FromServiceID; }
         public string ToServiceName { get => InitArgument.ToServiceName; }
+        public T ToServiceConfig { get => (T)InitArgument.ToServiceConfig; }
         public string ToFullUrl { get => ToServiceConfig.FullUrl; }
         public System.Guid ToServiceID { get => ToServiceConfig.ComponentID; }
         protected virtual System.TimeSpan LifeTime { get; set; } = System.TimeSpan.FromMinutes(30);

@@ -87,7 +87,7 @@ namespace MELDADEX.Framework.Structural
                 results = (await Client.ReceivedMultiple(
                     packages.Select(o => o.SerializeDTOParam()).ToList()))
                     .Select(o => o.DeserializeDTOParam<MELDADEXServiceResult>())
-                    .ToList();
+                    .ToList<IRMHServiceResult>();
             }
             catch (Exception e)
             {

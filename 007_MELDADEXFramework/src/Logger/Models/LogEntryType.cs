@@ -10,6 +10,7 @@ namespace MELDADEX.Framework.Logger.Models
         Info,
         Warning,
         Event,
-        None
+        None,
+        All
     }
 }

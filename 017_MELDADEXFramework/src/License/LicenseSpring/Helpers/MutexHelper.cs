@@ -56,6 +56,9 @@ namespace MELDADEX.Framework.License.LicenseSpring.Helpers
                 // Example: with base "App" the names tried are "App", "App_1", "App_2"; if the
                 // first two already exist, the result is 2.
                 string tempMutexName = instance == 0 ? mutexBaseName : $"{mutexBaseName}_{instance}";
+                bool createNew;
+                if (OperatingSystem.IsWindows())
+                {
                 // Checks if a mutex of the current name exist. If it exists, the CreateMutex method checks the current instance.
                 // If no named mutex object exist, the CreateMutex method attempt to create a mutex.
                 var mutexRule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
@@ -65,7 +68,9 @@ namespace MELDADEX.Framework.License.LicenseSpring.Helpers
                 securitySettings.AddAccessRule(mutexRule);
                 // initiallyOwned is true, so when createNew is true this thread owns the new
                 // mutex; the loop ends only on a name no copy holds yet.
-                mutex = MutexAcl.Create(true, tempMutexName, out var createNew, securitySettings);
+                mutex = MutexAcl.Create(true, tempMutexName, out createNew, securitySettings);
+                }
+                else mutex = new Mutex(true, tempMutexName, out createNew);
                 if (createNew)
                 {
                     break;
