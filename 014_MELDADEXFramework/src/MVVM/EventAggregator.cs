@@ -44,7 +44,7 @@ namespace MELDADEX.Framework.MVVM
             var argType = typeof(T);
             // Delegate == compares target and method, so passing the same method again finds the
             // subscription made earlier.
-            var subInfoList = subcribers[subscriber].Where(o => o.EventArgsType == argType && o.Handler == action)?.ToList();
+            var subInfoList = subcribers[subscriber].Where(o => o.EventArgsType == argType && Equals(o.Handler, action))?.ToList();
             if (subInfoList == null) return;
             foreach (var subInfo in subInfoList)
             {
@@ -55,6 +55,8 @@ namespace MELDADEX.Framework.MVVM
 
         public static void Unsubscribe(this object subscriber)
         {
+            if (!subcribers.ContainsKey(subscriber)) return;
+            foreach (var subInfo in subcribers[subscriber].ToList()) subcriptions.Remove(subInfo.EventArgsType, subInfo);
             subcribers.Remove(subscriber);
         }
     }
