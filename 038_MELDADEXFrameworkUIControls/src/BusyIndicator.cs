@@ -84,24 +84,24 @@ namespace MELDADEX.Framework.UI.Controls
             StartAsync(action, null, messsage);
         }
 
-        public static void StartAsync(Action action, Action complete, string messsage)
+        public static void StartAsync(Action doAction, Action doAfter, string title)
         {
             ThreadHelper.RunInMainThread(() =>
             {
-                if (action == null) return;
+                if (doAction == null) return;
                 var worker = new BackgroundWorker
                 {
                     WorkerReportsProgress = true,
                     WorkerSupportsCancellation = true
                 };
                 int stopThreadPeriod = Instance.MinimumWaiting;
-                worker.DoWork += (s, e) => Run(action, stopThreadPeriod);
+                worker.DoWork += (s, e) => Run(doAction, stopThreadPeriod);
                 worker.RunWorkerCompleted += (s, e) =>
                 {
                     HideIndicator();
-                    complete?.Invoke();
+                    doAfter?.Invoke();
                 };
-                ShowIndicator(messsage);
+                ShowIndicator(title);
                 worker.RunWorkerAsync();
             });
         }
