@@ -116,8 +116,8 @@ namespace MELDADEX.Central.Communication.Store.Assistant
 
             // Initialize and validate license using LicenseCoordinator
             _licenseCoordinator = new MELDADEX.Central.Communication.Store.Assistant.Licensing.LicenseCoordinator(
-                onStatusUpdate: UpdateLicenseStatus,
-                onPromptActivation: () =>
+                updateStatus: UpdateLicenseStatus,
+                showLicenseDialog: () =>
                 {
                     try
                     {
@@ -150,7 +150,7 @@ namespace MELDADEX.Central.Communication.Store.Assistant
                         // Best effort - don't crash if activation prompt fails
                     }
                 },
-                clientDbKey: dbKey);
+                storeId: dbKey);
 
             // The coordinator is initialized before ValidateLicense is called on it.
             _licenseCoordinator.EnsureInitialized();
