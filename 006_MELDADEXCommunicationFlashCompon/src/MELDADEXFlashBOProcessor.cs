@@ -76,7 +76,7 @@ namespace MELDADEX.Communication.Flash.Components
                 Logger.Info(string.Format("Group \"{0}\" ({1}) from {2} has been processed. Totally {3} packages were processed. {4}", groupHolder.GroupName, groupHolder.Id, groupHolder.FromDestination, groupHolder.TotalProcessedPackages,
                     groupHolder.HasFailed ? string.Format("{0} packages failed.", groupHolder.TotalFailedPackages) : string.Empty));
 
-                Logger.WriteBoGroupEvent(MELDADEXFlashEventStatus.Success, CurrentDestination, groupHolder);
+                Logger.WriteBoGroupEvent(MELDADEXFlashEventStatus.Processed, CurrentDestination, groupHolder);
             }
         }
 
@@ -129,7 +129,7 @@ namespace MELDADEX.Communication.Flash.Components
         {
             // PendingJobsCount is indexed by CurrentDestination; when it is zero the vault is not
             // queried at all.
-            if (ServiceContext.State != MELDADEXFlashServiceState.Online
+            if (ServiceContext.State != MELDADEXFlashServiceState.Ready
                 || FlashContext.PendingJobsCount[CurrentDestination] == 0)
             {
                 return false;
@@ -260,8 +260,8 @@ namespace MELDADEX.Communication.Flash.Components
                         // Uses the four-argument overload so the logged exception carries the
                         // parsed object and raw data; the failure type here is None, unlike the
                         // Corrupted type used for parse and generation failures.
-                        ProcessPackageFail(entry, ex, businessObjects[entry.SyncGuid], JobFailedTypeEnum.None);
-                        Logger.WriteBoEvent(MELDADEXFlashEventStatus.Fail, entry);
+                        ProcessPackageFail(entry, ex, businessObjects[entry.SyncGuid], JobFailedTypeEnum.InternalError);
+                        Logger.WriteBoEvent(MELDADEXFlashEventStatus.Failed, entry);
                     }
 
                 }
@@ -458,14 +458,14 @@ namespace MELDADEX.Communication.Flash.Components
             }
             catch (Exception ex)
             {
-                ProcessPackageFail(entry, ex, JobFailedTypeEnum.Corrupted);
+                ProcessPackageFail(entry, ex, JobFailedTypeEnum.BrokenJob);
 
                 return null;
             }
 
             if (bo == null || bo.Jobs == null || bo.Jobs.Count == 0)
             {
-                ProcessPackageFail(entry, JobFailedTypeEnum.Corrupted);
+                ProcessPackageFail(entry, JobFailedTypeEnum.BrokenJob);
 
                 return null;
             }
@@ -489,9 +489,9 @@ namespace MELDADEX.Communication.Flash.Components
                 var cmds = SqlGenerator.GenerateBoCommand(bo);
                 if (cmds == null || cmds.Count == 0)
                 {
-                    ProcessPackageFail(entry, JobFailedTypeEnum.Corrupted);
+                    ProcessPackageFail(entry, JobFailedTypeEnum.BrokenJob);
 
-                    Logger.WriteBoEvent(Enums.MELDADEXFlashEventStatus.Fail, bo);
+                    Logger.WriteBoEvent(Enums.MELDADEXFlashEventStatus.Failed, bo);
 
                     return null;
                 }
@@ -502,9 +502,9 @@ namespace MELDADEX.Communication.Flash.Components
             }
             catch (Exception ex)
             {
-                ProcessPackageFail(entry, ex, bo, JobFailedTypeEnum.Corrupted);
+                ProcessPackageFail(entry, ex, bo, JobFailedTypeEnum.BrokenJob);
 
-                Logger.WriteBoEvent(Enums.MELDADEXFlashEventStatus.Fail, bo);
+                Logger.WriteBoEvent(Enums.MELDADEXFlashEventStatus.Failed, bo);
 
                 return null;
             }
@@ -549,7 +549,7 @@ namespace MELDADEX.Communication.Flash.Components
                 if (!boHolder.HasGroup())
                 {
                     HubProxy.Send(new RMHDTOFeedbackBoStatusPackage(this).Assign(boHolder));
-                    Logger.WriteBoEvent(MELDADEXFlashEventStatus.Success, boHolder);
+                    Logger.WriteBoEvent(MELDADEXFlashEventStatus.Processed, boHolder);
                 }
                 else if (!groupBatches.ContainsKey(boHolder.GroupId))
                 {

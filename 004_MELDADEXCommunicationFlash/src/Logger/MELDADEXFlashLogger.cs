@@ -4,6 +4,7 @@
  * first logged by the base logger and then copied into FlashEventCache as an event entry. YAML
  * output uses the flash pattern, so those detailed entries keep their custom tags.
  */
+using System;
 using MELDADEX.Communication.Core.Exceptions;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Exceptions;

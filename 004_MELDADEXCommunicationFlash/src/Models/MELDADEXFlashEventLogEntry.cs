@@ -2,6 +2,7 @@
  * Holds one transfer event as a log entry: source and target destinations, activity text and last
  * sync time.
  */
+using System;
 using MELDADEX.Framework.Logger.Models;
 
 namespace MELDADEX.Communication.Flash.Models

@@ -53,3 +53,14 @@ namespace MELDADEX.Framework.Structural
             where TEntry : IRMHVaultEntry;
     }
 }
+
+namespace MELDADEX.Framework.Structural
+{
+    /// <summary>
+    /// Vault initialized with its own vault init argument.
+    /// </summary>
+    public interface IRMHVault<TArgs> : IRMHVault, IRMHInitializableComponent<TArgs>
+        where TArgs : MELDADEXVaultInitArgument
+    {
+    }
+}

@@ -6,7 +6,6 @@
 using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Models.VaultEntries;
-using MELDADEX.Communication.Flash.Structural.Tables;
 using MELDADEX.Communication.Flash.Tables;
 using MELDADEX.Framework.Structural;
 using MELDADEX.Framework.Structural.Models;

@@ -15,7 +15,6 @@ using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Communication.Flash.Extensions;
 using MELDADEX.Communication.Flash.Models.VaultEntries;
-using MELDADEX.Communication.Flash.Structural.Tables;
 using MELDADEX.Communication.Flash.Tables;
 using MELDADEX.Framework.Structural;
 using MELDADEX.Framework.Structural.Models;
@@ -88,10 +87,10 @@ namespace MELDADEX.Communication.Flash.Components
 			// For a group of 3 packages, the first receive logs Prepare and the third logs
 			// Read_End; a one-package group logs both events on the same call.
 			if (holder.TotalReceivedPackages == 1)
-                Logger.WriteBoGroupEvent(Enums.MELDADEXFlashEventStatus.Prepare, fromDestination, toDestination, group);
+                Logger.WriteBoGroupEvent(Enums.MELDADEXFlashEventStatus.Downloading, fromDestination, toDestination, group);
 
 			if (holder.TotalReceivedPackages == holder.TotalGroupPackages)
-				Logger.WriteBoGroupEvent(Enums.MELDADEXFlashEventStatus.Read_End, fromDestination, toDestination, group);
+				Logger.WriteBoGroupEvent(Enums.MELDADEXFlashEventStatus.Downloaded, fromDestination, toDestination, group);
 
 			// Held-back packages are released only once every package of the group has arrived.
 			if(holder.WaitForAllPackages && holder.TotalReceivedPackages == holder.TotalGroupPackages)

@@ -4,7 +4,6 @@
  */
 using System;
 using MELDADEX.Communication.Core.Models;
-using MELDADEX.Communication.Flash.Models.BusinessObjects;
 using MELDADEX.Framework.Structural;
 using LiteDB;
 

@@ -10,7 +10,6 @@ using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Framework.Arguments;
-using MELDADEX.Framework.Configurations;
 using MELDADEX.Framework.Managers;
 using MELDADEX.Framework.Structural.Models;
 using System;

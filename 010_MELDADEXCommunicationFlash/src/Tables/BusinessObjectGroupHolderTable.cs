@@ -89,7 +89,7 @@ namespace MELDADEX.Communication.Flash.Tables
 
 			// The check is by Id, matching the key set in the constructor, instead of the base
 			// SyncGuid check.
-			if (FindById(entry.Id) != null)
+			if (Entries.FindById(entry.Id) != null)
 				exist = true;
 
 			return !exist;

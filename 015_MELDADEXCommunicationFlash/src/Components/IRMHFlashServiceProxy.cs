@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using MELDADEX.Communication.Flash.Arguments;
+using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Communication.Flash.Models.DTOPackages;
 using MELDADEX.Communication.Core.Models;

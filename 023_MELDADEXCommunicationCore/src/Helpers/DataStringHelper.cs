@@ -7,7 +7,6 @@ using System.Text;
 using Newtonsoft.Json;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Core.Models.Data;
-using MELDADEX.Communication.Core.Models.Data.Sections;
 using MELDADEX.Communication.Core.Models.Field;
 using MELDADEX.Communication.Core.Models.Jobs;
 using MELDADEX.Framework.Structural.Models;
@@ -97,7 +96,7 @@ namespace MELDADEX.Communication.Core.Helpers
             return JsonConvert.DeserializeObject<T>(Decompress(compressedText));
         }
 
-        public static bool IsCompressed(string text)
+        public static bool IsCompressed(this string text)
         {
             if (string.IsNullOrWhiteSpace(text))
                 return false;

@@ -74,7 +74,7 @@ namespace MELDADEX.Communication.Core.Helpers
                     .Replace("'{0}'", "{0}");
                 return string.Format(customQuery, "@keyValue");
             }
-            if (foreignField.Operator == Framework.Enums.SqlDbOperator.IsNegativeByValue)
+            if (foreignField.Operator == Framework.Enums.SqlDbOperator.Negative)
                 return "SELECT TOP (1) [" + foreignField.ReferenceColumn + "] FROM [" + foreignField.ReferenceTable + "] WHERE [" + foreignField.ReferenceReturn + "] = -(CONVERT(decimal(38, 10), @keyValue))";
 
             return "SELECT TOP (1) [" + foreignField.ReferenceColumn + "] FROM [" + foreignField.ReferenceTable + "] WHERE [" + foreignField.ReferenceReturn + "] = @keyValue";

@@ -170,7 +170,7 @@ namespace MELDADEX.Communication.Flash.Components
 
             CheckActiveDestinationTimer = new PassiveTimer(CheckActiveDestinationInterval, CheckActiveDestination);
             RegisterTimer(CheckActiveDestinationTimer);
-            this.UpdateState(MELDADEXFlashServiceState.WaitingSubServiceReady, "Waiting for all sub services ready.");
+            this.UpdateState(MELDADEXFlashServiceState.WaitingForSubServices, "Waiting for all sub services ready.");
 
             this.UnRegisterTimer(this.FirstTimeHandshakeTimer);
         }
@@ -265,7 +265,7 @@ namespace MELDADEX.Communication.Flash.Components
         {
             base.OnStateChanged();
 
-            if (this.ServiceContext.State == MELDADEXFlashServiceState.Running)
+            if (this.ServiceContext.State == MELDADEXFlashServiceState.Ready)
                 CheckActiveDestination();
         }
 
@@ -287,7 +287,7 @@ namespace MELDADEX.Communication.Flash.Components
 
         protected virtual async Task<IRMHServiceResult> OnOverseaHandshake(IRMHHandshakeDataTransferObject package)
         {
-            if (ServiceContext.State != MELDADEXFlashServiceState.Running)
+            if (ServiceContext.State != MELDADEXFlashServiceState.Ready)
                 return ServiceResults.InternalServerError($"{ServiceName} is not ready.");
 
             var fromDestination = new Destination(package.FromDestination);

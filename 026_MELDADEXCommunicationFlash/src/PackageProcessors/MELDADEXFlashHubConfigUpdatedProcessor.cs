@@ -2,6 +2,7 @@
  * Forwards config-updated packages whose destination differs from the hub's current destination
  * through the hub, so only packages for this destination reach the inherited config handling.
  */
+using System.Threading.Tasks;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Framework.Structural.Models;
 

@@ -4,6 +4,9 @@
  * custom-service proxy found, another service's ID goes to that service's proxy, and the hub's own
  * ID is handled here.
  */
+using System.Linq;
+using System;
+using System.Threading.Tasks;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Extensions;
 using MELDADEX.Communication.Flash.Models.DTOPackages;

@@ -3,6 +3,7 @@
  * forwarded through the hub unchanged, and only packages for this destination reach the inherited
  * status handling.
  */
+using System.Threading.Tasks;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Framework.Structural.Models;
 

@@ -2,6 +2,7 @@
  * Forwards new-object notices meant for other destinations through the hub. For local notices it
  * runs the inherited handling first and then asks the notifying source for more work.
  */
+using System.Threading.Tasks;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Models.DTOPackages;
 using MELDADEX.Framework.Structural.Models;

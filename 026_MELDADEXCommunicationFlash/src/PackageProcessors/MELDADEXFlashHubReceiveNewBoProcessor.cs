@@ -5,6 +5,8 @@
  * output gateways. Error objects aimed at this destination go straight to the hub's custom service
  * instead.
  */
+using System.Linq;
+using System.Threading.Tasks;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Communication.Flash.Extensions;
@@ -23,7 +25,7 @@ public class MELDADEXFlashHubReceiveNewBoProcessor : MELDADEXFlashPackageReceive
 
         // This shortcut returns before any vault insert, so such error objects are never stored or
         // announced.
-        if (package.DataRootType == Core.Models.DataRootType.Error
+        if (package.DataRootType == Core.Models.DataRootType.Command
             && FlashContext.BreakdownDestination(package.ToDestination).Contains(Service.CurrentDestination))
         {
             Hub.CustomService.Send(package);
@@ -64,7 +66,7 @@ public class MELDADEXFlashHubReceiveNewBoProcessor : MELDADEXFlashPackageReceive
             var dto = notify.SerializePackage();
             if (destination == Service.CurrentDestination)
             {
-                Logger.WriteBoEvent(MELDADEXFlashEventStatus.ProcessJobReady, package);
+                Logger.WriteBoEvent(MELDADEXFlashEventStatus.Downloaded, package);
 
                 Hub.ProcessBoGroup(package, targetVaults);
 

@@ -3,6 +3,7 @@
  * are forwarded by the hub, and local ones are sent unchanged to every output gateway serving the
  * request's FromDestination.
  */
+using System.Threading.Tasks;
 using System.Linq;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Flash.Components;

@@ -3,6 +3,7 @@
  * of each local status update. Packages for other destinations are forwarded through the hub
  * instead.
  */
+using System.Threading.Tasks;
 using System.Linq;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Enums;
@@ -42,7 +43,7 @@ public class MELDADEXFlashHubUpdateStatusProcessor : MELDADEXFlashPackageUpdateS
         }
         else
         {
-            Hub.UpdateState(MELDADEXFlashServiceState.WaitingSubStart, "Waiting for Sub service ready.");
+            Hub.UpdateState(MELDADEXFlashServiceState.WaitingForSubServices, "Waiting for Sub service ready.");
         }
     }
 }

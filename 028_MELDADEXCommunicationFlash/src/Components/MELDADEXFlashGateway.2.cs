@@ -1,6 +1,5 @@
 using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Components.BaseClasses;
-using MELDADEX.Communication.Flash.Components.Interfaces;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Framework.Structural;
 using MELDADEX.Framework.Structural.Models;

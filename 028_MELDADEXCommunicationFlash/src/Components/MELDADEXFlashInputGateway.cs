@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
 using Newtonsoft.Json;
@@ -5,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Components.Services.Extensions;
-using MELDADEX.Communication.Flash.Components.Services.Hubs;
 using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Communication.Flash.Helpers;
 using MELDADEX.Communication.Flash.Models.Utilities;
@@ -36,7 +36,7 @@ namespace MELDADEX.Communication.Flash.Components
         protected override void OnInitialize(MELDADEXFlashInputGatewayInitArgument argument)
         {
             base.OnInitialize(argument);
-            StoreKeysDic = TokenAuthHelper.GetStoreKeyDictionary(Config.MainDatabaseConnectionString);    
+            StoreKeysDic = TokenAuthHelper.GetStoreKeyDictionary(Configuration.MainDatabaseConnectionString);    
         }
 
         #region [API methods]
@@ -180,7 +180,7 @@ namespace MELDADEX.Communication.Flash.Components
         protected override void OnStateChanged()
         {
             base.OnStateChanged();
-            if (ServiceContext.State == MELDADEXFlashServiceState.INITIALIZATION && !MefLoaded)
+            if (ServiceContext.State == MELDADEXFlashServiceState.Ready && !MefLoaded)
             {
                 LoadMef();
             }
@@ -244,7 +244,7 @@ namespace MELDADEX.Communication.Flash.Components
             foreach (var overseaStatus in FlashContext.OverseaHubStatuses.Values)
             {
                 var interval = DateTime.Now.Subtract(overseaStatus.LastHandshake ?? DateTime.MinValue).TotalSeconds;
-                if (interval >= Config.RuntimeConfig.OverseaHandshakeRetryInterval)
+                if (interval >= Configuration.RuntimeConfig.OverseaHandshakeRetryInterval)
                 {
                     FlashContext.GotDisconnectedSignal(new Core.Models.Destination(overseaStatus.Destination));
                 }
@@ -253,7 +253,7 @@ namespace MELDADEX.Communication.Flash.Components
 
         private void UpdateResponseHeader(HttpResponse response)
         {
-            response.Headers.Add("Source", Config.CurrentDestination.ToString());
+            response.Headers.Add("Source", Configuration.CurrentDestination.ToString());
             response.Headers.Add("SourceServices", ServiceName);
             response.Headers.Add("SourceServicesID", ServiceID.ToString());
         }
@@ -281,7 +281,7 @@ namespace MELDADEX.Communication.Flash.Components
                     extension.Initialize(new MELDADEXFlashExtensionInitArgument()
                     {
                         HubProxy = HubProxy,
-                        Config = Config,
+                        Config = Configuration,
                         Logger = Logger,
                         FlashContext = FlashContext
                     });

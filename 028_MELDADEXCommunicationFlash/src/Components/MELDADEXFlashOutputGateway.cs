@@ -102,7 +102,7 @@ namespace MELDADEX.Communication.Flash.Components
         protected override void OnUpdateState(MELDADEXFlashServiceState newState, string description)
         {
             base.OnUpdateState(newState, description);
-            if (newState == MELDADEXFlashServiceState.Online)
+            if (newState == MELDADEXFlashServiceState.Ready)
             {
                 HandshakeTimer.ForceElapsed(TimeSpan.FromSeconds(5));
             }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using MELDADEX.Communication.Core.Enums;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
@@ -178,9 +177,9 @@ namespace MELDADEX.Communication.Flash.Components
                         for (int i = 0; i < Math.Min(ps.Count, rs.Count); i++)
                         {
                             if (ServiceResults.IsOk(rs[i]))
-                                Logger.WriteBoEvent(packages[i].FromDestination, ToService.ToDestination, MELDADEXFlashEventStatus.Sending, packages[i]);
+                                Logger.WriteBoEvent(packages[i].FromDestination, ToService.ToDestination, MELDADEXFlashEventStatus.Uploaded, packages[i]);
                             else
-                                Logger.WriteBoEvent(packages[i].FromDestination, ToService.ToDestination, MELDADEXFlashEventStatus.SendFail, packages[i]);
+                                Logger.WriteBoEvent(packages[i].FromDestination, ToService.ToDestination, MELDADEXFlashEventStatus.UploadFail, packages[i]);
 
                             OnResponseRequestCompleted(ps[i], rs[i]);
                         }

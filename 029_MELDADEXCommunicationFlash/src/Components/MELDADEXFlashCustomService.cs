@@ -65,7 +65,7 @@ public abstract class MELDADEXFlashCustomService : MELDADEXFlashService<MELDADEX
         base.OnStateChanged();
         // Extensions are loaded at most once, on a change into Register. MefLoaded stays false
         // when the extensions folder is missing, so a later change into Register tries again.
-        if (ServiceContext.State == MELDADEXFlashServiceState.Register && !MefLoaded)
+        if (ServiceContext.State == MELDADEXFlashServiceState.Ready && !MefLoaded)
         {
             LoadMef();
         }
@@ -90,7 +90,7 @@ public abstract class MELDADEXFlashCustomService : MELDADEXFlashService<MELDADEX
     /// <param name="stoppingToken">The stopping token.</param>
     protected override Task OnExecuteAsync(CancellationToken stoppingToken)
     {
-        if (ServiceContext.State == MELDADEXFlashServiceState.Register)
+        if (ServiceContext.State == MELDADEXFlashServiceState.Ready)
         {
             foreach (var extension in ServiceContext.BackgroundExtensions.Values)
             {

@@ -26,7 +26,7 @@ public class MELDADEXFlashCustomReceiveNewBoProcessor : MELDADEXFlashPackageRece
             return;
         }
 
-        if (package.DataRootType != DataRootType.MELDADEXBusinessCommand) return;
+        if (package.DataRootType != DataRootType.Command) return;
         var data = JsonConvert.DeserializeObject<BusinessCommand>(DataStringHelper.Decompress(package.BusinessObjectData));
         if (data == null || !CustomServiceContext.CommandExtensionMapper.ContainsKey(data.CommandName)) return;
         // There are two lookups: the command name maps to an extension Name, filled in LoadMef,

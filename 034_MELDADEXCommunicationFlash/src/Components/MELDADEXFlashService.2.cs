@@ -10,13 +10,11 @@ using Microsoft.Extensions.Hosting;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Components.BaseClasses;
-using MELDADEX.Communication.Flash.Components.Models;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Communication.Flash.Models.DTOPackages;
 using MELDADEX.Communication.Flash.PackageProcessors;
 using MELDADEX.Framework.Diagnostics;
-using MELDADEX.Framework.Exceptions;
 using MELDADEX.Framework.Helpers;
 using MELDADEX.Framework.Structural;
 using MELDADEX.Framework.Structural.Models;
@@ -140,9 +138,9 @@ namespace MELDADEX.Communication.Flash.Components
 
                 Logger.Info($"State updated: {newState}: {description}");
 
-                if (newState == MELDADEXFlashServiceState.Started ||
+                if (newState == MELDADEXFlashServiceState.Starting ||
                     newState == MELDADEXFlashServiceState.Stopped ||
-                    newState == MELDADEXFlashServiceState.Running)
+                    newState == MELDADEXFlashServiceState.Ready)
                 {
                     Logger.Event((string)CurrentDestination, (string)CurrentDestination, $"{ServiceName} is {newState}");
                 }
@@ -260,7 +258,7 @@ namespace MELDADEX.Communication.Flash.Components
 
             while (ServiceContext.PackageQueue.Count > 0 && OnProcessPackage())
             {
-                UpdateState(MELDADEXFlashServiceState.Pending);
+                UpdateState(MELDADEXFlashServiceState.StopPending);
                 OnSendServiceStatus();
                 Logger.Info($"Stop pending, still have {ServiceContext.PackageQueue.Count} packages need to be processed");
                 AsyncHelper.DelaySync(CheckUpdateInterval);
@@ -271,12 +269,12 @@ namespace MELDADEX.Communication.Flash.Components
 
         protected virtual void FirstTimeHandshake()
         {
-            UpdateState(MELDADEXFlashServiceState.Idle, "Waiting for first time handshake");
+            UpdateState(MELDADEXFlashServiceState.PendingForHandshake, "Waiting for first time handshake");
 
             if (ServiceResults.IsOk(HubProxy.Handshake(BuildHandshakeDTO())))
             {
                 FirstTimeHandshakeTimer.Complete();
-                UpdateState(MELDADEXFlashServiceState.Running, "Handshake successfull, ready for use.");
+                UpdateState(MELDADEXFlashServiceState.Ready, "Handshake successfull, ready for use.");
             }
         }
 

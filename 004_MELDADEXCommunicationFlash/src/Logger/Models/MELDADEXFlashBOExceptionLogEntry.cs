@@ -4,6 +4,7 @@
  * itself to the base entry and copies the package fields. Fields not filled keep their defaults:
  * null strings, zero OriginalSource and an empty BoID.
  */
+using System;
 using MELDADEX.Communication.Core.Exceptions;
 using MELDADEX.Communication.Flash.Exceptions;
 

@@ -2,6 +2,7 @@
  * Gives flash exception entries their own type for YAML tagging, and the parameterless constructor
  * serves deserialization.
  */
+using System;
 using MELDADEX.Framework.Logger.Models;
 
 namespace MELDADEX.Communication.Flash.Logger.Models

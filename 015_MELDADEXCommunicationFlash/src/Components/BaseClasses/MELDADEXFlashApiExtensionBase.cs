@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Http;
 using MELDADEX.Communication.Core.Helpers;
 using MELDADEX.Communication.Flash.Components.Services.Extensions;
 using MELDADEX.Communication.Flash.Models.Utilities;
-using MELDADEX.Framework.Extension;
 using MELDADEX.Framework.Helpers;
 using System.Linq;
 using System.Net;

@@ -4,7 +4,6 @@ using MELDADEX.Communication.Flash.Models.DTOPackages;
 using MELDADEX.Framework.Diagnostics;
 using MELDADEX.Framework.Generic;
 using MELDADEX.Framework.Service.RPC;
-using MELDADEX.Framework.Service.RPC.ContractModels;
 
 namespace MELDADEX.Communication.Flash.Components.BaseClasses
 {

@@ -1,7 +1,6 @@
 namespace MELDADEX.Communication.Flash.Models.DTOPackages
 {
     using MELDADEX.Communication.Core.Models;
-    using MELDADEX.Communication.Core.Packages.DTO;
     using MELDADEX.Communication.Flash.Components;
     using MELDADEX.Communication.Flash.Enums;
     using MELDADEX.Communication.Flash.Models.VaultEntries;

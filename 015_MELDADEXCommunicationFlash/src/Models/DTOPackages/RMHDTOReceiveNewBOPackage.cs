@@ -91,7 +91,7 @@ namespace MELDADEX.Communication.Flash.Models.DTOPackages
         {
 
             // Apply BO
-            this.DataRootType = DataRootType.None;
+            this.DataRootType = DataRootType.BusinessObject;
             this.Group = businessObject.Group;
             this.FromModule = businessObject.ModuleName;
             this.PackageName = businessObject.Name;

@@ -121,7 +121,7 @@ namespace MELDADEX.Communication.Flash.Models.VaultEntries
         {
 
             // Update the information
-            this.DataRootType = DataRootType.None;
+            this.DataRootType = DataRootType.BusinessObject;
             this.Source = businessObject.OriginalSource;
             this.SourceModuleName = businessObject.ModuleName;
             this.PackageName = businessObject.Name;

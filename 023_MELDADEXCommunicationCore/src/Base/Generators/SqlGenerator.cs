@@ -255,7 +255,7 @@ namespace MELDADEX.Communication.Core.Base.Generators
 
                 if (string.IsNullOrWhiteSpace(field.CustomSqlQuery))
                 {
-                    if (field.Operator == SqlDbOperator.Subtraction)
+                    if (field.Operator == SqlDbOperator.Subtract)
                     {
                         values.Add("-(@" + field.Name + ")");
                     }
@@ -271,7 +271,7 @@ namespace MELDADEX.Communication.Core.Base.Generators
                         field.CustomSqlQuery = customSqlQueryModified;
                     }
 
-                    if (field.Operator == SqlDbOperator.Subtraction)
+                    if (field.Operator == SqlDbOperator.Subtract)
                     {
                         values.Add("-(" + field.CustomSqlQuery + ")");
                     }
@@ -290,7 +290,7 @@ namespace MELDADEX.Communication.Core.Base.Generators
 
                 if (string.IsNullOrWhiteSpace(foreignField.CustomSqlQuery))
                 {
-                    if (foreignField.Operator == SqlDbOperator.Subtraction)
+                    if (foreignField.Operator == SqlDbOperator.Subtract)
                     {
                         values.Add("-" + GetForeignQuery(foreignField, job.IsForwardedJob));
                     }
@@ -306,7 +306,7 @@ namespace MELDADEX.Communication.Core.Base.Generators
                         foreignField.CustomSqlQuery = customSqlQueryModified;
                     }
 
-                    if (foreignField.Operator == SqlDbOperator.Subtraction)
+                    if (foreignField.Operator == SqlDbOperator.Subtract)
                     {
                         values.Add("-(" + foreignField.CustomSqlQuery + ")");
                     }
@@ -529,7 +529,7 @@ namespace MELDADEX.Communication.Core.Base.Generators
 
             if (foreignField.Coalesce != null && foreignField.Coalesce.Count > 0)
             {
-                var ope = foreignField.Operator == SqlDbOperator.Subtraction ? "-" : string.Empty;
+                var ope = foreignField.Operator == SqlDbOperator.Subtract ? "-" : string.Empty;
                 var conditions = new List<string>();
                 conditions.Add("(SELECT TOP (1) " + ope + "[" + foreignField.ReferenceReturn + "] FROM [" + foreignField.ReferenceTable + "] AS A WITH (NOLOCK) WHERE A.[" + foreignField.ReferenceColumn + "] =  @" + foreignField.Name + ")");
 
@@ -537,7 +537,7 @@ namespace MELDADEX.Communication.Core.Base.Generators
 
                 foreach (var fieldCoalesce in foreignField.Coalesce)
                 {
-                    ope = fieldCoalesce.Operator == SqlDbOperator.Subtraction ? "-" : string.Empty;
+                    ope = fieldCoalesce.Operator == SqlDbOperator.Subtract ? "-" : string.Empty;
                     conditions.Add("(SELECT TOP (1) " + ope + "[" + fieldCoalesce.ReferenceReturn + "] FROM [" + fieldCoalesce.ReferenceTable + "] AS A WITH (NOLOCK) WHERE A.[" + fieldCoalesce.ReferenceColumn + "] =  @" + foreignField.Name + ")");
 
                     resultValue.Add("'" + SqlValueHelper.GetDefaultValue(fieldCoalesce.ForeignType, fieldCoalesce.DefaultValue) + "'");

@@ -12,7 +12,7 @@ namespace MELDADEX.Communication.Flash.Components.BaseClasses
     {
         #region Properties
         public string StateDescription { get; set; }
-        public MELDADEXFlashServiceState State { get; set; } = MELDADEXFlashServiceState.Started;
+        public MELDADEXFlashServiceState State { get; set; } = MELDADEXFlashServiceState.Starting;
         public ConcurrentQueue<IRMHDataTransferObject> PackageQueue { get; } = new ConcurrentQueue<IRMHDataTransferObject>();
         public Dictionary<Guid, IRMHFlashServiceProxy> Proxies { get; } = new Dictionary<Guid, IRMHFlashServiceProxy>();
         #endregion

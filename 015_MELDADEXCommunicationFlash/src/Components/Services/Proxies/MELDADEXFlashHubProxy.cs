@@ -29,7 +29,7 @@ public class MELDADEXFlashHubProxy : MELDADEXFlashServiceProxy<MELDADEXFlashHubC
         {
             ToDestination = destination,
             PackageId = syncGuid,
-            DataRootType = DataRootType.BusinessObject,
+            DataRootType = DataRootType.Command,
             PackageName = string.IsNullOrEmpty(commandParameter.Description) ? commandName : commandParameter.Description,
             PackageType = MELDADEXFlashDTOPackageType.ReceiveNewBO,
             BusinessObjectData = DataStringHelper.Compress(commandName, commandParameter)
