@@ -15,8 +15,8 @@ namespace MELDADEX.Central.FlashBridge
         private static String VaultConnectionString = "MELDADEXCentralFlashBridge";
         private static String BridgeAppName = "MELDADEX.Central.FlashBridge.Application";
 
-        public static String LogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia\\MELDADEX Flash Bridge\\Logs\\");
-        public static String VaultFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia\\MELDADEX Flash Bridge\\Vault\\");
+        public static String LogFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia", "MELDADEX Flash Bridge", "Logs") + Path.DirectorySeparatorChar;
+        public static String VaultFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia", "MELDADEX Flash Bridge", "Vault") + Path.DirectorySeparatorChar;
 
         public static String GetBridgeAppName()
         {

@@ -20,7 +20,6 @@ using MELDADEX.Communication.Core.Models.Field;
 using MELDADEX.Communication.Core.Models.Jobs;
 using MELDADEX.Framework.Arguments;
 using MELDADEX.Framework.Diagnostics;
-using MELDADEX.Framework.Exceptions;
 using MELDADEX.Framework.Helpers;
 using MELDADEX.Framework.Logger;
 using MELDADEX.Framework.Structural;
@@ -179,11 +178,11 @@ namespace MELDADEX.Central.FlashBridge.Components
 
         /// <summary>
         /// Compresses the command name and parameter together and stores them as
-        /// DataRootType.BusinessCommand; here the caller supplies the sync GUID.
+        /// DataRootType.Command; here the caller supplies the sync GUID.
         /// </summary>
         public Task AddCommandToHolder(String commandName, BusinessCommandParameter commandParameter, Destination destination, Guid syncGuid)
         {
-            return AddJobToHolder(DataStringHelper.Compress(commandName, commandParameter), commandName, destination, syncGuid, DataRootType.BusinessCommand);
+            return AddJobToHolder(DataStringHelper.Compress(commandName, commandParameter), commandName, destination, syncGuid, DataRootType.Command);
         }
 
         #region Bridge vs Application

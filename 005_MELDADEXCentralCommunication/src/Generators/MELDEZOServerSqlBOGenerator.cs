@@ -89,7 +89,7 @@ namespace MELDADEX.Central.Communication.Generators {
             // [Item] WITH (NOLOCK) WHERE ID = 5)".
             if (itemQuery.Contains("FROM [Item]") && !itemQuery.Contains("FROM [Item] WITH (NOLOCK)")) {
                 queryPrefix = "WITH ItemCTE AS (" + query.Replace("FROM [Item]", "FROM [Item] WITH (NOLOCK)") + ")";
-            } else if (itemQuery.Contains("FROM [Item] WITH (NOLOCK)")) {
+            } else {
                 queryPrefix = "WITH ItemCTE AS (" + query + ")";
             }
 

@@ -137,7 +137,7 @@ namespace MELDADEX.Central.Communication.Generators
                     Table = "ItemDynamic",
                     IsMandatory = itemJob.IsMandatory,
                     Name = "Item Dynamic",
-                    Operation = JobOperation.Upsert,
+                    Operation = JobOperation.InsertOrUpdate,
                     Fields = new FieldCollection(),
                     ForeignFields = new ForeignFieldCollection(),
                     SyncKey = $"ItemDynamicFor{itemJob.SyncKey}"

@@ -8,6 +8,9 @@ using MELDADEX.Central.Communication.Models;
 using MELDADEX.Communication.Core.Helpers;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Core.Models.Jobs;
+using MELDADEX.Central.Data.Models;
+using MELDADEX.Framework.Helpers;
+using RequestBOCommandParameter = MELDADEX.Communication.Core.Models.BusinessCommandParameter;
 
 namespace MELDADEX.Central.Communication.ObjectFactory
 {

@@ -1,5 +1,4 @@
 using MELDADEX.Communication.Core.Base.DataDefinition;
-using MELDADEX.Framework.Message;
 
 namespace MELDADEX.Central.Communication.DataDefinition.Client;
 

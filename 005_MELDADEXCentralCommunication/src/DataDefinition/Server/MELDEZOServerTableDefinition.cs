@@ -6,6 +6,8 @@ namespace MELDADEX.Central.Communication.DataDefinition.Server
     {
         #region Fields
         public const string SyncGuidField = "SyncGuid";
+        public const string ID = "ID";
+        public const string DBTimeStamp = "DBTimeStamp";
         #endregion
 
         #region Init
