@@ -2,12 +2,12 @@
  * Extends the Flash context with assistant state: the loaded extension list, a logger taken from
  * the init argument, a running check for the hub service, and refresh intervals.
  */
+using System.Collections.Generic;
+using System.Linq;
 using System.ServiceProcess;
 using MELDADEX.Central.Communication.Assistant.Models;
-using MELDADEX.Central.Communication.Components;
 using MELDADEX.Communication.Flash.Components.BaseClasses;
 using MELDADEX.Communication.Flash.Enums;
-using MELDADEX.Communication.Flash.Models;
 using MELDADEX.Framework.Logger;
 
 namespace MELDADEX.Central.Communication.Assistant.Components;

@@ -6,8 +6,10 @@
  * classes supply the context and the folder of per-extension config files that LoadExtensions
  * reads, and loaded extensions end up in AssistantContext.Extensions.
  */
+using MELDADEX.Central.Communication.Assistant.ViewModels.Event_Viewer;
+using System;
+using System.IO;
 using MELDADEX.Central.Communication.Assistant.Components;
-using MELDADEX.Central.Communication.Assistant.Models;
 using MELDADEX.Central.Communication.Assistant.ViewModels;
 using MELDADEX.Central.Communication.Assistant.ViewModels.Assistants;
 using MELDADEX.Central.Communication.Assistant.Views;

@@ -6,12 +6,13 @@
  * the same finalize step without user pages, then exits the application with 0 on success or -1 on
  * error.
  */
+using System;
+using System.IO;
+using System.Threading.Tasks;
 using MELDADEX.Central.Communication.Assistant.ViewModels.Wizards;
 using MELDADEX.Central.Communication.Components;
 using MELDADEX.Central.Communication.Helpers;
 using MELDADEX.Central.Data.Managers;
-using MELDADEX.Central.Data.Models;
-using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Controllers;
 using MELDADEX.Communication.Flash.Managers;
 using MELDADEX.Central.Communication.Assistant.Helpers;
@@ -23,7 +24,6 @@ using MELDADEX.Framework.UI.MVVM;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Framework.Helpers;
 
 namespace MELDADEX.Central.Communication.Assistant.Controllers;
 

@@ -5,6 +5,8 @@
  * shared change callback into the box, and typing in the box writes back to PrivateKey. The
  * inequality checks on both sides stop each update from re-triggering the other.
  */
+using System;
+using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows;

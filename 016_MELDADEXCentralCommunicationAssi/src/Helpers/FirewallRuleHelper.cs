@@ -1,6 +1,5 @@
 using NetFwTypeLib;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace MELDADEX.Central.Communication.Assistant.Helpers

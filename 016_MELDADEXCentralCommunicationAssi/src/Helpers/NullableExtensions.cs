@@ -1,8 +1,4 @@
 using System;
-using MELDADEX.Central.Communication.Assistant.Validations;
-using MELDADEX.Framework.MVVM;
-using System.ComponentModel.DataAnnotations;
-using System.Windows.Controls;
 
 namespace MELDADEX.Central.Communication.Assistant.Helpers
 {

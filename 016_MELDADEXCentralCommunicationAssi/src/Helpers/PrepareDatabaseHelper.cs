@@ -1,14 +1,12 @@
 using MELDADEX.Central.Communication.Context;
 using MELDADEX.Central.Communication.Helpers;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Framework.MVVM;
 using MELDADEX.Framework.UI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using System.Windows;
 using System.Windows.Threading;
 using Action = System.Action;
 using MessageBox = System.Windows.MessageBox;
@@ -35,11 +33,11 @@ namespace MELDADEX.Central.Communication.Assistant.Helpers
                 {
                     AppendNewLine(dbLog, "    Checking configuration...");
                     string configResult = "";
-                    Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background,
+                    Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background,
                         new Action(() =>
                             {
                                 using SqlConnection connection = RHSqlConnectionHelper.CreateSqlConnection
-                                        (connectionString, PREPAREDB_TIMEOUT);
+                                        (connectionString);
                                 using SqlCommand command = RHSqlConnectionHelper.CreateCommand(connection);
                                 command.CommandText = @"IF( (SELECT TOP(1) [StoreID] FROM [dbo].[Configuration])=0)
 BEGIN
@@ -70,7 +68,7 @@ END";
                         try
                         {
                             using SqlConnection connection = RHSqlConnectionHelper.CreateSqlConnection
-                                (connectionString, PREPAREDB_TIMEOUT);
+                                (connectionString);
                             connection.Open();
                            
                             AppendNewLine(dbLog, "    Creating Views...");

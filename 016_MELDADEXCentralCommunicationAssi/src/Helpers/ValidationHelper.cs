@@ -1,8 +1,6 @@
-using MELDADEX.Central.Communication.Assistant.Validations;
 using MELDADEX.Framework.MVVM;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Windows.Controls;
 
 namespace MELDADEX.Central.Communication.Assistant.Helpers

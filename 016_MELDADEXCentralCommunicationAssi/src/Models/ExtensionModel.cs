@@ -1,8 +1,6 @@
 using MELDADEX.Communication.Flash.Components;
-using MELDADEX.Communication.Flash.Components.Services;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Components.Services.Extensions;
-using System;
 
 namespace MELDADEX.Central.Communication.Assistant.Models
 {

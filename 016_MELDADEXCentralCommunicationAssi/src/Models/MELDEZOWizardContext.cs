@@ -1,10 +1,5 @@
-using MELDADEX.Central.Communication.Assistant.Models.Integrations;
-using MELDADEX.Central.Communication.Models.Integrations;
 using MELDADEX.Communication.Flash.Components;
-using MELDADEX.Communication.Flash.Components.Services;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
-using MELDADEX.Communication.Flash.Services.Converters;
-using System.Xml.Serialization;
 
 namespace MELDADEX.Central.Communication.Assistant.Models
 {

@@ -1,4 +1,3 @@
-using MELDADEX.Central.Communication.Assistant.Validation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
-using System.Windows;
 using System.Windows.Controls;
 using MELDADEX.Central.Communication.Resources;
 using System.Threading.Tasks;

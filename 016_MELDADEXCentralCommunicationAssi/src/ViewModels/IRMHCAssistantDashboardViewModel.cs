@@ -1,4 +1,3 @@
-using MELDADEX.Central.Communication.Assistant.ViewModels.Dashboard;
 using MELDADEX.Framework.UI.MVVM;
 using System.ComponentModel;
 

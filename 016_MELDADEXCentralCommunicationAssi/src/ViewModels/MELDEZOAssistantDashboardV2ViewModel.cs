@@ -4,13 +4,9 @@ using MELDADEX.Central.Communication.Assistant.Views.Dashboard;
 using MELDADEX.Central.Communication.Models;
 using MELDADEX.Communication.Core.Helpers;
 using MELDADEX.Communication.Core.Models;
-using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Enums;
-using MELDADEX.Communication.Flash.Helpers;
 using MELDADEX.Communication.Flash.Models;
 using MELDADEX.Framework.MVVM.Managers;
-using MELDADEX.Framework.Service.Helpers;
-using MELDADEX.Framework.Service.Models;
 using MELDADEX.Framework.UI;
 using MELDADEX.Framework.UI.Controls;
 using System;
@@ -229,7 +225,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
         {
             try
             {
-                var hubService = AssistantContext.SubServiceStatuses.Values.FirstOrDefault(o => o.ServiceType == MELDADEXFlashServiceType.HubService);
+                var hubService = AssistantContext.SubServiceStatuses.Values.FirstOrDefault(o => o.ServiceType == MELDADEXFlashServiceType.Hub);
                 if (hubService == null)
                 {
                     return;
@@ -301,7 +297,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
         {
             try
             {
-                var hubService = AssistantContext.SubServiceStatuses.Values.FirstOrDefault(o => o.ServiceType == MELDADEXFlashServiceType.HubService);
+                var hubService = AssistantContext.SubServiceStatuses.Values.FirstOrDefault(o => o.ServiceType == MELDADEXFlashServiceType.Hub);
                 if (hubService == null)
                 {
                     return;

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.Versioning;
-using static System.Environment;
 
 namespace MELDADEX.Central.Communication.Assistant.ViewModels
 {

@@ -6,24 +6,11 @@
  * IsActiveLicense to confirm the license is gone before it shuts down.
  */
 using LicenseSpring;
-using Newtonsoft.Json;
 using MELDADEX.Central.Communication.Assistant.Base;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Communication.Core.Base;
-using MELDADEX.Communication.Flash.Base;
-using MELDADEX.Framework;
-using MELDADEX.Framework.Extensions;
-using MELDADEX.Framework.Logger;
-using MELDADEX.Framework.Logger.Models;
-using MELDADEX.Framework.LongProcess;
 using MELDADEX.Framework.MVVM;
-using MELDADEX.Framework.MVVM.Managers;
-using MELDADEX.Framework.Structural;
-using MELDADEX.Framework.Structural.Models;
 using MELDADEX.Framework.UI;
-using MELDADEX.Framework.UI.MVVM;
 using System;
-using System.Net.Http;
 using System.Windows;
 
 namespace MELDADEX.Central.Communication.Assistant.ViewModels

@@ -10,7 +10,6 @@ using MELDADEX.Central.Communication.Assistant.Base;
 using MELDADEX.Communication.Flash.Logger;
 using MELDADEX.Framework.Logger;
 using MELDADEX.Framework.Logger.Models;
-using MELDADEX.Framework.MVVM;
 using MELDADEX.Framework.UI;
 using System;
 using System.Collections.Generic;

@@ -9,11 +9,8 @@
 using MELDADEX.Central.Communication.Assistant.Base;
 using MELDADEX.Central.Communication.Assistant.Views;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Communication.Flash.Models;
-using MELDADEX.Framework;
 using MELDADEX.Framework.MVVM;
 using MELDADEX.Framework.MVVM.Managers;
-using MELDADEX.Framework.Structural.Models;
 using MELDADEX.Framework.UI;
 using MELDADEX.Framework.UI.MVVM;
 using System;

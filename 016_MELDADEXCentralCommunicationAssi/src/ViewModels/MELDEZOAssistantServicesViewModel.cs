@@ -7,11 +7,7 @@
  * without any user action.
  */
 using MELDADEX.Central.Communication.Assistant.Base;
-using MELDADEX.Central.Communication.Assistant.Implementations;
-using MELDADEX.Communication.Flash;
-using MELDADEX.Framework.Structural;
 using MELDADEX.Framework.UI;
-using MELDADEX.Framework.UI.MVVM;
 using System;
 using System.Linq;
 using System.ServiceProcess;
@@ -230,7 +226,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                 // The main service is stopped first; the dependent services follow only for the
                 // IHUB service type.
                 StopService(FlashHubConfig.ServiceName);
-                if(FlashHubConfig.ServiceType == MELDADEX.Communication.Flash.Enums.MELDADEXFlashServiceType.IHUB)
+                if(FlashHubConfig.ServiceType == MELDADEX.Communication.Flash.Enums.MELDADEXFlashServiceType.Hub)
                 {
                     // Order is input gateways, output gateways, processors, then the custom
                     // service; an exception from any stop skips all the services after it.

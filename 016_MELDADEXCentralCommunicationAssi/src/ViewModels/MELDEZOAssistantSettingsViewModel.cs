@@ -1,18 +1,14 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Data.Common;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Linq;
-using System.Net.Http;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using MELDADEX.Central.Communication.Assistant.Base;
-using MELDADEX.Central.Communication.Assistant.Controllers;
 using MELDADEX.Central.Communication.Assistant.Helpers;
-using MELDADEX.Central.Communication.Assistant.StatusHelpers;
 using MELDADEX.Central.Communication.Assistant.Validation;
 using MELDADEX.Central.Communication.Assistant.Views.Settings;
 using MELDADEX.Central.Communication.Helpers;
@@ -22,14 +18,11 @@ using MELDADEX.Central.Data.Managers;
 using MELDADEX.Central.Data.Models;
 using MELDADEX.Communication.Core.Helpers;
 using MELDADEX.Communication.Core.Models;
-using MELDADEX.Communication.Flash.Components.Services.Configurations;
-using MELDADEX.Communication.Flash.Models;
 using MELDADEX.Framework.Logger;
 using MELDADEX.Framework.MVVM.Managers;
 using MELDADEX.Framework.UI;
 using MELDADEX.Framework.UI.Controls;
 using MELDADEX.Framework.UI.Helpers;
-using MELDADEX.Framework.UI.MVVM;
 
 namespace MELDADEX.Central.Communication.Assistant.ViewModels
 {

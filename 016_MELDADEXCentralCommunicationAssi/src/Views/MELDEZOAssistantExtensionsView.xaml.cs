@@ -1,6 +1,4 @@
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Threading;
 
 using MELDADEX.Framework.MVVM.Attributes;
 using MELDADEX.Central.Communication.Assistant.ViewModels.Assistants;

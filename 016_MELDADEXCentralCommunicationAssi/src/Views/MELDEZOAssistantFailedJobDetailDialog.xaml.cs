@@ -1,7 +1,5 @@
 using System.Windows;
-using System.Windows.Controls;
 
-using MELDADEX.Framework.Constants;
 using MELDADEX.Framework.MVVM.Attributes;
 using MELDADEX.Central.Communication.Assistant.ViewModels;
 

@@ -1,7 +1,5 @@
 using MELDADEX.Central.Communication.Assistant.ViewModels;
 using MELDADEX.Framework.MVVM.Attributes;
-
-using System.Windows;
 using System.Windows.Controls;
 
 namespace MELDADEX.Central.Communication.Assistant.Views

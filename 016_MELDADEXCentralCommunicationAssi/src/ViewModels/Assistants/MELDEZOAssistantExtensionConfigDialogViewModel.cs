@@ -1,7 +1,6 @@
 using MELDADEX.Central.Communication.Assistant.Components;
 using MELDADEX.Central.Communication.Assistant.Models;
 using MELDADEX.Central.Communication.UI.ViewModels;
-using MELDADEX.Framework.MVVM;
 using MELDADEX.Framework.UI.MVVM;
 
 namespace MELDADEX.Central.Communication.Assistant.ViewModels.Assistants;

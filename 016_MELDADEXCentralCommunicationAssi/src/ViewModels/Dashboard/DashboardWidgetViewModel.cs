@@ -58,7 +58,7 @@ public abstract class DashboardWidgetViewModel : ViewModelBase, IDashboardWidget
         get
         {
             // Use the first found service instance only for access the current service status
-            MELDADEXFlashSubServiceStatus status = this.AssistantContext.SubServiceStatuses.Values.FirstOrDefault(o => o.ServiceType is MELDADEXFlashServiceType.EntireService);
+            MELDADEXFlashSubServiceStatus status = this.AssistantContext.SubServiceStatuses.Values.FirstOrDefault(o => o.ServiceType is MELDADEXFlashServiceType.Hub);
             if (status is null)
             {
                 return false;

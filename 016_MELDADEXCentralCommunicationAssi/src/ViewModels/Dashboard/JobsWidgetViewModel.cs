@@ -1,15 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows;
-using System.Windows.Threading;
 using MELDADEX.Central.Communication.Models;
-using MELDADEX.Central.Communication.UI;
 using MELDADEX.Communication.Core.Models;
-using MELDADEX.Communication.Flash.Context.MELDADEX;
-using MELDADEX.Communication.Flash.Models;
-using MELDADEX.Communication.Flash.Services.Clients;
-using MELDADEX.Framework.UI.Controls;
-using MELDADEX.Framework.UI.Helpers;
 
 namespace MELDADEX.Central.Communication.Assistant.ViewModels.Dashboard
 {

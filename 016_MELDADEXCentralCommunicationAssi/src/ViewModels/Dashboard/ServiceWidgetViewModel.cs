@@ -3,16 +3,11 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using System.Windows;
-using MELDADEX.Central.Communication.Helpers;
 using MELDADEX.Central.Communication.Models;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Central.Communication.UI;
 using MELDADEX.Communication.Flash.Enums;
-using MELDADEX.Communication.Flash.Services.Clients;
-using MELDADEX.Framework.Helpers;
 using MELDADEX.Framework.UI.Controls;
 using MELDADEX.Framework.UI.Helpers;
-using MELDADEX.Framework.UI;
 
 namespace MELDADEX.Central.Communication.Assistant.ViewModels.Dashboard
 {
@@ -94,7 +89,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels.Dashboard
             ThreadHelper.RunInMainThread(() =>
             {
                 AssistantContext.RequestSubServiceHostingStatus();
-                var service = AssistantContext.SubServiceStatuses.Values.FirstOrDefault(o => o.ServiceType == MELDADEXFlashServiceType.Flash);
+                var service = AssistantContext.SubServiceStatuses.Values.FirstOrDefault(o => o.ServiceType == MELDADEXFlashServiceType.Hub);
                 this.ServiceStatus = service?.HostingStatus ?? ServiceControllerStatus.Stopped;
 
                 this.StartServicesCommand.NotifyCanExecuteChanged();

@@ -1,8 +1,6 @@
 using MELDADEX.Central.Communication.Assistant.Base;
-using MELDADEX.Central.Communication.Assistant.StatusHelpers;
 using MELDADEX.Central.Communication.Assistant.Validation;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Central.Data.Managers;
 
 using MELDADEX.Framework.Arguments;
 using MELDADEX.Framework.Logger;

@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 
 using MELDADEX.Central.Communication.Assistant.Base;
 using MELDADEX.Central.Communication.Assistant.Controllers;
-using MELDADEX.Central.Communication.Assistant.StatusHelpers;
-using MELDADEX.Central.Communication.Resources;
 using MELDADEX.Framework.UI;
 using System.Windows;
 

@@ -2,12 +2,10 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using MELDADEX.Central.Communication.Assistant.Base;
-using MELDADEX.Central.Communication.Assistant.Models;
 using MELDADEX.Central.Communication.Assistant.Validation;
 using MELDADEX.Central.Communication.Resources;
 using MELDADEX.Central.Data.Models;
 using MELDADEX.Communication.Flash.Managers;
-using MELDADEX.Framework.MVVM;
 using MELDADEX.Framework.UI;
 
 namespace MELDADEX.Central.Communication.Assistant.ViewModels.Wizards;

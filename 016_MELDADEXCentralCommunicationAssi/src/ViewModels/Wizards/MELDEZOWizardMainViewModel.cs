@@ -6,7 +6,6 @@ using MELDADEX.Central.Communication.Assistant.Base;
 using MELDADEX.Central.Communication.Assistant.Controllers;
 using MELDADEX.Central.Communication.Assistant.Models;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Central.Data.Managers;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
 using MELDADEX.Communication.Flash.Managers;
 using MELDADEX.Framework.MVVM;

@@ -1,7 +1,5 @@
 using MELDADEX.Central.Communication.Assistant.ViewModels.Assistants;
 using MELDADEX.Framework.MVVM.Attributes;
-using MELDADEX.Framework.MVVM.Enumerations;
-using MELDADEX.Framework.UI.MVVM;
 using System.Windows;
 
 namespace MELDADEX.Central.Communication.Assistant.Views.Assistants

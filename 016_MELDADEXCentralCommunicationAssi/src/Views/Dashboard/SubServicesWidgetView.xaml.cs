@@ -1,7 +1,5 @@
 using MELDADEX.Central.Communication.Assistant.ViewModels.Dashboard;
 using MELDADEX.Framework.MVVM.Attributes;
-using MELDADEX.Framework.MVVM.Enumerations;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace MELDADEX.Central.Communication.Assistant.Views.Dashboard

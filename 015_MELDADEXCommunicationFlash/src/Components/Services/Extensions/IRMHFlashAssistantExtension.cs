@@ -1,4 +1,3 @@
-using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Framework.UI.MVVM;
 
 namespace MELDADEX.Communication.Flash.Components.Services.Extensions
