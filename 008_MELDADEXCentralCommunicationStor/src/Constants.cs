@@ -16,18 +16,18 @@ namespace MELDADEX.Central.Communication.Store
         public static string ApiKey = "<LICENSESPRING_API_KEY>";
         public static string SharedKey = "<LICENSESPRING_SHARED_KEY>";
         public static string ProductCode = "rmhcc";
-        public static string LogFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), $@"SelneRia\{AppName}\Logs\");
-        public static string VaultFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), $@"SelneRia\{AppName}\Vault\");
-        public static string ConfigFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), $@"SelneRia\{AppName}\MELDEZOStoreHub.config");
-        public static string AppFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), $@"SelneRia\{AppName}\");
+        public static string LogFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia", AppName, "Logs") + Path.DirectorySeparatorChar;
+        public static string VaultFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia", AppName, "Vault") + Path.DirectorySeparatorChar;
+        public static string ConfigFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia", AppName, "MELDEZOStoreHub.config");
+        public static string AppFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia", AppName) + Path.DirectorySeparatorChar;
         /// <summary>
         /// This path is built from ProductCode rather than AppName, so renaming the app does not
         /// move it.
         /// </summary>
-        public static string LicensingAppFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), $@"SelneRia\Licensing\{ProductCode}\");
-        public static string SslCertFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), $@"SelneRia\");
+        public static string LicensingAppFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia", "Licensing", ProductCode) + Path.DirectorySeparatorChar;
+        public static string SslCertFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia") + Path.DirectorySeparatorChar;
 
-        public static string ExtensionConfigFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), $@"SelneRia\{AppName}\Extensions\");
+        public static string ExtensionConfigFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia", AppName, "Extensions") + Path.DirectorySeparatorChar;
 
         public static int RetryStartServiceInterval = 5 * 1000;
 

@@ -4,20 +4,11 @@
  */
 using MELDADEX.Central.Communication.Generators;
 using MELDADEX.Central.Communication.Helpers;
-using MELDADEX.Central.Communication.Stock;
 using MELDADEX.Central.Communication.Store.Managers;
-using MELDADEX.Central.Data.Components;
-using MELDADEX.Central.Data.Helpers;
 using MELDADEX.Communication.Core.Base.Generators;
-using MELDADEX.Communication.Core.Base.Helpers;
 using MELDADEX.Communication.Core.Helpers;
 using MELDADEX.Communication.Core.Models;
-using MELDADEX.Communication.Flash.BOProcessor.Commands.Brokers;
 using MELDADEX.Communication.Flash.Components;
-using MELDADEX.Communication.Flash.Events.Args;
-using MELDADEX.Framework.Exception;
-using MELDADEX.Framework.Extension;
-using MELDADEX.Framework.Structural.Components;
 using MELDADEX.Framework.Structural.Data;
 using System.Runtime.CompilerServices;
 

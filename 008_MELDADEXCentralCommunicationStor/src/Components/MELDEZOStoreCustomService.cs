@@ -5,9 +5,6 @@
 using MELDADEX.Central.Communication.Store;
 using MELDADEX.Communication.Core.Helpers;
 using MELDADEX.Communication.Flash.Components;
-using MELDADEX.Communication.Rabbit.Exchange.Models.Database;
-using MELDADEX.Framework.Exception;
-using MELDADEX.Framework.Service.Models;
 
 namespace MELDADEX.Central.Communication.Store.Components
 {

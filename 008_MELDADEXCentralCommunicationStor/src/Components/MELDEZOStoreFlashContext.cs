@@ -4,24 +4,15 @@
  * missing. It also narrows routing: a multi-target destination collapses to central only, and when
  * a destination has no vaults, central's vaults are used.
  */
-using MELDADEX.Central.Communication.Core.SqlConnection;
 using MELDADEX.Central.Communication.Store.Managers;
-using MELDADEX.Central.Data.Brokers.SqlCommands;
-using MELDADEX.Central.Data.Core.Managers;
 using MELDADEX.Central.Data.Managers;
-using MELDADEX.Communication.Core.Base.Brokers;
-using MELDADEX.Communication.Core.Handlers;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Components.BaseClasses;
-using MELDADEX.Communication.Flash.Controllers.Services;
 using MELDADEX.Communication.Flash.Events;
 using MELDADEX.Communication.Flash.Managers;
-using MELDADEX.Communication.Flash.Models.BusinessObjects;
 using MELDADEX.Communication.Flash.Models.DTOPackages;
-using MELDADEX.Communication.Rabbit.Exchange.Components;
-using MELDADEX.Framework.Extension;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -3,18 +3,12 @@
  * packages from routing back to the store itself, and sends anything without a dedicated gateway
  * to central. It also adds the store's receive-new-business-object processor.
  */
-using MELDADEX.Central.Communication.Core.SqlConnection;
 using MELDADEX.Central.Communication.Store.PackageProcessors;
-using MELDADEX.Central.Data.Components;
 using MELDADEX.Central.Data.Enums;
 using MELDADEX.Central.Data.Managers;
-using MELDADEX.Communication.Core.Base.Brokers;
 using MELDADEX.Communication.Core.Models;
-using MELDADEX.Communication.Flash.Commands.DTOFactories;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Models.DTOPackages;
-using MELDADEX.Communication.Rabbit.Exchange.Components;
-using MELDADEX.Framework.Structural.Components;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +27,7 @@ namespace MELDADEX.Central.Communication.Store.Components
             base.OnStateChanged();
             // The request is scheduled on a background task after a 500 ms delay and is not
             // awaited, so state handling returns at once.
-            if (ServiceContext.State == MELDADEX.Communication.Flash.Enums.MELDADEXFlashServiceState.Arrived)
+            if (ServiceContext.State == MELDADEX.Communication.Flash.Enums.MELDADEXFlashServiceState.Ready)
             {
                 Task.Run(async () => {
                     await Task.Delay(500);

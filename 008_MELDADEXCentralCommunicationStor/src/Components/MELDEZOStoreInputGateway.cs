@@ -3,42 +3,30 @@
  * builds an output wire to it that carries a handshake DTO, and initializes the LicenseSpring
  * license. The first-time handshake first handshakes the local hub proxy, then posts to Central's
  * Handshake endpoint and stores the hub address Central returns, and opens the service once the
- * hub side is handshaked. The first time the state becomes Open, the license is validated and a
+ * hub side is handshaked. The first time the state becomes Ready, the license is validated and a
  * LicenseSpring watchdog is started. The watchdog callback logs panic or grace warnings, runs a
  * background recheck loop during grace, and stops all services and releases the license when
  * limits are exceeded.
  */
-using CustomWebSockets;
 using LicenseSpring;
 using LicenseSpring.NetworkCredentials;
 using Newtonsoft.Json;
 using MELDADEX.Central.Communication.Components;
 using MELDADEX.Central.Communication.Models;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Central.Communication.Services;
 using MELDADEX.Central.Data.Managers;
 using MELDADEX.Central.Data.Models;
 using MELDADEX.Communication.Core;
-using MELDADEX.Communication.Core.Components;
-using MELDADEX.Communication.Core.Extensions;
 using MELDADEX.Communication.Core.Helpers;
 using MELDADEX.Communication.Core.Models;
-using MELDADEX.Communication.Core.Services;
 using MELDADEX.Communication.Flash;
 using MELDADEX.Communication.Flash.Arguments;
-using MELDADEX.Communication.Flash.BOProcessor;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Components.Services.Configurations;
-using MELDADEX.Communication.Flash.CustomService;
 using MELDADEX.Communication.Flash.Enums;
-using MELDADEX.Communication.Flash.Gateway;
-using MELDADEX.Communication.Flash.Hub;
 using MELDADEX.Communication.Flash.Models;
-using MELDADEX.Communication.Flash.Service;
-using MELDADEX.Communication.Flash.Vault;
 using MELDADEX.Framework;
 using MELDADEX.Framework.Arguments;
-using MELDADEX.Framework.Configuration;
 using MELDADEX.Framework.Extensions;
 using MELDADEX.Framework.Helpers;
 using MELDADEX.Framework.License;
@@ -46,14 +34,12 @@ using MELDADEX.Framework.License.LicenseSpring;
 using MELDADEX.Framework.License.LicenseSpring.Helpers;
 using MELDADEX.Framework.Structural;
 using MELDADEX.Framework.Structural.Models;
-using MELDADEX.Framework.Synchronization;
 using System;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using LicenseManager = MELDADEX.Framework.License.LicenseSpring.Services.LicenseManager;
 
 namespace MELDADEX.Central.Communication.Store.Components;
 
@@ -85,7 +71,7 @@ public class MELDEZOStoreInputGateway : MELDADEXFlashInputGateway
     /// </summary>
     private bool watchDogStarted;
     /// <summary>
-    /// Makes OnStateChanged validate the license only the first time the state becomes Open.
+    /// Makes OnStateChanged validate the license only the first time the state becomes Ready.
     /// </summary>
     private bool validatedLisence;
 
@@ -198,7 +184,8 @@ public class MELDEZOStoreInputGateway : MELDADEXFlashInputGateway
     /// <summary>
     /// A null exception means the watchdog check passed, and then the only remaining failure is
     /// more floating slots in use than allowed. Otherwise the floating end time decides the
-    /// outcome: before it is panic mode with a warning, and after it comes grace or stopping.
+    /// outcome: before it is panic mode with a warning for a network or licence-server error (any
+    /// other error stops the services), and after it comes grace or stopping.
     /// </summary>
     private void WatchdogAndPanicHeartbeatEvent(LicenseSpringException ex)
     {
@@ -236,12 +223,17 @@ public class MELDEZOStoreInputGateway : MELDADEXFlashInputGateway
                     StopAllServicesWhenLicenseInvalid(internetCheckingMessage);
                 }
             }
-            else
+            else if (ex is NetworkException || ex is LicenseServerException)
             {
                 // Still before the floating end: an end of 10:30 with now at 10:10 leaves 20
                 // minutes, logged as 00:00:20.00.
                 var remainingTime = license.FloatingEndDateTime() - now;
                 UpdateLicenseStatus(string.Format(Strings.License_Cannot_Restore_Internet_In_Panic_Mode_Msg, ConvertTimeSpanToString(remainingTime)));
+            }
+            else
+            {
+                // Neither a network nor a licence-server error: the licence itself is refused.
+                StopAllServicesWhenLicenseInvalid(ex.Message);
             }
         }
     }
@@ -374,7 +366,7 @@ public class MELDEZOStoreInputGateway : MELDADEXFlashInputGateway
     /// </summary>
     protected override void FirstTimeHandshake()
     {
-        UpdateState(MELDADEXFlashServiceState.First_Time_Handshake, "Waiting for first time handshake");
+        UpdateState(MELDADEXFlashServiceState.PendingForHandshake, "Waiting for first time handshake");
 
         //Hub Input Handshake
         if (!HubProxy.IsHandshaked)
@@ -392,9 +384,9 @@ public class MELDEZOStoreInputGateway : MELDADEXFlashInputGateway
 
         // If everything complete check the license
         if (HubProxy.IsHandshaked &&
-            ServiceContext.State != MELDADEXFlashServiceState.Open)
+            ServiceContext.State != MELDADEXFlashServiceState.Ready)
         {
-            UpdateState(MELDADEXFlashServiceState.Open);
+            UpdateState(MELDADEXFlashServiceState.Ready);
         }
 
         //Release signal
@@ -436,7 +428,7 @@ public class MELDEZOStoreInputGateway : MELDADEXFlashInputGateway
     }
 
     /// <summary>
-    /// Open triggers license validation once per gateway lifetime; Closed releases the local
+    /// Ready triggers license validation once per gateway lifetime; Stopped releases the local
     /// license with Release(false).
     /// </summary>
     protected override void OnStateChanged()
@@ -444,16 +436,16 @@ public class MELDEZOStoreInputGateway : MELDADEXFlashInputGateway
         base.OnStateChanged();
         switch (ServiceContext.State)
         {
-            case MELDADEXFlashServiceState.First_Time_Handshake:
+            case MELDADEXFlashServiceState.PendingForHandshake:
                 break;
-            case MELDADEXFlashServiceState.Open:
+            case MELDADEXFlashServiceState.Ready:
                 if (!validatedLisence)
                 {
                     ValidateLicense();
                     validatedLisence = true;
                 }
                 break;
-            case MELDADEXFlashServiceState.Closed:
+            case MELDADEXFlashServiceState.Stopped:
                 MELDEZOStoreLicense.Instance.GetLocalLicense()?.Release(false);
                 break;
         }

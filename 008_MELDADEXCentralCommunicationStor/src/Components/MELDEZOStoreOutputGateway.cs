@@ -2,47 +2,37 @@
  * Acts as the store's output gateway. Before each wire handshake it refreshes the IsStoreActive
  * flag on Central-bound DTOs. After the base handshake it compares each wire's result with its
  * earlier state, logs connects and disconnects from the server, and stops all services on a
- * Forbidden result. Entering the Open state initializes the shared store license with this
+ * Forbidden result. Entering the Ready state initializes the shared store license with this
  * gateway's own mutex name. Handshake DTOs are built and parsed as
  * MELDEZOHandshakeDataTransferObject, as in the input gateway.
  */
-using CustomWebSockets;
 using LicenseSpring;
 using LicenseSpring.NetworkCredentials;
 using Newtonsoft.Json;
 using MELDADEX.Central.Communication.Components;
 using MELDADEX.Central.Communication.Models;
 using MELDADEX.Central.Communication.Resources;
-using MELDADEX.Central.Communication.Services;
 using MELDADEX.Central.Data.Managers;
 using MELDADEX.Central.Data.Models;
 using MELDADEX.Communication.Core;
-using MELDADEX.Communication.Core.Components;
-using MELDADEX.Communication.Core.Extensions;
 using MELDADEX.Communication.Core.Helpers;
 using MELDADEX.Communication.Core.Models;
-using MELDADEX.Communication.Core.Services;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Communication.Flash.Models;
-using MELDADEX.Communication.Flash.Service;
-using MELDADEX.Communication.Flash.Vault;
 using MELDADEX.Framework;
 using MELDADEX.Framework.Arguments;
-using MELDADEX.Framework.Configuration;
 using MELDADEX.Framework.Extensions;
 using MELDADEX.Framework.Helpers;
 using MELDADEX.Framework.License;
 using MELDADEX.Framework.License.LicenseSpring;
 using MELDADEX.Framework.Structural;
 using MELDADEX.Framework.Structural.Models;
-using MELDADEX.Framework.Synchronization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
-using LicenseManager = MELDADEX.Framework.License.LicenseSpring.Services.LicenseManager;
 
 namespace MELDADEX.Central.Communication.Store.Components;
 
@@ -104,12 +94,12 @@ public class MELDEZOStoreOutputGateway : MELDADEXFlashOutputGateway
     }
 
     /// <summary>
-    /// Runs the base update first, then re-initializes the license on every transition to Open.
+    /// Runs the base update first, then re-initializes the license on every transition to Ready.
     /// </summary>
     protected override void OnUpdateState(MELDADEXFlashServiceState newState, string description)
     {
         base.OnUpdateState(newState, description);
-        if (newState == MELDADEXFlashServiceState.Open)
+        if (newState == MELDADEXFlashServiceState.Ready)
         {
             HandleLicenseSpring();
         }

@@ -5,31 +5,19 @@
  * the service provider unless a licence is already registered.
  */
 using MELDADEX.Central.Communication.Components;
-using MELDADEX.Central.Communication.Components.Services.Configurations;
 using MELDADEX.Central.Communication.Store.Components;
 using MELDADEX.Central.Communication.Store.Managers;
-using MELDADEX.Central.Data.Components;
 using MELDADEX.Central.Data.Managers;
-using MELDADEX.Communication.Core.Base.Components.Services;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Communication.Flash.Controllers;
 using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Communication.Flash.Events;
 using MELDADEX.Communication.Flash.Managers;
-using MELDADEX.Communication.Flash.Results;
-using MELDADEX.Framework.Exception;
 using MELDADEX.Framework.License.LicenseSpring;
 using MELDADEX.Framework.MVVM;
-using MELDADEX.Framework.Service.RPC.Service;
-using MELDADEX.Framework.Structural.Components;
 using MELDADEX.Framework.Structural.Data;
 using System;
 using System.Threading.Tasks;
-using CoreConstants = MELDADEX.Communication.Core.Constants;
-using IRMHFlashPackageProcessorManager = MELDADEX.Communication.Flash.PackageProcessors.IRMHFlashPackageProcessorManager;
-using MELDADEXFlashEventArgs = MELDADEX.Communication.Flash.Events.Args.MELDADEXFlashEventArgs;
-using MELDADEXFlashResultCode = MELDADEX.Communication.Flash.Enums.MELDADEXFlashResultCode;
-using MELDADEXFlashResult = MELDADEX.Communication.Flash.Results.MELDADEXFlashResult;
 
 namespace MELDADEX.Central.Communication.Store.Controllers
 {
@@ -78,7 +66,7 @@ namespace MELDADEX.Central.Communication.Store.Controllers
             // registered takes precedence, and calling this again adds nothing.
             if (ServiceProvider.Instance.IsRegistered<IRMHCLicense>() is false)
             {
-                ServiceProvider.Instance.RegisterSingleton<MELDEZOStoreLicense>(MELDEZOStoreLicense.Instance);
+                ServiceProvider.Instance.RegisterSingleton<IRMHCLicense>(MELDEZOStoreLicense.Instance);
             }
         }
     }

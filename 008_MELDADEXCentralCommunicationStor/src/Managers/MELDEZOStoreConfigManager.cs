@@ -7,7 +7,6 @@
 using Newtonsoft.Json;
 using MELDADEX.Central.Communication.Helpers;
 using MELDADEX.Central.Communication.Store.Components;
-using MELDADEX.Communication.Core.Base.Brokers;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Components;
@@ -16,8 +15,6 @@ using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Communication.Flash.Managers;
 using MELDADEX.Communication.Flash.Models.DTOPackages;
 using MELDADEX.Framework;
-using MELDADEX.Framework.Extension;
-using MELDADEX.Framework.Logger.LoggerImplementations;
 using MELDADEX.Framework.Structural.Models;
 using System;
 using System.Text.Json;

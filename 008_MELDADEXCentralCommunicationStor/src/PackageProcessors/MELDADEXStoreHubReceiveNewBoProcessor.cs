@@ -5,12 +5,9 @@
 using Newtonsoft.Json;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Flash.Events;
-using MELDADEX.Communication.Flash.Events.Args;
 using MELDADEX.Communication.Flash.Models.DTOPackages;
 using MELDADEX.Communication.Flash.Models.VaultEntries;
 using MELDADEX.Communication.Flash.PackageProcessors;
-using MELDADEX.Communication.Flash.Utils;
-using MELDADEX.Framework.Extension;
 
 namespace MELDADEX.Central.Communication.Store.PackageProcessors
 {

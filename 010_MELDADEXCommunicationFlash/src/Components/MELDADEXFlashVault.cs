@@ -183,7 +183,7 @@ namespace MELDADEX.Communication.Flash.Components
         {
             // Builds the failed file path from Location and this vault's file name, using the same
             // name change as MELDADEXFlashFailedVault, without initializing the failed vault.
-            var dataFile = $"{InitArgument.Location}\\{DataFile.Replace(".DB", ".Failed.DB", StringComparison.InvariantCultureIgnoreCase)}";
+            var dataFile = System.IO.Path.Combine(InitArgument.Location, DataFile.Replace(".DB", ".Failed.DB", StringComparison.InvariantCultureIgnoreCase));
             return System.IO.File.Exists(dataFile);
         }
 

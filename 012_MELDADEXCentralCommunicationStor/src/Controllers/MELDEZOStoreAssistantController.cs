@@ -117,14 +117,12 @@ namespace MELDADEX.Central.Communication.Store.Assistant.Controllers
             RegisterComponent(MELDEZOStoreAssistantContext.Instance as IRMHFlashContext);
             RegisterComponent(MELDEZOStoreAssistantContext.Instance as MELDEZOAssistantContext);
             RegisterComponent(MELDEZOStoreConfigManager.Instance as IRMHFlashConfigManager);
-            // These map base assistant interfaces to store-specific view models. The two licence
-            // view and view-model pairs use the shared assistant implementations.
+            // These map base assistant interfaces to store-specific view models. The licence
+            // view (v2) and its view model use the shared assistant implementations.
             RegisterLazyComponent<IRMHCAssistantMainPanelViewModel, MELDEZOStoreAssistantMainPanelViewModel>();
             RegisterLazyComponent<IRMHCAssistantDashboardViewModel, MELDEZOStoreAssistantDashboardViewModel>();
             RegisterLazyComponent<IRMHCAssistantSettingsViewModel, MELDEZOStoreAssistantSettingsViewModel>();
             RegisterLazyComponent<IRMHCAssistantEventViewerViewModel, MELDEZOStoreAssistantEventViewerViewModel>();
-            RegisterLazyComponent<IRMHCAssistantLicenseView, MELDEZOAssistantLicenseView>();
-            RegisterLazyComponent<IRMHCAssistantLicenseViewModel, MELDEZOAssistantLicenseViewModel>();
             RegisterLazyComponent<IRMHCAssistantLicenseView2, MELDEZOAssistantLicenseView2>();
             RegisterLazyComponent<IRMHCAssistantLicenseViewModel2, MELDEZOAssistantLicenseViewModel2>();
             RegisterComponent(MELDEZOStoreLicense.Instance as IRMHCLicense);

@@ -12,7 +12,6 @@ using MELDADEX.Central.Communication.Store.Components;
 using MELDADEX.Central.Communication.Store.Managers;
 using MELDADEX.Framework.Logger;
 using MELDADEX.Licensing;
-using MELDADEXLicense;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

@@ -75,9 +75,9 @@ namespace MELDADEX.Framework.Helpers
 
         private static string GetMutexName(string name)
         {
-            // Backslashes and colons are stripped, so names that differ only in those characters
+            // Backslashes, slashes and colons are stripped, so names that differ only in those characters
             // share one mutex.
-            return "Global\\MELDADEXMutex-" + name.Replace("\\", string.Empty).Replace(":", string.Empty);
+            return "Global\\MELDADEXMutex-" + name.Replace("\\", string.Empty).Replace(":", string.Empty).Replace("/", string.Empty);
         }
 
         #endregion Methods

@@ -310,7 +310,7 @@ namespace MELDADEX.Communication.Flash.Controllers
 
             await this.Stop();
 
-            if (OperatingSystem.IsWindows())
+            if (OperatingSystem.IsWindows() || OperatingSystem.IsLinux())
             {
                 foreach (var service in this.FlashContext.RelatedServices)
                 {
@@ -375,7 +375,7 @@ namespace MELDADEX.Communication.Flash.Controllers
                     return;
                 }
 
-                if (OperatingSystem.IsWindows())
+                if (OperatingSystem.IsWindows() || OperatingSystem.IsLinux())
                 {
                     foreach (var service in this.FlashContext.RelatedServices)
                     {
@@ -391,7 +391,7 @@ namespace MELDADEX.Communication.Flash.Controllers
         {
             return Task.Run(() =>
             {
-                if (OperatingSystem.IsWindows())
+                if (OperatingSystem.IsWindows() || OperatingSystem.IsLinux())
                 {
                     foreach (var service in this.FlashContext.RelatedServices)
                     {
@@ -432,10 +432,10 @@ namespace MELDADEX.Communication.Flash.Controllers
 
         protected virtual bool InstallService(MELDADEXFlashServiceType serviceType, string serviceName, Guid serviceID, string configFilePath)
         {
-            if (OperatingSystem.IsWindows())
+            if (OperatingSystem.IsWindows() || OperatingSystem.IsLinux())
             {
                 var isDependOnNLA = serviceType == MELDADEXFlashServiceType.Hub;
-                return ServiceHelper.InstallService(serviceName, BinPath, isDependOnNLA, $"{(int)serviceType} {serviceID} -c \\\"{configFilePath}\\\"");
+                return ServiceHelper.InstallService(serviceName, BinPath, isDependOnNLA, $"{(int)serviceType} {serviceID} -c \"{configFilePath}\"");
             }
 
             return false;
@@ -452,10 +452,11 @@ namespace MELDADEX.Communication.Flash.Controllers
                 })
                 .ConfigureWebHostDefaults(webBuilder =>
                 {
-                    webBuilder.UseUrls(
+                    // Linux does not let a second socket bind a port the wildcard address holds.
+                    webBuilder.UseUrls(OperatingSystem.IsWindows() ? new[] {
                          $"https://0.0.0.0:{serviceConfig.Port}",
                          $"{serviceConfig.Url}:{serviceConfig.Port}"
-                        );
+                        } : new[] { $"https://0.0.0.0:{serviceConfig.Port}" });
                     webBuilder.UseSockets();
 
                     webBuilder.UseStartup((context) => this);
@@ -493,7 +494,8 @@ namespace MELDADEX.Communication.Flash.Controllers
                 .ConfigureServices(this.ConfigureFlashServices)
                 .ConfigureLogging((context, logging) =>
                 {
-                    logging.AddEventLog();
+                    if (OperatingSystem.IsWindows())
+                        logging.AddEventLog();
                 });
         }
 

@@ -13,7 +13,7 @@ using MELDADEX.Central.Communication.Store.Controllers;
 using MELDADEX.Communication.Flash.Arguments;
 using MELDADEX.Communication.Flash.Enums;
 using MELDADEX.Framework.Helpers;
-using static MELDADEX.Central.Communication.Constants;
+using static MELDADEX.Central.Communication.Store.Constants;
 
 namespace MELDADEX.Central.Communication.Store
 {

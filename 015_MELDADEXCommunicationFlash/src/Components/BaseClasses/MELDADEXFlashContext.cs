@@ -141,7 +141,7 @@ namespace MELDADEX.Communication.Flash.Components.BaseClasses
 					return;
 				}
 
-				if (OperatingSystem.IsWindows())
+				if (OperatingSystem.IsWindows() || OperatingSystem.IsLinux())
 				{
 
 					List<Task> stopTasks = new List<Task>();
