@@ -60,7 +60,7 @@ namespace MELDADEX.Central.Communication.Store.Extension.Worksheet
 
     public class Worksheet501Command : MELDADEXFlashCommandProcessor<Worksheet501CommandInitArgument>
     {
-        private const string RuleFile = "\\RuleFiles\\Worksheet501Feedback.xml";
+        private static readonly string RuleFile = Path.Combine("RuleFiles", "Worksheet501Feedback.xml");
 
         public override string CommandName => "Worksheet501";
 
@@ -79,7 +79,7 @@ namespace MELDADEX.Central.Communication.Store.Extension.Worksheet
         #region Core
         private async Task<bool> BuildJobs(Worksheet501Parameter parameter)
         {
-            string scriptRuleFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + RuleFile;
+            string scriptRuleFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), RuleFile);
 
             Logger.Event(InitArgument.FlashContext.CurrentDestination, Destination.Central, $"Start uploading Worksheet 501 (ID: {parameter.WorksheetID}) - {parameter.WorksheetName} to Central.");
             using (SqlConnection connection = RHSqlConnectionHelper.CreateSqlConnection(ConnectionString))

@@ -37,6 +37,13 @@ namespace MELDADEX.Central.Communication.Store.Extension.SyncHelper
             {
                 Guid packageId = SyncGuidHelpers.GenerateSyncGuidFromCurrentSettings();
                 var businessObject = BusinessObjectHelper.BuildJobs(parameter, ConnectionString, Destination.Central);
+                businessObject.Group = new BusinessObjectGroup
+                {
+                    Id = Guid.NewGuid(),
+                    Name = "UpdateTransferOrder",
+                    TotalGroupPackages = 1,
+                    FeedbackPath = BusinessObjectGroup.BuildFeedbackPath(Destination.Central, parameter.CentralServiceID, MELDEZOStoreSyncHelperExtension.ModuleName)
+                };
                 var dataPackage = new RMHDTOReceiveNewBOPackage
                 {
                     FromDestination = FlashContext.CurrentDestination,

@@ -11,7 +11,7 @@ namespace MELDADEX.Central.Communication.Store.Extension.SyncHelper.Helpers
 {
     public static class BusinessObjectHelper
     {
-        public const string RuleFile = "\\RuleFiles\\UpdateTransferOrder.xml";
+        public static readonly string RuleFile = Path.Combine("RuleFiles", "UpdateTransferOrder.xml");
         public static BusinessObject BuildJobs(UpdateTransferOrderParameter parameter, string ConnectionString, Destination destination)
         {
             using var conn = RHSqlConnectionHelper.CreateSqlConnection(ConnectionString);
@@ -19,10 +19,9 @@ namespace MELDADEX.Central.Communication.Store.Extension.SyncHelper.Helpers
             Guid storeSyncId = SyncGuidHelpers.GenerateSyncGuidFromCurrentSettings();
             string orderNumber = parameter.OrderNumber?.Replace("'", "''");
             string query = $"SELECT TOP(1) * FROM [PurchaseOrder] WHERE [PONumber] = '{orderNumber}' AND POType = '{parameter.POType}'";
-            string ruleFileName = (Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "")
-                + RuleFile;
+            string ruleFileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "", RuleFile);
             using var jobGenerator = new SqlBOGenerator(conn);
-            var bo = jobGenerator.GenerateJob(ruleFileName, JobOperation.Fetch, destination, query);
+            var bo = jobGenerator.GenerateJob(ruleFileName, JobOperation.InsertOrUpdate, destination, query);
             bo.ModuleName = MELDEZOStoreSyncHelperExtension.ModuleName;
             bo.Destination = destination.ToString();
             return bo;
