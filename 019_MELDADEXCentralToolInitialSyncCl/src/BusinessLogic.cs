@@ -315,6 +315,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                 TableStatusLine statusLine = tablesStatusLines[request.TableName];
                 statusLine.UpdateParameter(0, $"Can not parse Central response '{responseText}' with error {ex.Message}", ConsoleStatus.Error);
                 statusLine.IsFinished = true;
+                CheckComplete();
                 return;
             }
 
@@ -380,6 +381,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                 TableStatusLine statusLine = tablesStatusLines[request.TableName];
                 statusLine.UpdateParameter(0, ex, ConsoleStatus.Error);
                 statusLine.IsFinished = true;
+                CheckComplete();
             }
             finally
             {

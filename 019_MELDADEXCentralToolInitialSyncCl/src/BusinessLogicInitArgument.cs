@@ -11,5 +11,6 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
         public bool IsLogInitSync { get; set; }
         public string CentralRestServerUrl { get; set; }
         public string DbConnectionString { get; set; }
+        public string StoreKey { get; set; }
     }
 }

@@ -23,7 +23,6 @@ using MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic;
 using MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic;
 using MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Arguments;
 using MELDADEX.Framework.Helpers;
-using MELDADEX.Framework.Utilities;
 
 namespace MELDADEX.Central.Tool.ConsistencyChecker.Console
 {
@@ -55,7 +54,7 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.Console
         /// Resolves under the machine-wide application data folder, so the log location does not
         /// depend on the user running the tool.
         /// </summary>
-        private static string LogFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "SelneRia\\" + AppName + "\\Logs\\");
+        private static string LogFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ("SelneRia\\" + AppName + "\\Logs\\").Replace('\\', Path.DirectorySeparatorChar));
 
         #endregion
 

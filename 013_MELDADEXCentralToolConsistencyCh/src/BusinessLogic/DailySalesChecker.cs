@@ -17,12 +17,29 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
 {
     public class DailySalesChecker : NumberEntityChecker
     {
-        public DailySalesChecker(int dailySalesType)
+        /// <summary>
+        /// The DailySales [Type] codes the console passes; 1 to 6 pick the six rule files below.
+        /// </summary>
+        public enum DailySalesType
         {
-            this.DailySalesType = dailySalesType;
+            CurrentDate = 1,
+            MonthToDate,
+            ThirteenLastSalesWeek,
+            QuarterToDate,
+            YearToDate,
+            SpecifiedDate
         }
 
-        protected int DailySalesType { get; }
+        public DailySalesChecker(int dailySalesType)
+        {
+            this.SalesType = dailySalesType;
+        }
+
+        public DailySalesChecker(DailySalesType dailySalesType) : this((int)dailySalesType)
+        {
+        }
+
+        protected int SalesType { get; }
 
         protected override string RuleFile
         {
@@ -30,7 +47,7 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
             {
                 // For example, 4 gives DailySales_Register.xml, while 0 or 7 falls through to
                 // DailySales.xml.
-                switch(this.DailySalesType)
+                switch(this.SalesType)
                 {
                     case 1:
                         return @"RuleFiles\DailySales_Supplier.xml";
@@ -59,7 +76,7 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
             {
                 // The cases mirror the RuleFile switch, so a type gets a matching rule file and
                 // log name.
-                switch (this.DailySalesType)
+                switch (this.SalesType)
                 {
                     case 1:
                         return "SUPPLIER DAILYSALES";
@@ -86,7 +103,7 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
             var command = new SqlCommand(query);
             // The raw constructor value is used as the filter. A type outside 1 to 6 picks the
             // default rule file but still filters on that number.
-            command.Parameters.Add("@type", SqlDbType.Int).Value = this.DailySalesType;
+            command.Parameters.Add("@type", SqlDbType.Int).Value = this.SalesType;
             command.Parameters.Add("@fromDate", SqlDbType.DateTime2).Value = this.FromDate;
             command.Parameters.Add("@toDate", SqlDbType.DateTime2).Value = this.ToDate;
 

@@ -18,7 +18,6 @@ using MELDADEX.Central.Tool.ConsistencyChecker.Common.Models;
 using MELDADEX.Communication.Core.Models;
 using MELDADEX.Communication.Flash.Components;
 using MELDADEX.Framework.Helpers;
-using MELDADEX.Framework.SQL;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -138,7 +137,7 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
             {
                 if (this.originalBo == null) 
                 {
-                    string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RuleFile);
+                    string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RuleFile.Replace('\\', Path.DirectorySeparatorChar));
 
                     this.originalBo = BusinessObject.ProcessRuleFile(path);
                 }

@@ -10,6 +10,7 @@ namespace MELDADEX.Communication.Core.Models.Enums
         InsertOrUpdate,
         Update,
         Delete,
-        Clean
+        Clean,
+        FullDataSync
     }
 }
