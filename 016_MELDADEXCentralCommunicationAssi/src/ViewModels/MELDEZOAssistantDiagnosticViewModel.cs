@@ -45,7 +45,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                 ExecuteSelectBinPathCommand(null);
             }
 
-            Controller.Install();
+            Controller.Uninstall();
         }
 
         private void ExecuteStartDebugServiceCommand(object parameter)
