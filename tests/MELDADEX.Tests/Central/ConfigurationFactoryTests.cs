@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using MELDADEX.Central.Data.Factories;
 using MELDADEX.Central.Data.Models;
@@ -9,27 +9,13 @@ using Xunit;
 
 namespace MELDADEX.Tests.Central
 {
-    // Runs on the SQL Server stand-in (stubs/SqlClient): each Initial Catalog is <name>.db in MELDADEX_SQL_DATA.
+    // Runs on the SQL Server stand-in (stubs/SqlClient) against seeded store databases.
     public class ConfigurationFactoryTests
     {
         [Fact]
         public async Task Central_mode_settings_are_written_to_and_read_back_from_the_ConfigurationExt_xml()
         {
-            var folder = Environment.GetEnvironmentVariable("MELDADEX_SQL_DATA");
-            if (string.IsNullOrEmpty(folder))
-            {
-                folder = Path.Combine(Path.GetTempPath(), "meldadex-sqldata");
-                Environment.SetEnvironmentVariable("MELDADEX_SQL_DATA", folder);
-            }
-            var catalog = "CentralSettings" + Guid.NewGuid().ToString("N");
-            Directory.CreateDirectory(folder);
-            File.WriteAllBytes(Path.Combine(folder, catalog + ".db"), Array.Empty<byte>());
-            var connectionString = "Data Source=localhost;Initial Catalog=" + catalog + ";Integrated Security=True";
-            using (var connection = new SqlConnection(connectionString))
-            {
-                connection.Open();
-                new SqlCommand("CREATE TABLE [dbo].[ConfigurationExt] ([ID] [int] IDENTITY(1,1) NOT NULL, [XmlData] [xml] NULL)", connection).ExecuteNonQuery();
-            }
+            var connectionString = SqlDatabaseSeeder.CreateFromSchema("CentralSettings" + Guid.NewGuid().ToString("N"), "store");
             var factory = new ConfigurationFactory();
             factory.Initialize(new MELDADEXSqlFactoryInitArgument { ConnectionString = connectionString });
 
@@ -50,6 +36,28 @@ namespace MELDADEX.Tests.Central
                 connection.Open();
                 Assert.Equal(1L, Convert.ToInt64(new SqlCommand("SELECT COUNT(1) FROM [ConfigurationExt]", connection).ExecuteScalar()));
             }
+        }
+
+        [Fact]
+        public async Task StoreFactory_lists_only_the_active_stores_of_a_seeded_store_database()
+        {
+            var connectionString = SqlDatabaseSeeder.CreateFromSchema("ActiveStores" + Guid.NewGuid().ToString("N"), "store");
+            using (var connection = new SqlConnection(connectionString))
+            {
+                connection.Open();
+                var insert = new SqlCommand("INSERT INTO [Store] ([StoreCode], [Inactive]) VALUES (@code, @inactive)", connection);
+                foreach (var (code, inactive) in new[] { ("A", false), ("B", true), ("C", false) })
+                {
+                    insert.Parameters.Clear();
+                    insert.Parameters.AddWithValue("@code", code);
+                    insert.Parameters.AddWithValue("@inactive", inactive);
+                    insert.ExecuteNonQuery();
+                }
+            }
+            var factory = new StoreFactory();
+            factory.Initialize(new MELDADEXSqlFactoryInitArgument { ConnectionString = connectionString });
+
+            Assert.Equal(new[] { 1, 3 }, (await factory.GetActiveStores()).OrderBy(id => id));
         }
     }
 }
