@@ -97,7 +97,8 @@ namespace MELDADEX.Central.Stub
         /// Keeps every package from a registered store and answers OK. A business object gets its
         /// feedback queued back to the store (and its group's feedback once the group is complete);
         /// a request for new objects, and each business object, make central push what it has queued
-        /// for the store; the store's feedback on objects central sent updates their status.
+        /// for the store; a notice of new objects is answered with a request for them; the store's
+        /// feedback on objects central sent updates their status.
         /// </summary>
         private IRMHServiceResult OnReceived(string content)
         {
@@ -123,6 +124,11 @@ namespace MELDADEX.Central.Stub
                         link.Flush(storeId);
                         break;
                     case PackageTypes.RequestNewBO:
+                        link.Flush(storeId);
+                        break;
+                    case PackageTypes.NotifyNewBO:
+                        // As a hub answers a notice: it asks the store for the objects announced.
+                        link.Queue(storeId, PackageTypes.RequestNewBO, Guid.NewGuid(), storeId, new JObject());
                         link.Flush(storeId);
                         break;
                     case PackageTypes.FeedbackBoStatus:

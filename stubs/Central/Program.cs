@@ -131,7 +131,8 @@ namespace MELDADEX.Central.Stub
         private static void MakeCertificate(string pfxPath)
         {
             using var key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            // Its own subject: OpenSSL finds a trusted certificate by subject, and the store's (CN=localhost) shares the bundle.
+            var request = new CertificateRequest("CN=MELDADEX Central stand-in", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             var names = new SubjectAlternativeNameBuilder();
             names.AddDnsName("localhost");
             names.AddIpAddress(IPAddress.Loopback);
