@@ -49,8 +49,8 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Workers
 
         protected override void OnRunWorkerCompleted(RunWorkerCompletedEventArgs e)
         {
-            base.OnRunWorkerCompleted(e);
             this.IsRunning = false;
+            base.OnRunWorkerCompleted(e);
         }
 
 
