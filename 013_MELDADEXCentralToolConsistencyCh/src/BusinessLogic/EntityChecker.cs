@@ -480,7 +480,8 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
 
         /// <summary>
         /// Does nothing while the BoWorker is busy, because its completion event calls back here
-        /// for the next item. An empty queue calls Complete.
+        /// for the next item. An empty queue calls Complete once no post is pending; otherwise the
+        /// last post's callback does.
         /// </summary>
         protected void WaitOrBuildJob()
         {
@@ -502,7 +503,10 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
                     }
                 }
 
-                this.Complete();
+                if (this.CheckComplete())
+                {
+                    this.Complete();
+                }
             }
         }
 

@@ -12,6 +12,14 @@ namespace MELDADEX.Tests.Central
     // Runs on the SQL Server stand-in (stubs/SqlClient) against seeded store databases.
     public class ConfigurationFactoryTests
     {
+        public ConfigurationFactoryTests()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MELDADEX_SQL_DATA")))
+            {
+                Environment.SetEnvironmentVariable("MELDADEX_SQL_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "meldadex-sqldata"));
+            }
+        }
+
         [Fact]
         public async Task Central_mode_settings_are_written_to_and_read_back_from_the_ConfigurationExt_xml()
         {
