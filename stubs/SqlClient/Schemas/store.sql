@@ -1,4 +1,4 @@
--- Seed schema of a store database (RMH-style) for the SQL Server stand-in (System.Data.SqlClient over SQLite).
+-- Seed schema of a store database for the SQL Server stand-in (System.Data.SqlClient over SQLite).
 -- Only the tables and columns the jobs name: the data definitions in 005, the SQL in 002, 003, 005, 008, 013, 016,
 -- 019, 031, 032. SQL Server type names, so readers get SQL Server's CLR types; ID INTEGER PRIMARY KEY AUTOINCREMENT
 -- stands for INT IDENTITY. Text and uniqueidentifier columns are given NOCASE collation when the schema is run.
