@@ -13,6 +13,7 @@ using MELDADEX.Framework.Extensions;
 using MELDADEX.Framework.Helpers;
 using MELDADEX.Framework.Structural;
 using MELDADEX.Framework.Structural.Models;
+using MELDADEX.Communication.Flash.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -366,7 +367,7 @@ namespace MELDADEX.Communication.Flash.Managers
         /// </summary>
         protected virtual string GetDestinationFriendlyName(Destination destination)
         {
-            return destination.IsToCentral ? "Central" : $"Store {destination.StoreID}";
+            return destination.GetFriendlyName();
         }
 
         protected string GetServiceName(Destination destination, string serviceKind)

@@ -1,13 +1,14 @@
 /*
  * Turns a Destination (or a store ID as int) into a display label: "Central" for central-bound
- * traffic, otherwise "Store" plus the destination. The same rule as the single-value conversion of
- * the bridge application's converter of this name (027, MELDADEX.Central.FlashBridge.Application.
- * Converters), which this library cannot reference. Conversion is one way.
+ * traffic, otherwise "Store" plus the destination (the Flash library's GetFriendlyName, as the
+ * bridge application's converter of this name uses it; that application cannot be referenced from
+ * this library). Conversion is one way.
  */
 using System;
 using System.Globalization;
 using System.Windows.Data;
 using MELDADEX.Communication.Core.Models;
+using MELDADEX.Communication.Flash.Extensions;
 
 namespace MELDADEX.Central.Communication.Assistant.Converters
 {
@@ -23,10 +24,7 @@ namespace MELDADEX.Central.Communication.Assistant.Converters
             else
                 return value;
 
-            if (destination.IsToCentral)
-                return "Central";
-
-            return $"Store {destination}";
+            return destination.GetFriendlyName();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

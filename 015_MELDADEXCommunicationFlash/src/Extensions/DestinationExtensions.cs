@@ -1,6 +1,6 @@
 /*
- * Display name of a destination, in the namespace DestinationNameConverter imports: "Central" for
- * central-bound traffic, otherwise "Store" plus the destination.
+ * Display name of a destination: "Central" for central-bound traffic, otherwise "Store" plus the
+ * destination.
  */
 using MELDADEX.Communication.Core.Models;
 
