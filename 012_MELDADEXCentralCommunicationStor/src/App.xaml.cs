@@ -132,6 +132,8 @@ namespace MELDADEX.Central.Communication.Store.Assistant
                             // silently.
                             if (licenseView != null)
                             {
+                                // Bound to its view model as the view manager binds the views it puts in a region.
+                                MELDADEX.Framework.MVVM.Managers.ViewManager.AttachViewModel((IView)licenseView);
                                 var window = new System.Windows.Window
                                 {
                                     Content = licenseView,

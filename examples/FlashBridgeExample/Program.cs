@@ -21,6 +21,7 @@ using MELDADEX.Communication.Core.Models.Jobs;
 using MELDADEX.Framework.Arguments;
 using MELDADEX.Framework.Structural.Models;
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -83,7 +84,7 @@ namespace FlashBridgeExample
             return 0;
         }
 
-        private static BusinessObject NewItem(string name, Guid syncGuid, string price)
+        public static BusinessObject NewItem(string name, Guid syncGuid, string price)
         {
             return new BusinessObject
             {
@@ -97,8 +98,8 @@ namespace FlashBridgeExample
                         Operation = JobOperation.InsertOrUpdate,
                         Fields = new FieldCollection
                         {
-                            new Field { Name = "SyncGuid", Value = syncGuid.ToString(), IsSyncKey = true },
-                            new Field { Name = "Price", Value = price }
+                            new Field { Name = "SyncGuid", Value = syncGuid.ToString(), Type = SqlDbType.UniqueIdentifier, IsSyncKey = true },
+                            new Field { Name = "Price", Value = price, Type = SqlDbType.Money }
                         }
                     }
                 }

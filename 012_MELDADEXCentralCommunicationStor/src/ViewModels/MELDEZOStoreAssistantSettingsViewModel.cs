@@ -10,6 +10,7 @@ using MELDADEX.Central.Communication.Assistant.Validation;
 using MELDADEX.Central.Communication.Assistant.ViewModels;
 using MELDADEX.Central.Communication.Assistant.Views.Settings;
 using MELDADEX.Central.Communication.Resources;
+using MELDADEX.Central.Communication.Settings;
 using MELDADEX.Central.Communication.Store.Assistant.Views.Settings;
 using MELDADEX.Central.Communication.Store.Components;
 using MELDADEX.Communication.Core.Helpers;
@@ -86,6 +87,24 @@ namespace MELDADEX.Central.Communication.Store.Assistant.ViewModels
         }
 
         public override bool IsClientApp => true;
+
+        /// <summary>
+        /// The hub config's additional settings: the custom tab's switches edit them, and Save
+        /// writes them with the config.
+        /// </summary>
+        public override IRMHCSetting MELDEZOSetting => (FlashHubConfig as MELDEZOStoreHubConfig)?.AdditionalSettings;
+
+        /// <summary>
+        /// A reloaded config brings its own settings object, which the switches must follow.
+        /// </summary>
+        protected override void OnPropertyChanged(string propertyName)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(FlashHubConfig))
+            {
+                base.OnPropertyChanged(nameof(MELDEZOSetting));
+            }
+        }
         /// <summary>
         /// Each call hands a new view instance to ViewManager, and the views are activated in the
         /// order of these calls.

@@ -12,7 +12,8 @@
  *  - a Window is not put in a region but shown.
  * ViewManager.RegionContext on a region element is handed to the RegionContext of the view models
  * of the views in that region. ActiveView with parameters passes them to an IDialogViewModel and
- * shows a Window view modally, returning its DialogResult.
+ * shows a Window view modally, returning its DialogResult. AttachViewModel alone binds a view that
+ * a caller hosts itself.
  */
 using System;
 using System.Collections.Generic;
@@ -138,7 +139,7 @@ namespace MELDADEX.Framework.MVVM.Managers
             }
         }
 
-        private static IViewModel AttachViewModel(IView view)
+        public static IViewModel AttachViewModel(IView view)
         {
             var attribute = view.GetType().GetCustomAttribute<ViewModelAttribute>(true);
             if (attribute == null)
