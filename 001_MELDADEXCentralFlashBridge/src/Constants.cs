@@ -58,7 +58,10 @@ namespace MELDADEX.Central.FlashBridge
         public static bool IsAlive(String appName)
         {
             Mutex mutex;
-            return Mutex.TryOpenExisting(appName, out mutex);
+            if (!Mutex.TryOpenExisting(appName, out mutex))
+                return false;
+            mutex.Dispose();
+            return true;
         }
     }
 }

@@ -55,7 +55,10 @@ namespace MELDADEX.Framework.Helpers
 
         public static bool Exists(string name)
         {
-            return Mutex.TryOpenExisting(GetMutexName(name), out var _);
+            if (!Mutex.TryOpenExisting(GetMutexName(name), out var mutex))
+                return false;
+            mutex.Dispose();
+            return true;
         }
 
         public void Dispose()

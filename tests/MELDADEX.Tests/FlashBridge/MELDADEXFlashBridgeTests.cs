@@ -76,6 +76,16 @@ namespace MELDADEX.Tests.FlashBridge
         }
 
         [Fact]
+        public void Bridge_app_counts_as_alive_only_while_it_holds_its_mutex()
+        {
+            using (new Mutex(false, Constants.GetBridgeAppName(4101)))
+            {
+                Assert.True(Constants.IsAlive(4101));
+            }
+            Assert.False(Constants.IsAlive(4101));
+        }
+
+        [Fact]
         public async Task Queues_business_objects_and_commands_into_the_store_vault()
         {
             var folder = NewFolder();
