@@ -53,6 +53,7 @@ namespace MELDADEX.Central.Communication.Store.Extension.SyncHelper
             catch (Exception exception)
             {
                 Logger.Error(exception);
+                return;
             }
 
             Logger.Event(InitArgument.FlashContext.CurrentDestination, Destination.Central,
