@@ -30,8 +30,7 @@ namespace MELDADEX.Central.Communication.Store.Extension.SyncHelper
                 OrderNumber = parameters.OrderNumber;
                 POType = parameters.POType;
             }                
-            await this.BuildJobs(parameters);
-            return true;
+            return await this.BuildJobs(parameters);
         }
 
         private async Task<bool> BuildJobs(UpdateTransferOrderParameter parameter)
