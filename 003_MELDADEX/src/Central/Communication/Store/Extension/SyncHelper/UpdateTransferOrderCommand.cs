@@ -27,8 +27,7 @@ namespace MELDADEX.Central.Communication.Store.Extension.SyncHelper
                 POType = deserialized.POType;
             }
 
-            await BuildJobs(deserialized);
-            return true;
+            return await BuildJobs(deserialized);
         }
 
         private async Task<bool> BuildJobs(UpdateTransferOrderParameter parameter)
