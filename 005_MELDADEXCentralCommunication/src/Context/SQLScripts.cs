@@ -310,6 +310,7 @@ CREATE TABLE [dbo].[WorksheetStoreJob](
     [JobSyncGuid] [uniqueidentifier] NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000',
     [Status] [int] NOT NULL DEFAULT 0,
 	[StoreID] [int] NOT NULL,
+	[WorksheetRecordID2] [int] NOT NULL DEFAULT(0),
     CONSTRAINT [PK_WorksheetStoreJob] PRIMARY KEY NONCLUSTERED 
 (
 	[ID] ASC
