@@ -152,16 +152,19 @@ namespace MELDADEX.Central.Communication.Generators
                         if (ItemDynamicHelper.ItemDynamicMapping.ContainsKey(field.Name))
                         {
                             // maintain field if it is complex relation field
+                            var dynamicField = field;
                             if (!ItemDynamicHelper.FieldsInBothItemTables.Contains(field.Name))
                                 itemJob.Fields.Remove(field);
-                            field.Name = ItemDynamicHelper.ItemDynamicMapping[field.Name];
-                            itemDynamicJob.Fields.Add(field);
+                            else
+                                dynamicField = (field.Clone() as Field);
+                            dynamicField.Name = ItemDynamicHelper.ItemDynamicMapping[field.Name];
+                            itemDynamicJob.Fields.Add(dynamicField);
 
                             // add snapshot if found
-                            if (ItemDynamicHelper.ItemDynamicSnapShotColMappings.ContainsKey(field.Name))
+                            if (ItemDynamicHelper.ItemDynamicSnapShotColMappings.ContainsKey(dynamicField.Name))
                             {
-                                var cloneCol = (field.Clone() as Field);
-                                cloneCol.Name = ItemDynamicHelper.ItemDynamicSnapShotColMappings[field.Name];
+                                var cloneCol = (dynamicField.Clone() as Field);
+                                cloneCol.Name = ItemDynamicHelper.ItemDynamicSnapShotColMappings[dynamicField.Name];
                                 itemDynamicJob.Fields.Add(cloneCol);
                             }
                         }
@@ -171,15 +174,18 @@ namespace MELDADEX.Central.Communication.Generators
                         if (ItemDynamicHelper.ItemDynamicMapping.ContainsKey(field.Name))
                         {
                             // maintain field if it is complex relation field
+                            var dynamicField = field;
                             if (!ItemDynamicHelper.FieldsInBothItemTables.Contains(field.Name))
                                 itemJob.ForeignFields.Remove(field);
-                            field.Name = ItemDynamicHelper.ItemDynamicMapping[field.Name];
-                            itemDynamicJob.ForeignFields.Add(field);
+                            else
+                                dynamicField = (field.Clone() as ForeignField);
+                            dynamicField.Name = ItemDynamicHelper.ItemDynamicMapping[field.Name];
+                            itemDynamicJob.ForeignFields.Add(dynamicField);
 
-                            if (ItemDynamicHelper.ItemDynamicSnapShotColMappings.ContainsKey(field.Name))
+                            if (ItemDynamicHelper.ItemDynamicSnapShotColMappings.ContainsKey(dynamicField.Name))
                             {
-                                var cloneCol = (field.Clone() as ForeignField);
-                                cloneCol.Name = ItemDynamicHelper.ItemDynamicSnapShotColMappings[field.Name];
+                                var cloneCol = (dynamicField.Clone() as ForeignField);
+                                cloneCol.Name = ItemDynamicHelper.ItemDynamicSnapShotColMappings[dynamicField.Name];
                                 itemDynamicJob.ForeignFields.Add(cloneCol);
                             }
                         }
