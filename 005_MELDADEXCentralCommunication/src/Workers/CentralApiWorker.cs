@@ -180,6 +180,9 @@ namespace MELDADEX.Central.Communication.Workers
 
         public void SendRequest(string apiAction, string content, Action<string> callback)
         {
+            if (this.IsBusy)
+                throw new InvalidOperationException("The worker is currently busy and cannot run multiple requests concurrently.");
+
             this.currentUrl = this.CentralServerUrl + "/api/" + apiAction;
             this.currentContent = content;
             this.callback = callback;
