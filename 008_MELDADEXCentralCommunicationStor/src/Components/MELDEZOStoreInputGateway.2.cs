@@ -379,7 +379,7 @@ namespace MELDADEX.Central.Communication.Store.Components
                     {
                         MELDEZOStoreFlashContext.Instance.StopAllServices();
                     }
-                    var exception = "Handshake with Central Failed - " + serviceResult.StatusMessage;
+                    var exception = "Handshake with Central Failed - " + serviceResult?.StatusMessage;
                     Logger.Warn(exception);
                     Logger.Event(dto.FromDestination.ToString(), dto.Destination.ToString(), exception);
                     return false;

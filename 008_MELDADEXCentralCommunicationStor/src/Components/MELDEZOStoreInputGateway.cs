@@ -523,7 +523,7 @@ public class MELDEZOStoreInputGateway : MELDADEXFlashInputGateway
                     MELDEZOStoreFlashContext.Instance.StopAllServices();
                 }
 
-                var msg = "Handshake with Central Failed - " + result.StatusMessage;
+                var msg = "Handshake with Central Failed - " + result?.StatusMessage;
                 Logger.Warn(msg);
                 Logger.Event(dto.FromDestination.ToString(), dto.Destination.ToString(), msg);
                 return false;
