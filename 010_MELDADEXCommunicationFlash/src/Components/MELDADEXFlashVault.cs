@@ -68,7 +68,7 @@ namespace MELDADEX.Communication.Flash.Components
 
 		public BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, bool successed)
         {
-            return GroupPackageProcessed(groupId, 1);
+            return BusinessObjectGroupHolderTable.GroupPackageProcessed(groupId, successed);
 		}
 
         public BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, int totalSuccessed)

@@ -73,6 +73,17 @@ namespace MELDADEX.Tests.StoreCentral
         }
 
         [Fact]
+        public void Failed_package_of_a_group_counts_as_processed_and_failed()
+        {
+            var vault = run.Service<MELDEZOStoreBOProcessor>().Vault;
+            var group = new BusinessObjectGroup { Id = Guid.NewGuid(), Name = "Failed group", TotalGroupPackages = 1 };
+            vault.GroupPackageReceived(group, Destination.Central, new Destination(StoreCentralRun.StoreID));
+
+            var holder = vault.GroupPackageProcessed(group.Id, false);
+            Assert.Equal((1, 1, true), (holder.TotalProcessedPackages, holder.TotalFailedPackages, holder.IsFinish));
+        }
+
+        [Fact]
         public async Task Business_object_queued_at_the_store_hub_goes_to_central_and_its_group_status_follows_the_feedback()
         {
             var custom = run.Service<MELDEZOStoreCustomService>();
