@@ -23,11 +23,11 @@ namespace MELDADEX.Central.Communication.Store.Assistant
 	{
 		protected override void OnStartup(StartupEventArgs e)
 		{
-			// The name always comes from the second argument, wherever "-c" appears; for example,
-			// "-c Store2" sets Store2.
-			if (e.Args.Any(x => x == "-c") && e.Args.Length >= 2)
+			// The name is the argument after "-c"; for example, "-c Store2" sets Store2.
+			var configIndex = System.Array.IndexOf(e.Args, "-c");
+			if (configIndex >= 0 && configIndex + 1 < e.Args.Length)
 			{
-				Constants.SetAppName(e.Args[1].ToString());
+				Constants.SetAppName(e.Args[configIndex + 1]);
 			}
 
 			string result = MELDEZOStoreConfigManager.Instance.ValidateConfigFile(Constants.ConfigFile, false);

@@ -39,11 +39,12 @@ namespace MELDADEX.Central.Communication.Store.Assistant
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            // With arguments "-c StoreA", Args[1] is "StoreA" and becomes the app name. This
+            // The argument after "-c" becomes the app name: "-c StoreA" gives StoreA. This
             // happens before Constants.ConfigFile is read below.
-            if (e.Args.Any(x => x == "-c") && e.Args.Length >= 2)
+            var configIndex = System.Array.IndexOf(e.Args, "-c");
+            if (configIndex >= 0 && configIndex + 1 < e.Args.Length)
             {
-                Constants.SetAppName(e.Args[1]);
+                Constants.SetAppName(e.Args[configIndex + 1]);
             }
 
             // A non-blank result means the config is invalid. The error is shown together with the
