@@ -57,7 +57,7 @@ namespace MELDADEX.Central.Communication.Store.Assistant.ViewModels
             {
                 return false;
             }
-            return !string.IsNullOrEmpty(FlashHubConfig.OutputGateways?.First().Destinations?.First().DestinationUrl ?? string.Empty);
+            return !string.IsNullOrEmpty(FlashHubConfig.OutputGateways?.FirstOrDefault()?.Destinations?.FirstOrDefault()?.DestinationUrl ?? string.Empty);
         }
 
         public DateTime SccFromDate
@@ -66,7 +66,7 @@ namespace MELDADEX.Central.Communication.Store.Assistant.ViewModels
             set
             {
                 sccFromDate = value;
-                this.OnPropertyChanged("FromDate");
+                this.OnPropertyChanged("SccFromDate");
             }
         }
 
@@ -76,7 +76,7 @@ namespace MELDADEX.Central.Communication.Store.Assistant.ViewModels
             set
             {
                 sccToDate = value;
-                this.OnPropertyChanged("ToDate");
+                this.OnPropertyChanged("SccToDate");
             }
         }
 
