@@ -129,8 +129,8 @@ namespace MELDADEX.Central.Communication.Store.Assistant.ViewModels
                 return false;
 
             return !string.IsNullOrEmpty(
-                this.FlashHubConfig.OutputGateways?.First()
-                .Destinations?.First().DestinationUrl ?? string.Empty);
+                this.FlashHubConfig.OutputGateways?.FirstOrDefault()
+                ?.Destinations?.FirstOrDefault()?.DestinationUrl ?? string.Empty);
         }
 
         public DateTime SccFromDate
@@ -139,7 +139,7 @@ namespace MELDADEX.Central.Communication.Store.Assistant.ViewModels
             set
             {
                 sccFromDate = value;
-                OnPropertyChanged("FromDate");
+                OnPropertyChanged(nameof(SccFromDate));
             }
         }
 
@@ -149,7 +149,7 @@ namespace MELDADEX.Central.Communication.Store.Assistant.ViewModels
             set
             {
                 sccToDate = value;
-                OnPropertyChanged("ToDate");
+                OnPropertyChanged(nameof(SccToDate));
             }
         }
 
