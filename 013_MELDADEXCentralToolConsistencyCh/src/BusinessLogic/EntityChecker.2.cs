@@ -134,6 +134,11 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
             {
                 this.CheckMissingCallback(checkerModel);
             }
+            else
+            {
+                this.Report.CheckMissingComplete();
+                this.Complete();
+            }
         }
 
         protected void CheckMissingCallback(T checkerModel)
@@ -198,7 +203,10 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
                     }
                 }
 
-                this.Complete();
+                if (this.CheckComplete())
+                {
+                    this.Complete();
+                }
             }
         }
 
