@@ -25,7 +25,10 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Models
 
         public void AppendLog(string messsage)
         {
-            this.Logs.TryAdd(this.Logs.Count, messsage);
+            lock (this.Logs)
+            {
+                this.Logs.TryAdd(this.Logs.Count, messsage);
+            }
         }
 
         public IEnumerable<string> GetLogs(int from)

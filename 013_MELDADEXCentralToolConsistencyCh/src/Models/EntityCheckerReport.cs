@@ -33,7 +33,10 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Models
         {
             // The key is the count before the line is added, which gives the keys 0, 1, 2 and so
             // on in append order. GetLogs relies on this to index the lines.
-            this.Logs.TryAdd(this.Logs.Count, messsage);
+            lock (this.Logs)
+            {
+                this.Logs.TryAdd(this.Logs.Count, messsage);
+            }
         }
 
         public IEnumerable<string> GetLogs(int from)
@@ -103,10 +106,14 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Models
 
             if (!string.IsNullOrWhiteSpace(message))
             {
-                // The failure is keyed by the text of entityCount, and TryAdd keeps the first
-                // message for a repeated key. Complete reports the number of these entries as
+                // The failure is keyed by the text of entityCount, with a numbered suffix added
+                // when that key is already taken. Complete reports the number of these entries as
                 // failed.
-                this.Exceptions.TryAdd(entityCount.ToString(), message);
+                var key = entityCount.ToString();
+                for (var n = 1; !this.Exceptions.TryAdd(key, message); n++)
+                {
+                    key = $"{entityCount} ({n})";
+                }
                 AppendLog($"           Failed. Exception: {message}");
             }
         }
