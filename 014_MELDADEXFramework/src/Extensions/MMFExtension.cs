@@ -11,6 +11,8 @@ namespace MELDADEX.Framework.Extensions
         {
             byte[] bytes = ReadMemoryMappedFile(mmf);
             var stopAtNullIdx = Array.IndexOf(bytes, (byte)0);
+            if (stopAtNullIdx < 0)
+                stopAtNullIdx = bytes.Length;
             var stringRepresentation = Encoding.UTF8.GetString(bytes, 0, stopAtNullIdx);
             return stringRepresentation.TrimEnd('\x0');
         }
@@ -39,6 +41,8 @@ namespace MELDADEX.Framework.Extensions
             using (MemoryMappedViewStream accessor = mmf.CreateViewStream(0, 0, MemoryMappedFileAccess.ReadWrite))
             {
                 accessor.Write(data, 0, data.Length);
+                if (accessor.Position < accessor.Length)
+                    accessor.WriteByte(0);
                 accessor.Seek(0, SeekOrigin.Begin);
             }
         }
