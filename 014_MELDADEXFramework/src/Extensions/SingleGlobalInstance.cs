@@ -48,7 +48,10 @@ namespace MELDADEX.Framework.Extensions
                     _hasHandle = _mutex.WaitOne(timeOut, false);
 
                 if (_hasHandle == false)
+                {
+                    _mutex.Close();
                     throw new TimeoutException("Timeout waiting for exclusive access on SingleInstance");
+                }
             }
             catch (AbandonedMutexException)
             {
