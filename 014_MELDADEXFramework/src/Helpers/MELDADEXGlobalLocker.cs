@@ -38,6 +38,7 @@ namespace MELDADEX.Framework.Helpers
                 this.hasHandle = mutexLock.WaitOne(timeOut, false);
                 if (this.hasHandle == false)
                 {
+                    this.mutexLock.Close();
                     throw new TimeoutException("Timeout waiting for exclusive access on \"" + GetMutexName(name) + "\"");
                 }
             }
