@@ -83,10 +83,18 @@ namespace MELDADEX.Framework.Helpers
 
             try
             {
-                // Select and ToList stop at the first file that fails to load. The exception is
-                // swallowed, so that folder contributes nothing, though its subfolders are still
-                // searched.
-                files = Directory.GetFiles(path, searchPattern).Select(AssemblyLoadContext.Default.LoadFromAssemblyPath).ToList();
+                // Each file is loaded on its own; a file that fails to load is skipped, and the
+                // rest of that folder and its subfolders are still searched.
+                foreach (var filePath in Directory.GetFiles(path, searchPattern))
+                {
+                    try
+                    {
+                        files.Add(AssemblyLoadContext.Default.LoadFromAssemblyPath(filePath));
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
             catch (Exception)
             {
