@@ -23,7 +23,7 @@ namespace MELDADEX.Framework.Helpers
 
         public static object GetMELDADEXValue(string appName, string key)
         {
-            var regKey = GetRegKey(appName, false);
+            using var regKey = GetRegKey(appName, false);
             return regKey?.GetValue(key);
         }
 
@@ -42,7 +42,10 @@ namespace MELDADEX.Framework.Helpers
                 return false;
             }
 
-            regKey.SetValue(key, value);
+            using (regKey)
+            {
+                regKey.SetValue(key, value);
+            }
             return true;
         }
 
