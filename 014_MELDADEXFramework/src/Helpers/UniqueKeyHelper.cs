@@ -45,7 +45,7 @@ namespace MELDADEX.Framework.Helpers
                 bool containsLetter = finalString.Any(char.IsLetter);
                 bool containsSpecialChar = finalString.Any(c => "!@#$%^&*()".Contains(c));
 
-                if (!containsDigit || !containsLetter || !containsSpecialChar)
+                if (length >= 3 && (!containsDigit || !containsLetter || !containsSpecialChar))
                     return GenerateUniqueKey(length);
 
                 return finalString;
