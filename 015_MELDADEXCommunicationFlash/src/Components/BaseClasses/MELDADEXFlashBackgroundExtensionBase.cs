@@ -48,8 +48,19 @@ namespace MELDADEX.Communication.Flash.Components.BaseClasses
 			}
 
 			Isprocessing = true;
-			await OnExecuteAsync();
-			Isprocessing = false;
+			try
+			{
+				await OnExecuteAsync();
+			}
+			catch (Exception e)
+			{
+				// The cycle failed; the next cycle runs as scheduled.
+				Logger.Error(e);
+			}
+			finally
+			{
+				Isprocessing = false;
+			}
 		}
 
 		/// <summary>
