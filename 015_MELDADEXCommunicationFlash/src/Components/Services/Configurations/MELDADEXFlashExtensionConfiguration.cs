@@ -64,7 +64,7 @@ public class MELDADEXFlashExtensionConfiguration : MELDADEXComponentConfig
                 return result;
             }
             catch { }
-            return new() { FilePath = filePath };
+            return new() { UseCustomConfig = useCustomConfig, FilePath = filePath };
         }
     }
 
@@ -98,7 +98,7 @@ public class MELDADEXFlashExtensionConfiguration : MELDADEXComponentConfig
 
     protected virtual void SaveConfigFile(object config)
     {
-        if (!Directory.Exists(Path.GetDirectoryName(FilePath)))
+        if (!string.IsNullOrEmpty(Path.GetDirectoryName(FilePath)) && !Directory.Exists(Path.GetDirectoryName(FilePath)))
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
 
         using (new MELDADEXGlobalLocker(FilePath))
