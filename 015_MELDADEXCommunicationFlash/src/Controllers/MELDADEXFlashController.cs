@@ -418,16 +418,26 @@ namespace MELDADEX.Communication.Flash.Controllers
 
         protected async void ProcessService(MELDADEXFlashServiceType serviceType, string serviceName, Guid serviceID, string configFilePath)
         {
-            await Task.Run(() =>
+            try
             {
-                if (!ServiceHelper.Verify(serviceName))
+                await Task.Run(() =>
                 {
-                    this.InstallService(serviceType, serviceName, serviceID, configFilePath);
-                    return;
-                }
+                    if (!ServiceHelper.Verify(serviceName))
+                    {
+                        if (!this.InstallService(serviceType, serviceName, serviceID, configFilePath))
+                        {
+                            this.Logger.Info($"Cannot install {serviceName}.");
+                        }
+                        return;
+                    }
 
-                ServiceHelper.StartService(serviceName);
-            });
+                    ServiceHelper.StartService(serviceName);
+                });
+            }
+            catch (Exception ex)
+            {
+                this.Logger.Info($"Cannot start {serviceName}: {ex.Message}");
+            }
         }
 
         protected virtual bool InstallService(MELDADEXFlashServiceType serviceType, string serviceName, Guid serviceID, string configFilePath)
