@@ -18,7 +18,7 @@ namespace System.ServiceProcess
         Paused = 7
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private ServiceRecord record;
 
@@ -34,6 +34,10 @@ namespace System.ServiceProcess
         }
 
         public string ServiceName { get; }
+
+        public void Dispose()
+        {
+        }
 
         /// <summary>Read afresh on every call; throws InvalidOperationException for a service that does not exist.</summary>
         public ServiceControllerStatus Status

@@ -135,10 +135,11 @@ namespace MELDADEX.Communication.Flash.Models
             {
 
                 // Create new service controller
-                var _controller = new ServiceController(this.ServiceName);
-
-                // Update status
-                this.hostingStatus = _controller.Status;
+                using (var _controller = new ServiceController(this.ServiceName))
+                {
+                    // Update status
+                    this.hostingStatus = _controller.Status;
+                }
 
                 // Stop Watch
                 this.hostingStatusUpdateWatch.Stop();
