@@ -41,7 +41,7 @@ namespace MELDADEX.Central.Communication.Assistant.Base
     {
     }
 
-    public bool IsBusy { get { return isBusy; } set { isBusy = value; } }
+    public bool IsBusy { get { return isBusy; } set { SetProperty(ref isBusy, value, nameof(IsBusy)); } }
 
     public IRMHFlashConfigManager ConfigManager
     {
