@@ -178,8 +178,8 @@ public abstract class MELDEZOWizardController : UIControllerBase, IRMHCWizardCon
             // certificate with the same subject distinguished name is already there. Any failure,
             // including a wrong password, yields the certificate error message rather than an
             // exception.
-            var cer = new X509Certificate2(certPath, password);
-            var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            using var cer = new X509Certificate2(certPath, password);
+            using var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
             store.Open(OpenFlags.MaxAllowed);
             var certificates = store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, cer.SubjectName.Name, false);
             if (certificates == null || (certificates != null && certificates.Count == 0))
