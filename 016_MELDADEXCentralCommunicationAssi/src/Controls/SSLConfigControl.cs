@@ -112,7 +112,7 @@ public class SSLConfigControl : Control
         byte[] certData = File.ReadAllBytes(pfxPath);
         try
         {
-            _ = new X509Certificate2(certData, password);
+            using var certificate = new X509Certificate2(certData, password);
         }
         catch (CryptographicException ex)
         {
