@@ -25,6 +25,10 @@ namespace MELDADEX.Central.Communication.Assistant.Validation
             {
                 return new ValidationResult(false, ex.Message);
             }
+            catch (ArgumentException ex)
+            {
+                return new ValidationResult(false, ex.Message);
+            }
             return ValidationResult.ValidResult;
         }       
         
