@@ -48,7 +48,7 @@ namespace MELDADEX.Central.Communication.Assistant.Validation
                return true;
 
             var hostEntry = Dns.GetHostEntry(Dns.GetHostName(), AddressFamily.InterNetwork);
-            if (hostEntry != null && hostEntry.AddressList.Any(o => o.ToString().Equals(hostName, StringComparison.OrdinalIgnoreCase)))
+            if (hostEntry != null && (hostName.Equals(Dns.GetHostName(), StringComparison.OrdinalIgnoreCase) || hostName.Equals(hostEntry.HostName, StringComparison.OrdinalIgnoreCase) || hostEntry.AddressList.Any(o => o.ToString().Equals(hostName, StringComparison.OrdinalIgnoreCase))))
                 return true;
                 
             return false;
