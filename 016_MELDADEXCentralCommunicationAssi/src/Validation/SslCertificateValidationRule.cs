@@ -19,13 +19,16 @@ namespace MELDADEX.Central.Communication.Assistant.Validation
 
             try
             {
-                var x509Certificate = new X509Certificate2(File.ReadAllBytes(config.PfxPath), config.PrivateKey);
+                using (var x509Certificate = new X509Certificate2(File.ReadAllBytes(config.PfxPath), config.PrivateKey))
+                {
+                }
             }
             catch (System.Security.Cryptography.CryptographicException ex)
             {
                 // 0x00000056 (86)      
                 if((ex.HResult & (int)0xFFFF) == 86)
                     return new ValidationResult(false, $"Pfx File or password(private key) doesn't match or can't be validated.");
+                return new ValidationResult(false, ex.Message);
             }
 
             return ValidationResult.ValidResult;
