@@ -98,6 +98,11 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
         public void OnStarService()
         {
             ReloadDashboardData(true);
+
+            if (!IsClientApp)
+            {
+                refreshDashboardTimer.Start();
+            }
         }
 
         public void OnStopService()
@@ -190,6 +195,10 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                     foreach (var status in dashboardData.OverseaHubStatuses)
                     {
                         var newInfo = dashboardDataPackage.OverseaHubStatuses.FirstOrDefault(x => x.Destination == (int)Destination.FromString(status.Destination.ToString()));
+                        if (newInfo == null)
+                        {
+                            continue;
+                        }
                         status.CurrentState = newInfo.CurrentState;
                         status.LastHandshake = newInfo.LastHandshake;
                         status.LastSync = newInfo.LastSync;
@@ -291,7 +300,10 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
             {
                 NotifyDataToWidget(dashboardData);
             }
-            refreshDashboardTimer.Start();
+            if (!storeStatusApiWorker.CancellationPending)
+            {
+                refreshDashboardTimer.Start();
+            }
         }
         private void StoreStatusApiWorker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -321,7 +333,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
         }
         private void NotifyDataToWidget(MELDEZODashboardDataPackage dashboardData)
         {
-            Task.WaitAll(widgetViewModels.Select(o => o.NotifyDataChanged(dashboardData)).ToArray(), TimeSpan.FromSeconds(AssistantContext.DashboardRefreshInterval));
+            Task.WaitAll(widgetViewModels.Select(o => o.NotifyDataChanged(dashboardData)).ToArray(), TimeSpan.FromMilliseconds(AssistantContext.DashboardRefreshInterval));
         }
         private async Task<MELDEZODashboardDataPackage> GetDashboardDataPackage()
         {
