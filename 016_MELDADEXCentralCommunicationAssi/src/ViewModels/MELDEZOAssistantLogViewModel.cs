@@ -148,7 +148,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
             {
                 return new List<LogEntry>();
             }
-            using (FileStream fs = File.Open(Path.Combine(LogFolder, LogDate, logFile), FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (FileStream fs = File.Open(Path.Combine(LogFolder, LogDate, logFile), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (BufferedStream bs = new BufferedStream(fs))
                 {
@@ -204,7 +204,13 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
         /// </summary>
         private void ExecuteRefreshCommand(object obj)
         {
+            var previousDate = LogDate;
             LoadLogDates();
+            if (LogDate == previousDate)
+            {
+                LoadLogFiles();
+                ReloadData();
+            }
         }
     }
 }
