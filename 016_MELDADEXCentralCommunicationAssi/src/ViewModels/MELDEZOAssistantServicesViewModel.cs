@@ -170,9 +170,14 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                 MessageBox.Show("Failed to Start the service because this service is not installed yet.", "MELDADEX Flash Service", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
+            if (IsBusy)
+            {
+                return;
+            }
+            ServiceController controller = null;
             try
             {
-                ServiceController controller = new ServiceController(FlashHubConfig.ServiceName);
+                controller = new ServiceController(FlashHubConfig.ServiceName);
 
                 // A running or paused service is left alone; Start would throw for either state.
                 if (controller.Status == ServiceControllerStatus.Running || controller.Status == ServiceControllerStatus.Paused)
@@ -180,10 +185,6 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                     return;
                 }
 
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
 
                 // Pauses polling so a tick cannot overwrite HeartBeat while the service is
@@ -201,6 +202,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
             }
             finally
             {
+                controller?.Dispose();
                 IsBusy = false;
                 _timerCheckServiceBeat.Start();
             }
@@ -213,12 +215,12 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                 MessageBox.Show("Failed to Stop the service because this service is not installed yet.", "MELDADEX Flash Service", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
+            if (IsBusy)
+            {
+                return;
+            }
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
                 IsBusy = true;
 
                 _timerCheckServiceBeat.Stop();
@@ -262,15 +264,16 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
         /// </summary>
         private void StopService(string serviceName)
         {
-            ServiceController controller = new ServiceController(serviceName);
-
-            if (controller.Status == ServiceControllerStatus.Running || controller.Status == ServiceControllerStatus.Paused)
+            using (ServiceController controller = new ServiceController(serviceName))
             {
-                controller.Stop();
-                // A service still not stopped after ten seconds makes this throw, which aborts the
-                // caller's remaining stops.
-                controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
-            }       
+                if (controller.Status == ServiceControllerStatus.Running || controller.Status == ServiceControllerStatus.Paused)
+                {
+                    controller.Stop();
+                    // A service still not stopped after ten seconds makes this throw, which aborts the
+                    // caller's remaining stops.
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
+                }
+            }
         }
 
         private void TimerCheckServiceBeat_Elapsed(object sender, ElapsedEventArgs e)
@@ -329,6 +332,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                             HeartBeat = -2;
                             break;
                     }
+                    IsServiceNotInstalled = false;
                 }
                 catch (Exception)
                 {
@@ -338,6 +342,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                 }
 
             });
+            serviceController.Dispose();
         }
 
         protected override void OnLicenseChanged(EventArgs args)
