@@ -412,6 +412,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
         {
             base.OnViewLoaded();
             RefreshTimer_Elapsed(this, null);
+            this.refreshTimer.Start();
             RecreateConfig = false;
             if (this.IsFirstLoad())
             {
