@@ -170,8 +170,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
             catch (Exception ex)
             {
                 reportCreator.LogError(tableInfo.TableName, ex.ToString());
-                reportCreator.Dispose();
-                throw;
+                CheckComplete();
             }
         }
 
@@ -203,6 +202,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
             catch (Exception ex)
             {
                 reportCreator.LogError(request.TableName, ex.ToString());
+                CheckComplete();
             }
         }
 
@@ -290,6 +290,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                 {
                     status.UpdateParameter(0, "Error", ConsoleStatus.Error);
                     reportCreator.LogError(tableName, ex.ToString());
+                    CheckComplete();
                 }
             }
             else
@@ -518,9 +519,10 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                             DataTable = dt
                         };
 
+                        var pageFrom = from;
                         CentralHelper.EnqueuePriority(new CentralApiRequest("Extension/InitialSync/SendFeedBack", request,
-                           (string responseText) => { GotSendFeedBack(request.TableName, numOfRecordsSynced, (total - from) < pageSize); },
-                           (centalRequest) => { StartSendFeedBack(request.TableName, from + request.DataTable.Rows.Count, total); }));
+                           (string responseText) => { GotSendFeedBack(request.TableName, numOfRecordsSynced, (total - pageFrom) <= pageSize); },
+                           (centalRequest) => { StartSendFeedBack(request.TableName, pageFrom + request.DataTable.Rows.Count, total); }));
 
                         from += pageSize;
                     }
