@@ -37,7 +37,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
         /// </summary>
         private readonly Timer checkCompleteTimer;
         /// <summary>
-        /// Created in Start and disposed in Finish or on a table error; every error, duplicate and
+        /// Created in Start and disposed in Finish; every error, duplicate and
         /// not-found entry is written through it.
         /// </summary>
         private ReportCreator reportCreator;
@@ -287,11 +287,10 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
             }
             catch (Exception ex)
             {
-                // The report is disposed before rethrowing, so the exception ends the queueing for
-                // this and all later tables in SynchronizeTables' loop.
+                // The error is logged and queueing goes on with the later tables in
+                // SynchronizeTables' loop.
                 reportCreator.LogError(tableInfo.TableName, ex.ToString());
-                reportCreator.Dispose();
-                throw;
+                CheckComplete();
             }
         }
 
@@ -321,7 +320,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
 
             try
             {
-                if (response != null && response.DataTable.Rows.Count > 0)
+                if (response != null)
                 {
                     using (DataTable dataTable = response.DataTable)
                     using (SqlConnection connection = RHSqlConnectionHelper.CreateSqlConnection(DbConnectionString))
@@ -335,7 +334,10 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                         // time.
                         lock (LockHelper.Lock("CentralData" + request.TableName))
                         {
-                            SaveCentralDataTable(connection, tempTable, dataTable);
+                            if (dataTable.Rows.Count > 0)
+                            {
+                                SaveCentralDataTable(connection, tempTable, dataTable);
+                            }
 
                             if (!receivedPages.ContainsKey(request.TableName))
                             {
@@ -350,9 +352,12 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                             // page's SyncGuid text is converted to a UNIQUEIDENTIFIER once. A
                             // value that is not a valid GUID makes the CONVERT fail and sends the
                             // table to the error branch.
-                            DataHelpers.ExecuteScalar(connection,
-                                                       new SqlCommand($"UPDATE [{tempTable}] SET [StrongSyncGuid] = CONVERT(UNIQUEIDENTIFIER, [SyncGuid]) WHERE [StrongSyncGuid] IS NULL")
-                                                       { CommandTimeout = RHSqlConnectionHelper.DEFAULT_TIMEOUT });
+                            if (dataTable.Rows.Count > 0)
+                            {
+                                DataHelpers.ExecuteScalar(connection,
+                                                           new SqlCommand($"UPDATE [{tempTable}] SET [StrongSyncGuid] = CONVERT(UNIQUEIDENTIFIER, [SyncGuid]) WHERE [StrongSyncGuid] IS NULL")
+                                                           { CommandTimeout = RHSqlConnectionHelper.DEFAULT_TIMEOUT });
+                            }
                         }
 
                         // With TotalPage 3, the third stored page triggers finalization. The
@@ -367,7 +372,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                 }
                 else
                 {
-                    // An empty page or null response is treated as a finished table with nothing
+                    // A null response is treated as a finished table with nothing
                     // updated, and the completion timer is started.
                     TableStatusLine statusLine = tablesStatusLines[request.TableName];
                     statusLine.UpdateParameter(0, "0 updated.", ConsoleStatus.Warning);
@@ -509,11 +514,16 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                     {
                         status.UpdateParameter(0, "Error", ConsoleStatus.Error);
                         reportCreator.LogError(tableName, ex.ToString());
+                        status.IsFinished = true;
+                        CheckComplete();
                     }
                 }
                 else
                 {
-                    DataHelpers.ExecuteScalar(DbConnectionString, $"DROP TABLE {tempTableName}");
+                    if (IsTableExists(conn, tempTableName))
+                    {
+                        DataHelpers.ExecuteScalar(DbConnectionString, $"DROP TABLE {tempTableName}");
+                    }
                     status.UpdateParameter(0, "0 updated.", ConsoleStatus.Warning);
                     status.IsFinished = true;
                     CheckComplete();
