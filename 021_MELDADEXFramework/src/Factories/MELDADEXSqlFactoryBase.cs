@@ -214,11 +214,14 @@ public abstract class MELDADEXSqlFactoryBase<T> : MELDADEXSqlFactoryBase, IRMHSq
 
 		this.IsInGettingData = true;
 
-		var result = await this.OnGetAll();
-
-		this.IsInGettingData = false;
-
-		return result;
+		try
+		{
+			return await this.OnGetAll();
+		}
+		finally
+		{
+			this.IsInGettingData = false;
+		}
 	}
 
 	/// <summary>
