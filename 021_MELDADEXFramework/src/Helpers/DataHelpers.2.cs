@@ -249,11 +249,16 @@ namespace MELDADEX.Framework.Helpers
                 {
                     var dataReaderColumns = dataReader.GetSchemaTable().Rows.Cast<DataRow>().Select(row => (row["ColumnName"] as string).ToLower()).ToList();
                     var type = typeof(T);
-                    if (!propertyDict.ContainsKey(type))
+                    List<PropertyInfo> typeProps;
+                    lock (propertyDict)
                     {
-                        propertyDict[type] = type.GetProperties().Where(pInfo => pInfo.CanWrite).ToList();
+                        if (!propertyDict.ContainsKey(type))
+                        {
+                            propertyDict[type] = type.GetProperties().Where(pInfo => pInfo.CanWrite).ToList();
+                        }
+                        typeProps = propertyDict[type];
                     }
-                    var props = propertyDict[type].Where(pInfo => dataReaderColumns.Contains(pInfo.Name.ToLower())).ToList();
+                    var props = typeProps.Where(pInfo => dataReaderColumns.Contains(pInfo.Name.ToLower())).ToList();
 
                     while (await dataReader.ReadAsync())
                     {
@@ -273,7 +278,7 @@ namespace MELDADEX.Framework.Helpers
                                     prop.SetValue(t, ChangeType(columnValue, prop.PropertyType), null);
                                 }
                             }
-                            else if (prop.PropertyType.BaseType.FullName == "System.Enum" && !Convert.IsDBNull(columnValue))
+                            else if (prop.PropertyType.BaseType?.FullName == "System.Enum" && !Convert.IsDBNull(columnValue))
                             {
                                 prop.SetValue(t, columnValue, null);
                             }
@@ -680,7 +685,7 @@ namespace MELDADEX.Framework.Helpers
                     value = DBNull.Value;
                 }
 
-                if (item.PropertyType.BaseType.FullName == "System.Enum")
+                if (item.PropertyType.BaseType?.FullName == "System.Enum")
                 {
                     value = EnumHelper.GetIndexByEnum(value);
                     cmd.Parameters.Add("@" + name, System.Data.SqlDbType.Int).Value = value;
@@ -703,7 +708,7 @@ namespace MELDADEX.Framework.Helpers
                 }
                 else if (typeName == "System.Decimal")
                 {
-                    cmd.Parameters.Add("@" + name, System.Data.SqlDbType.Money).Value = value;
+                    cmd.Parameters.Add("@" + name, System.Data.SqlDbType.Decimal).Value = value;
                 }
                 else if (typeName == "System.Single" || typeName == "System.Double")
                 {
@@ -716,6 +721,10 @@ namespace MELDADEX.Framework.Helpers
                 else if (typeName == "System.Guid")
                 {
                     cmd.Parameters.Add("@" + name, System.Data.SqlDbType.UniqueIdentifier).Value = value;
+                }
+                else if (typeName == "System.Int64")
+                {
+                    cmd.Parameters.Add("@" + name, System.Data.SqlDbType.BigInt).Value = value;
                 }
                 else
                 {
@@ -950,9 +959,8 @@ namespace MELDADEX.Framework.Helpers
             using (var cmd = GetInsertCommand(properties, sourceModel, tableName))
             {
                 var key = await ExecuteScalarAsync(sqlConnection, cmd);
-                SetKeyValueBackToModel<T>(sourceModel, key, modelType, keyColumnName);
+                return SetKeyValueBackToModel<T>(sourceModel, key, modelType, keyColumnName);
             }
-            return 0;
         }
 
         /// <summary>

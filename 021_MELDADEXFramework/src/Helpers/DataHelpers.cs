@@ -421,7 +421,7 @@ namespace MELDADEX.Framework.Helpers
                                 if (prop.PropertyType == typeof(UInt64)) prop.SetValue(item, TimeStampToULong(val), null);
                                 else prop.SetValue(item, ChangeType(val, prop.PropertyType), null);
                             }
-                            else if (prop.PropertyType.BaseType.FullName == "System.Enum" && !Convert.IsDBNull(val))
+                            else if (prop.PropertyType.BaseType?.FullName == "System.Enum" && !Convert.IsDBNull(val))
                             {
                                 // The raw reader value is assigned to the enum property without
                                 // conversion, so its boxed type must be one that reflection
@@ -1710,7 +1710,7 @@ namespace MELDADEX.Framework.Helpers
                 }
 
                 // If the specified object value is enum, cast to int first
-                if (propInfo.PropertyType.BaseType.FullName == "System.Enum")
+                if (propInfo.PropertyType.BaseType?.FullName == "System.Enum")
                 {
                     // The enum value is turned into an int by the GetIndexByEnum extension. A
                     // nullable enum has ValueType as its base type, so it skips this branch and
@@ -1743,8 +1743,7 @@ namespace MELDADEX.Framework.Helpers
                 }
                 else if (propType == "System.Decimal")
                 {
-                    // Decimal values are always sent as money, whatever the column's precision.
-                    cmd.Parameters.Add("@" + propName, SqlDbType.Money).Value = propValue;
+                    cmd.Parameters.Add("@" + propName, SqlDbType.Decimal).Value = propValue;
                 }
                 else if (propType == "System.Single" || propType == "System.Double")
                 {
