@@ -384,15 +384,20 @@ namespace MELDADEX.Framework.Helpers
                     Type type = typeof(T);
                     // Only writable public properties are cached. A property with a getter only
                     // never receives a value, even when a column of the same name exists.
-                    if (!propertyDict.ContainsKey(type))
+                    List<PropertyInfo> typeProps;
+                    lock (propertyDict)
                     {
-                        propertyDict[type] = type.GetProperties().Where(pInfo => pInfo.CanWrite).ToList();
+                        if (!propertyDict.TryGetValue(type, out typeProps))
+                        {
+                            typeProps = type.GetProperties().Where(pInfo => pInfo.CanWrite).ToList();
+                            propertyDict[type] = typeProps;
+                        }
                     }
 
                     // Keeps the properties that have a matching column. This filter is computed
                     // once per query, not once per row. For example, a model with OrderID, Total
                     // and Note against columns orderid and total maps only OrderID and Total.
-                    List<PropertyInfo> props = propertyDict[type].Where(pInfo => dataReaderColumns.Contains((pInfo.Name).ToLower())).ToList();
+                    List<PropertyInfo> props = typeProps.Where(pInfo => dataReaderColumns.Contains((pInfo.Name).ToLower())).ToList();
 
                     while (await dataReader.ReadAsync())
                     {
@@ -951,14 +956,10 @@ namespace MELDADEX.Framework.Helpers
                 // Runs through the connection overload of ExecuteScalarAsync, which opens the
                 // connection if it is closed.
                 object returnValue = await ExecuteScalarAsync(sqlConnection, cmd);
-                // Stores the parsed identity in the model's key property. Parse failures and
-                // reflection errors on that property are swallowed.
-                SetKeyValueBackToModel(sourceModel, returnValue, modelType, keyColumnName);
+                // Stores the parsed identity in the model's key property and returns it, or 0 when
+                // the scalar cannot be parsed. Reflection errors on that property are swallowed.
+                return SetKeyValueBackToModel(sourceModel, returnValue, modelType, keyColumnName);
             }
-
-            // Always returns 0 after a successful insert. The new identity is read from the
-            // model's key property instead.
-            return 0;
         }
 
         /// <summary>
@@ -1759,9 +1760,13 @@ namespace MELDADEX.Framework.Helpers
                 {
                     cmd.Parameters.Add("@" + propName, SqlDbType.UniqueIdentifier).Value = propValue;
                 }
+                else if (propType == "System.Int64")
+                {
+                    cmd.Parameters.Add("@" + propName, SqlDbType.BigInt).Value = propValue;
+                }
                 else // Default set to Type Int
                 {
-                    // Every type not listed above, including long, short and byte, is sent as an
+                    // Every type not listed above, including short and byte, is sent as an
                     // int parameter.
                     cmd.Parameters.Add("@" + propName, SqlDbType.Int).Value = propValue;
                 }
