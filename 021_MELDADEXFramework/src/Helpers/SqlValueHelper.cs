@@ -82,7 +82,9 @@ public static class SqlValueHelper
                 return new Guid( value );
 
             case SqlDbType.Timestamp:
-                return new SqlBinary( BitConverter.GetBytes( (ulong)Convert.ChangeType( value, TypeCode.UInt64 ) ) );
+                var timestampBytes = BitConverter.GetBytes( (ulong)Convert.ChangeType( value, TypeCode.UInt64 ) );
+                Array.Reverse( timestampBytes );
+                return new SqlBinary( timestampBytes );
 
             case SqlDbType.Xml:
                 return new SqlXml( new MemoryStream( Encoding.UTF8.GetBytes( value ) ) );
@@ -107,6 +109,9 @@ public static class SqlValueHelper
 
             case SqlDbType.Bit:
                 return value == "1" || value.ToLower().Trim() == "true";
+
+            case SqlDbType.NChar:
+                return value;
 
             default:
                 return Convert.ChangeType( value, GetTypeCode( dbType ), SQLCultureInfo );
@@ -357,7 +362,7 @@ public static class SqlValueHelper
 	/// <param name="source">The source.</param>
 	/// <returns></returns>
 	public static string ToSQLString( this DateTime source ) {
-		return source.ToString( SQLDateTimeFormatInfo );
+		return source.ToString( SQLDateTimeFormatInfo, CultureInfo.InvariantCulture );
 	}
 
 	/// <summary>
@@ -495,7 +500,9 @@ public static class SqlValueHelper
 	{
 		string[] mathString = new string[ 0 ];
 
-		if ( stringValue.Contains( "," ) )
+		if ( stringValue.Contains( "," ) && stringValue.Contains( "." ) )
+			mathString = stringValue.Split( stringValue.LastIndexOf( ',' ) > stringValue.LastIndexOf( '.' ) ? ',' : '.' );
+		else if ( stringValue.Contains( "," ) )
 			mathString = stringValue.Split( ',' );
 		else if ( stringValue.Contains( "." ) )
 			mathString = stringValue.Split( '.' );
@@ -517,12 +524,15 @@ public static class SqlValueHelper
 	{
 		if ( timeStamp != null && timeStamp is byte[] )
 		{
-			byte[] valueBytes = timeStamp as byte[];
+			byte[] valueBytes = (byte[])( (byte[])timeStamp ).Clone();
 
 			if ( valueBytes.Length == 0 )
 				return 0;
 
 			Array.Reverse( valueBytes );
+
+			if ( valueBytes.Length < 8 )
+				Array.Resize( ref valueBytes, 8 );
 
 			return BitConverter.ToUInt64( valueBytes, 0 );
 		}
