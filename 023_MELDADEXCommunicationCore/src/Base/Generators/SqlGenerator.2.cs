@@ -133,6 +133,9 @@ namespace MELDADEX.Communication.Core.Base.Generators
 
                 if (currentJob.LinkedJobs != null && currentJob.LinkedJobs.Count > 0)
                 {
+                    foreach (var linkedJob in currentJob.LinkedJobs.Where(o => string.IsNullOrWhiteSpace(o.SyncKey)))
+                        linkedJob.SyncKey = Guid.NewGuid().ToString();
+
                     currentJob.RelatedJobs.AddRange(currentJob.LinkedJobs.Select(o => o.SyncKey));
                     jobs.InsertRange(count + 1, currentJob.LinkedJobs);
                 } 
@@ -442,13 +445,13 @@ namespace MELDADEX.Communication.Core.Base.Generators
             {
                 var substractOperator = (foreignField.Operator == SqlDbOperator.Substract) ? "-" : string.Empty;
                 var iff = new List<string> { $"(SELECT TOP (1) {substractOperator}[{foreignField.ReferenceReturn}] FROM [{foreignField.ReferenceTable}] AS A WITH (NOLOCK) WHERE A.[{foreignField.ReferenceColumn}] =  @{foreignField.Name})" };
-                var elses = new List<string> { "'" + SqlValueHelper.GetDefaultValue(foreignField.ForeignType, foreignField.DefaultValue) + "'" };
+                var elses = new List<string> { SqlValueHelper.GetDefaultValue(foreignField.ForeignType, foreignField.DefaultValue) };
 
                 foreach (var item in foreignField.Coalesce)
                 {
                     substractOperator = (item.Operator == SqlDbOperator.Substract) ? "-" : string.Empty;
                     iff.Add($"(SELECT TOP (1) {substractOperator}[{item.ReferenceReturn}] FROM [{item.ReferenceTable}] AS A WITH (NOLOCK) WHERE A.[{item.ReferenceColumn}] =  @{foreignField.Name})");
-                    elses.Add("'" + SqlValueHelper.GetDefaultValue(item.ForeignType, item.DefaultValue) + "'");
+                    elses.Add(SqlValueHelper.GetDefaultValue(item.ForeignType, item.DefaultValue));
                 }
 
                 return $"COALESCE({string.Join(",", iff)}, {string.Join(",", elses)})";
@@ -494,7 +497,7 @@ namespace MELDADEX.Communication.Core.Base.Generators
                 return null;
             }
 
-            if (!businessObject.Jobs.All(o => o.Operation == JobOperation.Update || o.Operation == JobOperation.InsertOrUpdate))
+            if (!businessObject.Jobs.All(IsUpdateOnly))
             {
                 return null;
             }
@@ -590,6 +593,12 @@ namespace MELDADEX.Communication.Core.Base.Generators
         #endregion
 
         #region Private Members
+
+        private static bool IsUpdateOnly(Job job)
+        {
+            return (job.Operation == JobOperation.Update || job.Operation == JobOperation.InsertOrUpdate)
+                && (job.LinkedJobs == null || job.LinkedJobs.All(IsUpdateOnly));
+        }
 
         private string BuildBoCommandUpdateQuery(Job job)
         {
