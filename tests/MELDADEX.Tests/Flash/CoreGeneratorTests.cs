@@ -96,5 +96,15 @@ namespace MELDADEX.Tests.Flash
                          $"ELSE INSERT INTO [Item] ([SyncGuid], [Description], [DepartmentID]) VALUES (@SyncGuid, @Description, {department} )",
                          Regex.Replace(command.CommandText, @"\s+", " ").Trim());
         }
+
+        [Fact]
+        public void Batch_mode_leaves_an_update_with_a_linked_insert_to_the_standard_commands()
+        {
+            var bo = GenerateItem(JobOperation.Update);
+            bo.BatchMode = true;
+            bo.Jobs.Single().LinkedJobs.Add(GenerateItem(JobOperation.Insert).Jobs.Single());
+
+            Assert.Contains(new BOSqlGenerator().GenerateBoCommand(bo), o => o.Command?.CommandText.Contains("-- Insert Item") == true);
+        }
     }
 }

@@ -129,6 +129,11 @@ namespace MELDADEX.Communication.Core.Base.Generators
 
                 if (job.LinkedJobs != null && job.LinkedJobs.Count > 0)
                 {
+                    foreach (var linkedJob in job.LinkedJobs.Where(o => string.IsNullOrWhiteSpace(o.SyncKey)))
+                    {
+                        linkedJob.SyncKey = Guid.NewGuid().ToString();
+                    }
+
                     job.RelatedJobs.AddRange(job.LinkedJobs.Select(o => o.SyncKey));
                     result.InsertRange(i + 1, job.LinkedJobs);
                 }
@@ -533,14 +538,14 @@ namespace MELDADEX.Communication.Core.Base.Generators
                 var conditions = new List<string>();
                 conditions.Add("(SELECT TOP (1) " + ope + "[" + foreignField.ReferenceReturn + "] FROM [" + foreignField.ReferenceTable + "] AS A WITH (NOLOCK) WHERE A.[" + foreignField.ReferenceColumn + "] =  @" + foreignField.Name + ")");
 
-                var resultValue = new List<string> { "'" + SqlValueHelper.GetDefaultValue(foreignField.ForeignType, foreignField.DefaultValue) + "'" } ;
+                var resultValue = new List<string> { SqlValueHelper.GetDefaultValue(foreignField.ForeignType, foreignField.DefaultValue) } ;
 
                 foreach (var fieldCoalesce in foreignField.Coalesce)
                 {
                     ope = fieldCoalesce.Operator == SqlDbOperator.Subtract ? "-" : string.Empty;
                     conditions.Add("(SELECT TOP (1) " + ope + "[" + fieldCoalesce.ReferenceReturn + "] FROM [" + fieldCoalesce.ReferenceTable + "] AS A WITH (NOLOCK) WHERE A.[" + fieldCoalesce.ReferenceColumn + "] =  @" + foreignField.Name + ")");
 
-                    resultValue.Add("'" + SqlValueHelper.GetDefaultValue(fieldCoalesce.ForeignType, fieldCoalesce.DefaultValue) + "'");
+                    resultValue.Add(SqlValueHelper.GetDefaultValue(fieldCoalesce.ForeignType, fieldCoalesce.DefaultValue));
                 }
 
                 
@@ -585,7 +590,7 @@ namespace MELDADEX.Communication.Core.Base.Generators
                 return null;
             }
 
-            var isAllUpdateOrInsertOrUpdate = businessObject.Jobs.All(o => o.Operation == JobOperation.Update || o.Operation == JobOperation.InsertOrUpdate);
+            var isAllUpdateOrInsertOrUpdate = businessObject.Jobs.All(IsUpdateOnly);
 
             if (!isAllUpdateOrInsertOrUpdate)
             {
@@ -686,6 +691,12 @@ namespace MELDADEX.Communication.Core.Base.Generators
             }
 
             return dataTable;
+        }
+
+        private static bool IsUpdateOnly(Job job)
+        {
+            return (job.Operation == JobOperation.Update || job.Operation == JobOperation.InsertOrUpdate)
+                && (job.LinkedJobs == null || job.LinkedJobs.All(IsUpdateOnly));
         }
 
         private string BuildBoCommandUpdateQuery(Job job)
