@@ -96,6 +96,10 @@ namespace MELDADEX.Communication.Core.Generators
 		{
 			var startIndex = query.IndexOf("FROM") + 4;
 			var endIndex = query.IndexOf("WHERE");
+			if (endIndex < 0)
+			{
+				endIndex = query.TrimEnd().TrimEnd(';').Length;
+			}
 
 
 			var table = query.Substring(startIndex, endIndex - startIndex);

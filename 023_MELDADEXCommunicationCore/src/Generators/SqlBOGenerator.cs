@@ -190,6 +190,10 @@ namespace MELDADEX.Communication.Core.Generators
         {
             int fromIndex = query.IndexOf("FROM") + 4;
             int whereIndex = query.IndexOf("WHERE");
+            if (whereIndex < 0)
+            {
+                whereIndex = query.TrimEnd().TrimEnd(';').Length;
+            }
 
             return query[fromIndex..whereIndex]
                 .Replace("[dbo]", string.Empty)
