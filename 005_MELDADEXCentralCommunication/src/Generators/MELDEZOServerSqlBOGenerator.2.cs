@@ -8,6 +8,7 @@ using MELDADEX.Communication.Core.Models.Field;
 using MELDADEX.Communication.Core.Models.Jobs;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace MELDADEX.Central.Communication.Generators
 {
@@ -51,7 +52,7 @@ namespace MELDADEX.Central.Communication.Generators
         }
         private static string RebuildItemDynamicQuery(string itemQuery, JobTemplate template)
         {
-            var mappingValueQuery = itemQuery.Replace("*", "TOP(1) [ID]").Replace(";", string.Empty);
+            var mappingValueQuery = new Regex(@"\*").Replace(itemQuery, "TOP(1) [ID]", 1).Replace(";", string.Empty);
             var itemDynamicQuery = "SELECT RowIndex, [StoreID], [SyncGuid], "
                 + string.Join(",",
                     ItemDynamicHelper.ItemDynamicMapping.Select(o => "[" + o.Key + "]")

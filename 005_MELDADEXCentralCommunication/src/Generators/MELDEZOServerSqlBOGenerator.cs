@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 using MELDADEX.Central.Communication.Generators;
 using MELDADEX.Central.Communication.Helpers;
 using MELDADEX.Communication.Core.Generators;
@@ -79,10 +80,10 @@ namespace MELDADEX.Central.Communication.Generators {
         /// </summary>
         private static string RebuildItemDynamicQuery(string itemQuery, JobTemplate template) {
 
-            // Every asterisk is replaced, not only the select list, and the semicolon is dropped
+            // Only the first asterisk, the select list, is replaced, and the semicolon is dropped
             // so the text can sit inside the CTE. Example: "SELECT * FROM [Item] WHERE ID = 5;"
             // becomes "SELECT TOP(1) [ID] FROM [Item] WHERE ID = 5".
-            var query = itemQuery.Replace("*", "TOP(1) [ID]").Replace(";", string.Empty);
+            var query = new Regex(@"\*").Replace(itemQuery, "TOP(1) [ID]", 1).Replace(";", string.Empty);
             var queryPrefix = string.Empty;
             // Adds the NOLOCK hint only when the item query lacks it, so a hint already present is
             // not doubled. The example above becomes "WITH ItemCTE AS (SELECT TOP(1) [ID] FROM

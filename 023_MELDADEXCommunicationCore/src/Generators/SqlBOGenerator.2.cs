@@ -125,7 +125,7 @@ namespace MELDADEX.Communication.Core.Generators
 				  template.ForeignFields.Select(o => GetFieldQuery(o, template.Table)));
 
 			queryBuilder.Append(string.Join(", ", fields));
-			return query.Replace("*", queryBuilder.ToString());
+			return new Regex(@"\*").Replace(query, m => queryBuilder.ToString(), 1);
 		}
 
 		protected static string GetFieldQuery(Field field, string sourceTable)
@@ -174,7 +174,7 @@ namespace MELDADEX.Communication.Core.Generators
 				{
 					if (!parameter.Contains("WHERE"))
 					{
-						parameter += " WHERE 1=1";
+						parameter = parameter.TrimEnd().TrimEnd(';') + " WHERE 1=1";
 						parameters[i] = parameter;
 					}
 					if (!parameter.EndsWith(";"))

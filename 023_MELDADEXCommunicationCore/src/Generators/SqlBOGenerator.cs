@@ -163,7 +163,7 @@ namespace MELDADEX.Communication.Core.Generators
 
                 if (!parameter.Contains("WHERE"))
                 {
-                    parameter += " WHERE 1=1";
+                    parameter = parameter.TrimEnd().TrimEnd(';') + " WHERE 1=1";
                     parameters[i] = parameter;
                 }
 
@@ -221,7 +221,7 @@ namespace MELDADEX.Communication.Core.Generators
                 .Select(o => GetFieldQuery(o, template.Table))
                 .Concat(template.ForeignFields.Select(o => GetFieldQuery(o, template.Table))));
 
-            return query.Replace("*", sqlFields);
+            return new Regex(@"\*").Replace(query, m => sqlFields, 1);
         }
 
         protected static string GetFieldQuery(Models.Field.Field field, string sourceTable)
