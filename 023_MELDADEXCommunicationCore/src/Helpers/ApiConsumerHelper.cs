@@ -42,8 +42,7 @@ namespace MELDADEX.Communication.Core.Helpers
         public static async Task<IRMHServiceResult> PostApiAndReturnResult_WithCompressContent(string api, string compressedJsonData)
         {
             compressedJsonData = DataStringHelper.Compress(compressedJsonData);
-            var content = "\"" + compressedJsonData + "\"";
-            return await PostApiAndReturnResult_WithNonCompressContent(api, content);
+            return await PostApiAndReturnResult_WithNonCompressContent(api, compressedJsonData);
         }
 
         public static async Task PostApi(string api, string compressJsonData)
@@ -115,8 +114,15 @@ namespace MELDADEX.Communication.Core.Helpers
             var httpClientHandler = new System.Net.Http.HttpClientHandler();
             using (var client = new System.Net.Http.HttpClient(httpClientHandler))
             {
-                var response = await client.GetStringAsync(Uri.EscapeUriString(baseUrl + "/api/ping"));
-                return response != string.Empty;
+                try
+                {
+                    var response = await client.GetStringAsync(Uri.EscapeUriString(baseUrl + "/api/ping"));
+                    return response != string.Empty;
+                }
+                catch (HttpRequestException)
+                {
+                    return false;
+                }
             }
         }
     }
