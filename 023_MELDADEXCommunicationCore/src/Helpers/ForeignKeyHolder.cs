@@ -34,7 +34,7 @@ namespace MELDADEX.Communication.Core.Helpers
             if (sourceDefinitionTable == null)
                 throw new Exception($"Table \"{GetTableName(source)}\" does not have definition.");
 
-            TableRelationship? relationship = sourceDefinitionTable.Relationships.FirstOrDefault(o => o.ReferenceTable == GetTableName(foreign));
+            TableRelationship? relationship = sourceDefinitionTable.Relationships.Where(o => o.ReferenceTable == GetTableName(foreign)).Select(o => (TableRelationship?)o).FirstOrDefault();
             if (relationship == null)
                 throw new Exception($"Data definition does not contain any relationships between \" {GetTableName(source)}\" and \" {GetTableName(foreign)}\".");
 
