@@ -66,32 +66,38 @@ namespace MELDADEX.Communication.Core.Models.Data
                     Connection = connection,
                     CommandTimeout = CommandTimeout
                 };
-                SqlBulkCopy bulkCopy;
-
-                if (transaction != null)
+                SqlBulkCopy bulkCopy = null;
+                try
                 {
-                    command.Connection = transaction.Connection;
-                    command.Transaction = transaction;
-                    bulkCopy = new SqlBulkCopy(transaction.Connection, SqlBulkCopyOptions.Default, transaction);
+                    if (transaction != null)
+                    {
+                        command.Connection = transaction.Connection;
+                        command.Transaction = transaction;
+                        bulkCopy = new SqlBulkCopy(transaction.Connection, SqlBulkCopyOptions.Default, transaction);
+                    }
+                    else
+                    {
+                        bulkCopy = new SqlBulkCopy(connection);
+                    }
+
+                    var boCommandTempTable = $"#boCommandTable_{JobTemplate.Table}_{Guid.NewGuid()}".Replace("-", string.Empty);
+
+                    command.CommandText = BuildCreateTableQuery(boCommandTempTable);
+                    command.ExecuteNonQuery();
+
+                    bulkCopy.BulkCopyTimeout = CommandTimeout;
+                    bulkCopy.DestinationTableName = boCommandTempTable;
+                    bulkCopy.WriteToServer(Data);
+                    bulkCopy.Close();
+
+                    command.CommandText = BuildMainQuery(boCommandTempTable) + "DROP TABLE " + boCommandTempTable;
+                    command.ExecuteNonQuery();
                 }
-                else
+                finally
                 {
-                    bulkCopy = new SqlBulkCopy(connection);
+                    bulkCopy?.Close();
+                    command.Dispose();
                 }
-
-                var boCommandTempTable = $"#boCommandTable_{JobTemplate.Table}_{Guid.NewGuid()}".Replace("-", string.Empty);
-
-                command.CommandText = BuildCreateTableQuery(boCommandTempTable);
-                command.ExecuteNonQuery();
-
-                bulkCopy.BulkCopyTimeout = CommandTimeout;
-                bulkCopy.DestinationTableName = boCommandTempTable;
-                bulkCopy.WriteToServer(Data);
-                bulkCopy.Close();
-
-                command.CommandText = BuildMainQuery(boCommandTempTable) + "DROP TABLE " + boCommandTempTable;
-                command.ExecuteNonQuery();
-                command.Dispose();
             });
         }
     }
