@@ -174,7 +174,7 @@ namespace MELDADEX.Communication.Core.Models
                 return true;
             }
 
-            if (destination == this)
+            if (destination == this && !this.IsStoreGroup)
             {
                 return true;
             }
