@@ -109,6 +109,23 @@ namespace MELDADEX.Framework.UI.Helpers
         {
             (sender as FrameworkElement).LostFocus -= ValidateLostFocus;
             (sender as FrameworkElement).GotFocus -= SelectAllGotFocus;
+            (sender as FrameworkElement).Loaded -= Element_Reloaded;
+            (sender as FrameworkElement).Loaded += Element_Reloaded;
+        }
+        private static void Element_Reloaded(object sender, RoutedEventArgs e)
+        {
+            FrameworkElement elem = sender as FrameworkElement;
+            elem.Loaded -= Element_Reloaded;
+            if (elem is TextBoxBase && GetSelectAllOnFocus(elem))
+            {
+                elem.GotFocus -= SelectAllGotFocus;
+                elem.GotFocus += SelectAllGotFocus;
+            }
+            if (!string.IsNullOrWhiteSpace(GetValidateOnLostFocus(elem)))
+            {
+                elem.LostFocus -= ValidateLostFocus;
+                elem.LostFocus += ValidateLostFocus;
+            }
         }
 
         private static void SelectAllGotFocus(object sender, RoutedEventArgs e)
