@@ -69,13 +69,13 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.Console
 				toDate = toDate.Value.Date.AddDays(1).AddTicks(-1);
 			}
 
-			// A period option takes precedence over explicit dates. If only one of From and To is
-			// given and there is no period, the window falls back to the last day.
+			// A period option takes precedence over explicit dates. If From or To is still missing
+			// after any recognized period, the window falls back to the last day.
 			if (!string.IsNullOrWhiteSpace(opts.Period))
 			{
 				ParseTimePeriod(opts.Period, ref fromDate, ref toDate);
 			}
-			else if (!fromDate.HasValue || !toDate.HasValue)
+			if (!fromDate.HasValue || !toDate.HasValue)
 			{
 				ParseTimePeriod("d", ref fromDate, ref toDate);
 			}
@@ -134,40 +134,51 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.Console
 
 			ShowHeader(fromDate.Value, toDate.Value);
 
-			StopClientServices(MELDEZOStoreConfigManager.Instance.HubConfig);
-
-			// Every checker is initialized with the same arguments before any of them runs.
-			foreach (var checker in Checkers)
+			try
 			{
-				checker.Initialize(initArgs);
-			}
+				StopClientServices(MELDEZOStoreConfigManager.Instance.HubConfig);
 
-			for (int i = 0; i < Checkers.Count; i++)
-			{
-				var checker = Checkers[i];
-
-				checker.Run();
-
-				// Counts the report lines already printed for this checker and is passed to
-				// GetLogs on each 100 ms poll while the checker runs. Checkers therefore run one
-				// after another, never at the same time.
-				int logIndex = 0;
-				while (checker.IsRunning)
+				// Every checker is initialized with the same arguments before any of them runs.
+				foreach (var checker in Checkers)
 				{
-					await Task.Delay(100);
+					checker.Initialize(initArgs);
+				}
+
+				for (int i = 0; i < Checkers.Count; i++)
+				{
+					var checker = Checkers[i];
+
+					checker.Run();
+
+					// Counts the report lines already printed for this checker and is passed to
+					// GetLogs on each 100 ms poll while the checker runs, and once more after it
+					// stops. Checkers therefore run one after another, never at the same time.
+					int logIndex = 0;
+					while (checker.IsRunning)
+					{
+						await Task.Delay(100);
+
+						foreach (var log in checker.Report.GetLogs(logIndex))
+						{
+							WriteLine(log);
+							logIndex++;
+						}
+					}
 
 					foreach (var log in checker.Report.GetLogs(logIndex))
 					{
 						WriteLine(log);
 						logIndex++;
 					}
+
+					WriteLine();
+					WriteLine();
 				}
-
-				WriteLine();
-				WriteLine();
 			}
-
-			StartClientServices(MELDEZOStoreConfigManager.Instance.HubConfig);
+			finally
+			{
+				StartClientServices(MELDEZOStoreConfigManager.Instance.HubConfig);
+			}
 
 			if (!opts.Nowait)
 			{
