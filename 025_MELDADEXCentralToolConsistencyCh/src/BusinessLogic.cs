@@ -114,13 +114,13 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.Console
                 toDate = toDate.Value.Date.AddDays(1).AddTicks(-1);
             }
 
-            // A period overrides any explicit dates. With no period and either date missing, the
+            // A period overrides any explicit dates. When either date is still missing, the
             // range defaults to the last day.
             if (!string.IsNullOrWhiteSpace(opts.Period))
             {
                 ParseTimePeriod(opts.Period, ref fromDate, ref toDate);
             }
-            else if (!fromDate.HasValue || !toDate.HasValue)
+            if (!fromDate.HasValue || !toDate.HasValue)
             {
                 ParseTimePeriod("d", ref fromDate, ref toDate);
             }
@@ -139,86 +139,91 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.Console
 
             ShowHeader(fromDate.Value, toDate.Value);
 
-            // Services are stopped before any checker runs. Run returns without restarting them if
-            // anything below throws.
-            StopClientServices(MELDEZOStoreConfigManager.Instance.HubConfig);
-
-            // Split the date range into 7-day batches
-            var dateBatches = SplitDateIntoBatches(fromDate.Value, toDate.Value, MaxBatchDays);
-            
-            WriteLine($"    Total batches: {dateBatches.Count}");
-            WriteLine();
-
-            var batchIndex = 0;
-
-            foreach (var (batchFromDate, batchToDate) in dateBatches)
+            // Services are stopped before any checker runs. The hub service is started again even
+            // if anything below throws.
+            try
             {
-                WriteLine($"--- Processing batch {++batchIndex}/{dateBatches.Count}: {batchFromDate:g} - {batchToDate:g} ---");
+                StopClientServices(MELDEZOStoreConfigManager.Instance.HubConfig);
+
+                // Split the date range into 7-day batches
+                var dateBatches = SplitDateIntoBatches(fromDate.Value, toDate.Value, MaxBatchDays);
+
+                WriteLine($"    Total batches: {dateBatches.Count}");
                 WriteLine();
 
-                // One argument per batch: only FromDate and ToDate change between batches, and
-                // SyncAll is always false.
-                var batchParameter = new EntityCheckerInitArgument
+                var batchIndex = 0;
+
+                foreach (var (batchFromDate, batchToDate) in dateBatches)
                 {
-                    CentralRestServerUrl = centralConfig.DestinationUrl,
-                    DbConnectionString = MELDEZOStoreConfigManager.Instance.HubConfig.MainDatabaseConnectionString,
-                    StoreID = (int)MELDEZOStoreConfigManager.Instance.HubConfig.Destination,
-                    FromDate = batchFromDate,
-                    ToDate = batchToDate,
-                    SyncAll = false,
-                    UpdateExistingData = opts.UpdateExistingData
-                };
+                    WriteLine($"--- Processing batch {++batchIndex}/{dateBatches.Count}: {batchFromDate:g} - {batchToDate:g} ---");
+                    WriteLine();
 
-                // Every checker is re-initialized with the batch bounds before the first one runs,
-                // so none keeps the previous batch's dates.
-                foreach (var checker in Checkers)
-                {
-                    checker.Initialize(batchParameter);
-                }
-
-                // Checkers run strictly one after another; the next one starts only after
-                // IsRunning turns false.
-                for (int i = 0; i < Checkers.Count; i++)
-                {
-                    var checker = Checkers[i];
-
-                    checker.Run();
-
-                    // Counts report lines already printed for this checker in this batch and is
-                    // passed to GetLogs as the starting point, so each line is printed once.
-                    var logsRead = 0;
-
-                    // Polls every 100 ms while the checker runs, printing lines as they appear.
-                    while (checker.IsRunning)
+                    // One argument per batch: only FromDate and ToDate change between batches, and
+                    // SyncAll is always false.
+                    var batchParameter = new EntityCheckerInitArgument
                     {
-                        await Task.Delay(100);
+                        CentralRestServerUrl = centralConfig.DestinationUrl,
+                        DbConnectionString = MELDEZOStoreConfigManager.Instance.HubConfig.MainDatabaseConnectionString,
+                        StoreID = (int)MELDEZOStoreConfigManager.Instance.HubConfig.Destination,
+                        FromDate = batchFromDate,
+                        ToDate = batchToDate,
+                        SyncAll = false,
+                        UpdateExistingData = opts.UpdateExistingData
+                    };
 
+                    // Every checker is re-initialized with the batch bounds before the first one runs,
+                    // so none keeps the previous batch's dates.
+                    foreach (var checker in Checkers)
+                    {
+                        checker.Initialize(batchParameter);
+                    }
+
+                    // Checkers run strictly one after another; the next one starts only after
+                    // IsRunning turns false.
+                    for (int i = 0; i < Checkers.Count; i++)
+                    {
+                        var checker = Checkers[i];
+
+                        checker.Run();
+
+                        // Counts report lines already printed for this checker in this batch and is
+                        // passed to GetLogs as the starting point, so each line is printed once.
+                        var logsRead = 0;
+
+                        // Polls every 100 ms while the checker runs, printing lines as they appear.
+                        while (checker.IsRunning)
+                        {
+                            await Task.Delay(100);
+
+                            foreach (var log in checker.Report.GetLogs(logsRead))
+                            {
+                                logsRead++;
+                                WriteLine(log);
+                            }
+                        }
+
+                        // Final drain after IsRunning turns false, for lines added between the last
+                        // poll and completion.
                         foreach (var log in checker.Report.GetLogs(logsRead))
                         {
                             logsRead++;
                             WriteLine(log);
                         }
-                    }
 
-                    // Final drain after IsRunning turns false, for lines added between the last
-                    // poll and completion.
-                    foreach (var log in checker.Report.GetLogs(logsRead))
-                    {
-                        logsRead++;
-                        WriteLine(log);
-                    }
-
-                    // Adds a blank separator only when the checker produced output.
-                    if (logsRead > 0)
-                    {
-                        WriteLine();
+                        // Adds a blank separator only when the checker produced output.
+                        if (logsRead > 0)
+                        {
+                            WriteLine();
+                        }
                     }
                 }
             }
-
-            // Only the hub service is started here; the custom, gateway and processor services
-            // stopped earlier are not started by this class.
-            StartClientServices(MELDEZOStoreConfigManager.Instance.HubConfig);
+            finally
+            {
+                // Only the hub service is started here; the custom, gateway and processor services
+                // stopped earlier are not started by this class.
+                StartClientServices(MELDEZOStoreConfigManager.Instance.HubConfig);
+            }
 
             // With Nowait the footer and the total time are skipped as well as the key wait, so a
             // silent run ends right after the services restart.
