@@ -22,8 +22,9 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.Console
                             await BusinessLogic.Instance.Run(opts);
                             return 0;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            System.Console.Error.WriteLine(ex);
                             return -1;
                         }
                     },
