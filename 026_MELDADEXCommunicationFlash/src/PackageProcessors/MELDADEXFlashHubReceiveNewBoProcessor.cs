@@ -30,6 +30,11 @@ public class MELDADEXFlashHubReceiveNewBoProcessor : MELDADEXFlashPackageReceive
         {
             Hub.CustomService.Send(package);
 
+            if (package.RemainingPackage > 0)
+            {
+                Hub.RequestNewBO(package.FromDestination, 1);
+            }
+
             return;
         }
 
