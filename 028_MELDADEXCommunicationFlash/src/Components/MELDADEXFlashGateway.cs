@@ -1,7 +1,6 @@
 using _Config = MELDADEX.Communication.Flash.Components.Services.Configurations.MELDADEXFlashGatewayConfig;
 using _AbstractDestination = MELDADEX.Communication.Abstraction.Models.MELDADEXAbstractDestination;
 using _ServiceContext = MELDADEX.Communication.Flash.Components.BaseClasses.MELDADEXFlashServiceContext;
-using _InitArg = MELDADEX.Communication.Flash.Arguments.MELDADEXFlashServiceInitArgument;
 
 using System.Composition;
 
@@ -20,6 +19,6 @@ namespace MELDADEX.Communication.Flash.Components;
 
 public abstract class MELDADEXFlashGateway<TConfig, TArgs> : MELDADEXFlashService<TConfig, _ServiceContext, TArgs>, IRMHFlashGateway<TConfig, TArgs>
     where TConfig : _Config
-    where TArgs : _InitArg<TConfig>
+    where TArgs : MELDADEX.Communication.Flash.Arguments.MELDADEXFlashServiceInitArgument<TConfig>
 {
 }
