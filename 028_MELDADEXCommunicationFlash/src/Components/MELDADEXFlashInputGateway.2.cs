@@ -86,6 +86,10 @@ namespace MELDADEX.Communication.Flash.Components
                     actionName = extensionName;
                     response = await this.ApiExtensions[MainControllerName].ExecuteGetAction(actionName, context);
                 }
+                else
+                {
+                    response.HttpStatusCode = 404;
+                }
 
                 if (response is null == false)
                 {
@@ -145,6 +149,10 @@ namespace MELDADEX.Communication.Flash.Components
                 if (this.ApiExtensions.ContainsKey(extensionName))
                 {
                     response = await this.ApiExtensions[extensionName].ExecutePostAction(actionName, context);
+                }
+                else
+                {
+                    response.HttpStatusCode = 404;
                 }
 
                 if (response is null == false)
