@@ -82,6 +82,10 @@ namespace MELDADEX.Communication.Flash.Components
                     actionName = extensionName;
                     result = await ApiExtensions[MainControllerName].ExecuteGetAction(actionName, context);
                 }
+                else
+                {
+                    result.HttpStatusCode = (int)HttpStatusCode.NotFound;
+                }
                 if (result != null)
                 {
                     context.Response.StatusCode = result.HttpStatusCode;
@@ -136,6 +140,10 @@ namespace MELDADEX.Communication.Flash.Components
                 if (ApiExtensions.ContainsKey(extensionName))
                 {
                     result = await ApiExtensions[extensionName].ExecutePostAction(actionName, context);
+                }
+                else
+                {
+                    result.HttpStatusCode = (int)HttpStatusCode.NotFound;
                 }
                 if (result != null)
                 {
@@ -336,8 +344,20 @@ namespace MELDADEX.Communication.Flash.Components
         private async Task ValidateStoreKey(HttpContext context)
         {
             string requestContent = await HttpContextHelper.GetBodyContent(context);
-            var parsedbody = JObject.Parse(requestContent);
-            int storeid = (int)parsedbody["StoreID"];
+            JObject parsedbody;
+            int storeid;
+            try
+            {
+                parsedbody = JObject.Parse(requestContent);
+                storeid = (int)parsedbody["StoreID"];
+            }
+            catch (Exception ex) when (ex is JsonException || ex is ArgumentException || ex is FormatException || ex is OverflowException)
+            {
+                context.Response.StatusCode = 400; // Bad Request
+                UpdateResponseHeader(context.Response);
+                await context.Response.WriteAsync("The request body is not valid");
+                return;
+            }
             if (!StoreKeysDic.ContainsKey(storeid))
             {
                 context.Response.StatusCode = 400; // Bad Request
@@ -345,7 +365,14 @@ namespace MELDADEX.Communication.Flash.Components
                 await context.Response.WriteAsync($"The StoreID is not defined in CentralDB");
                 return;
             }
-            string storeKeyPosted = parsedbody["StoreKey"].ToString();
+            string storeKeyPosted = parsedbody["StoreKey"]?.ToString();
+            if (storeKeyPosted == null)
+            {
+                context.Response.StatusCode = 400; // Bad Request
+                UpdateResponseHeader(context.Response);
+                await context.Response.WriteAsync("The StoreKey is missing");
+                return;
+            }
             string storeKeyInDb = StoreKeysDic[storeid];
             bool match = storeKeyPosted == storeKeyInDb;
             context.Response.StatusCode = match ? 200 : 401;
