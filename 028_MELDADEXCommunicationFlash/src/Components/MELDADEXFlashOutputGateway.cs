@@ -63,7 +63,7 @@ namespace MELDADEX.Communication.Flash.Components
             DeleteProcessedPackage();
             if (base.OnProcessPackage())
             {
-                IdleWatch.Stop();
+                IdleWatch.Reset();
             }
             else
             {
