@@ -11,6 +11,8 @@ namespace MELDADEX.Communication.Flash.PackageProcessors
     protected override void OnProcessFeedbackBoGroupStatus(RMHDTOFeedbackBoGroupStatusPackage package)
     {
       base.OnProcessFeedbackBoGroupStatus(package);
+      if (package.ModuleName == null)
+        return;
       if (CustomServiceContext.BackgroundExtensions.ContainsKey(package.ModuleName))
         CustomServiceContext.BackgroundExtensions[package.ModuleName].FeedbackBoGroupStatus(package);
       if (CustomServiceContext.CommandExtensions.ContainsKey(package.ModuleName))

@@ -15,6 +15,11 @@ public class MELDADEXFlashCustomFeedbackBoGroupStatusProcessor : MELDADEXFlashPa
     {
         base.OnProcessFeedbackBoGroupStatus(package);
 
+        if (package.ModuleName == null)
+        {
+            return;
+        }
+
         // ModuleName must equal an extension's Name, because LoadMef keys both dictionaries by
         // Name; a package with no match is only handled by the base processor.
         if (CustomServiceContext.BackgroundExtensions.ContainsKey(package.ModuleName))

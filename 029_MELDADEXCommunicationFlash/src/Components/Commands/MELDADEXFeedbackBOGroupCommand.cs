@@ -36,6 +36,10 @@ public class MELDADEXFeedbackBOGroupCommand : MELDADEXFlashCommandProcessor<MELD
             return false;
         }
         var package = new RMHDTOFeedbackBoGroupStatusPackage().Assign(data);
+        if (package.ModuleName == null)
+        {
+            return true;
+        }
         if (context.BackgroundExtensions.ContainsKey(package.ModuleName))
         {
             context.BackgroundExtensions[package.ModuleName].FeedbackBoGroupStatus(package);
