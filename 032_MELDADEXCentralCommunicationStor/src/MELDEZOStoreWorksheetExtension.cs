@@ -72,7 +72,7 @@ namespace MELDADEX.Central.Communication.Store.Extension.Worksheet
                 this.PageSize = parameterObject.BachSize;
             }
 
-            return await BuildJobs(parameterObject);
+            return parameterObject != null && await BuildJobs(parameterObject);
         }
 
 
