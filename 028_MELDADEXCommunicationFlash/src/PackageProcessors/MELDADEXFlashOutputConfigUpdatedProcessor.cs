@@ -12,7 +12,7 @@ public class MELDADEXFlashOutputConfigUpdatedProcessor : MELDADEXFlashPackageCon
 
     protected override bool ConfigUpdate(_Package package)
     {
-        var config = package.GetConfig<_Configuration>();
+        var config = package?.GetConfig<_Configuration>();
 
         if ( config == null )
             return false;

@@ -16,7 +16,9 @@ public class MELDADEXFlashPackageUpdateStatusProcessor : MELDADEXFlashPackagePro
 
 	protected override Task<IRMHServiceResult> OnReceived(IRMHDataTransferObject package)
 	{
-		GotUpdateStatus(package.DeserializePackage<RMHDTOUpdateStatusPackage>());
+		var statusPackage = package.DeserializePackage<RMHDTOUpdateStatusPackage>();
+		if (statusPackage != null)
+			GotUpdateStatus(statusPackage);
 		return Task.FromResult(ServiceResults.Ok(package));
 	}
 
