@@ -11,7 +11,7 @@ namespace MELDADEX.Framework.Managers
     {
         public IRMHMemoryCache CreateOrOpen(string name, bool isReadOnly)
         {
-            return CreateOrOpen(new MELDADEXMemoryCacheInitArgument { Name = name });
+            return CreateOrOpen(new MELDADEXMemoryCacheInitArgument { Name = name, IsReadOnly = isReadOnly });
         }
 
         public IRMHMemoryCache CreateOrOpen(MELDADEXMemoryCacheInitArgument initArgument)
