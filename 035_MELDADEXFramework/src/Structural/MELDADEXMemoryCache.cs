@@ -62,6 +62,7 @@ namespace MELDADEX.Framework.Structural
                 using (var viewStream = mappedFile.CreateViewStream(0, 0, MemoryMappedFileAccess.ReadWrite))
                 {
                     ReadInMemoryHeader(viewStream);
+                    var isCurrent = InMemoryFileVersion == FileVersion;
 
                     using (var writer = new BinaryWriter(viewStream))
                     {
@@ -71,8 +72,11 @@ namespace MELDADEX.Framework.Structural
 
                         UpdateInMemoryHeader(writer);
 
-                        FileVersion = InMemoryFileVersion;
-                        Count = InMemoryCount;
+                        if (isCurrent)
+                        {
+                            FileVersion = InMemoryFileVersion;
+                            Count = InMemoryCount;
+                        }
                     }
                 }
             }
@@ -89,11 +93,24 @@ namespace MELDADEX.Framework.Structural
             {
                 var currentPosition = GetCurrentPosition(InMemoryCount);
                 writer.BaseStream.Seek(currentPosition, SeekOrigin.Begin);
-                this.Contents.Add(content);
 
                 if (content.Length > MaxEntryLength)
                 {
                     content = content.Substring(0, MaxEntryLength);
+                }
+
+                while (Encoding.UTF8.GetByteCount(content) > OneEntryByteCount - sizeof(int) - 1)
+                {
+                    content = content.Substring(0, content.Length - 1);
+                }
+
+                if (InMemoryFileVersion == FileVersion)
+                {
+                    this.Contents.Add(content);
+                    if (this.Contents.Count > MaxCount)
+                    {
+                        this.Contents.RemoveRange(0, this.Contents.Count - MaxCount);
+                    }
                 }
 
                 writer.Write(content);
@@ -124,8 +141,8 @@ namespace MELDADEX.Framework.Structural
 
         public string ReadAt(int index)
         {
-            if (index > Count) { this.ReadNew().ToList(); }
-            if (index > Count) { return string.Empty; }
+            if (index >= Count) { this.ReadNew().ToList(); }
+            if (index >= Count) { return string.Empty; }
             if (index < SmallestIndex) { return string.Empty; }
 
             var inMemoryIndex = index - SmallestIndex;
@@ -168,7 +185,7 @@ namespace MELDADEX.Framework.Structural
                     if (this.InMemoryFileVersion <= FileVersion) { yield break; }
 
                     this.InMemoryCount = (int)reader.ReadInt64();
-                    for (var i = Contents.Count; i < InMemoryCount; i++)
+                    for (var i = Count; i < InMemoryCount; i++)
                     {
                         var content = ReadLine(reader, i);
                         this.Contents.Add(content);

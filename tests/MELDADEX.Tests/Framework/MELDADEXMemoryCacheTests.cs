@@ -39,5 +39,28 @@ namespace MELDADEX.Tests.Framework
                 File.Delete(Path.Combine(Path.GetTempPath(), "MELDADEXMemoryCache-" + name));
             }
         }
+
+        [Fact]
+        public void A_writer_still_reads_what_another_writer_appended_before_its_own_entry()
+        {
+            var name = "test-" + Guid.NewGuid().ToString("N");
+            var first = new MELDADEXMemoryCache();
+            var second = new MELDADEXMemoryCache();
+            try
+            {
+                first.Initialize(new MELDADEXMemoryCacheInitArgument { Name = name, MaxCount = 3, MaxEntryLength = 64 });
+                second.Initialize(new MELDADEXMemoryCacheInitArgument { Name = name, MaxCount = 3, MaxEntryLength = 64 });
+
+                second.Append("from second");
+                first.Append("from first");
+                Assert.Equal(new[] { "from second", "from first" }, first.ReadNew().ToList());
+            }
+            finally
+            {
+                second.Dispose();
+                first.Dispose();
+                File.Delete(Path.Combine(Path.GetTempPath(), "MELDADEXMemoryCache-" + name));
+            }
+        }
     }
 }
