@@ -50,7 +50,10 @@ namespace MELDADEX.Framework.Helpers
                 SERVICE_CHANGE_CONFIG);
 
             if (serviceHandle == IntPtr.Zero)
+            {
+                CloseServiceHandle(scManagerHandle);
                 throw new ExternalException("Open Service Error");
+            }
 
             var result = ChangeServiceConfig(
                 serviceHandle,
@@ -71,6 +74,8 @@ namespace MELDADEX.Framework.Helpers
                 var error = "Could not change service start type: "
                             + nativeError.Message;
 
+                CloseServiceHandle(serviceHandle);
+                CloseServiceHandle(scManagerHandle);
                 throw new ExternalException(error);
             }
 
@@ -188,7 +193,7 @@ namespace MELDADEX.Framework.Helpers
 
         public static void ExecuteCommand(string command)
         {
-            Process process = new();
+            using Process process = new();
             ProcessStartInfo startInfo = new("cmd", "/c " + command);
 
             startInfo.RedirectStandardOutput = true;
@@ -234,7 +239,7 @@ namespace MELDADEX.Framework.Helpers
             {
                 "create",
                 serviceName,
-                $"binPath={executePath} {parameter}"
+                $"binPath=\"{executePath}\" {parameter}"
             };
 
             if (autoStart)

@@ -20,7 +20,7 @@ namespace MELDADEX.Tests.Store
     // The store service as it runs: a hub config with its own ports, certificate and store database (store 1), the hub
     // and its four sub-services installed in the service-manager stand-in as the controller installs them, and the hub
     // started there, which starts the four. The services trust the test's self-signed certificate through SSL_CERT_FILE,
-    // set on their command line (by env, so the apphost is named without the .exe the controller adds) so that it
+    // set by the script they start from (it runs the apphost, named without the .exe the controller adds) so that it
     // reaches no other process. Short runtime intervals: the first handshake is tried every second, statuses go out
     // every second, and a sub-service not seen for 5 s is restarted.
     public sealed class StoreRun : IDisposable
@@ -66,9 +66,12 @@ namespace MELDADEX.Tests.Store
             Config.RuntimeConfig.ServiceSeenTimeout = 5;
             configManager.SaveAs(Config, ConfigFile);
 
+            var script = Path.Combine(Folder, "store.sh");
+            File.WriteAllText(script, $"#!/bin/sh\nSSL_CERT_FILE='{certificate}.crt' exec '{StoreExe}' \"$@\"\n");
+            File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             foreach (var service in Services())
             {
-                ServiceHelper.InstallService(service.ServiceName, $"/usr/bin/env SSL_CERT_FILE={certificate}.crt {StoreExe}",
+                ServiceHelper.InstallService(service.ServiceName, script,
                     service.ServiceType == MELDADEXFlashServiceType.Hub, $"{(int)service.ServiceType} {service.ComponentID} -c \"{ConfigFile}\"");
             }
             ServiceHelper.StartService(Config.ServiceName);
