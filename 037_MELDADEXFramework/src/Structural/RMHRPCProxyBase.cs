@@ -177,7 +177,7 @@ namespace MELDADEX.Framework.Structural
                 }
                 else client = null;
             }
-            catch (Exception e) { Logger.Warn($"Handshake with {ToFullUrl} failed!\r\n   - {e.GetType().Name}"); }
+            catch (Exception e) { client = null; handshakeResult = null; Logger.Warn($"Handshake with {ToFullUrl} failed!\r\n   - {e.GetType().Name}"); }
             finally { IsShaking = false; }
 
             return client;
