@@ -131,7 +131,8 @@ namespace MELDADEX.Framework.UI.Controls
             if (visualRemoved != null && visualRemoved is UIElement && !GetIsHeader(visualRemoved) && labels.ContainsKey(elementRemoved))
             {
                 var label = labels[elementRemoved];
-                RemoveVisualChild(label);
+                labels.Remove(elementRemoved);
+                Children.Remove(label);
                 int rowIndex = 0;
                 foreach (var cur in labels)
                 {
