@@ -130,6 +130,8 @@ namespace WelteVo
 
       process.Start();
       process.StandardOutput.ReadToEnd();
+      process.WaitForExit();
+      process.Dispose();
     }
 
     public static string GetImagePath(this ServiceController service)
