@@ -1,6 +1,6 @@
 -- Seed schema of the central (headquarters) database for the SQL Server stand-in (System.Data.SqlClient over SQLite).
--- Only the tables and columns the jobs name (002's factories, 005's server definitions, generators and scripts, 013/019's
--- table lists, 028's store keys). The five tables MELDEZODataManager.IsCentralDatabase looks for are all here.
+-- Only the tables and columns the jobs name (the central data factories, the server definitions, generators and scripts, the checker's and initial sync's
+-- table lists, the input gateway's store keys). The five tables MELDEZODataManager.IsCentralDatabase looks for are all here.
 -- SQL Server type names; ID INTEGER PRIMARY KEY AUTOINCREMENT stands for INT IDENTITY.
 
 -- headquarters
@@ -105,7 +105,7 @@ CREATE TABLE PurchaseOrderEntry (ID INTEGER PRIMARY KEY AUTOINCREMENT, PurchaseO
   QuantityReceivedToDate FLOAT, Price MONEY, LastUpdated DATETIME, SyncGuid UNIQUEIDENTIFIER);
 CREATE TABLE PurchaseOrderEntryDetail (ID INTEGER PRIMARY KEY AUTOINCREMENT, PurchaseOrderEntryID INT, SerialID INT, SyncGuid UNIQUEIDENTIFIER);
 
--- synchronisation (server side of 005's holders)
+-- synchronisation (server side of the central library's holders)
 CREATE TABLE CentralHolderUpstream (StoreID INT NOT NULL, Date DATETIME, Job NVARCHAR(MAX), NotifiedClient BIT, NotifiedClientDate DATETIME, Acknowledged BIT, AcknowledgedDate DATETIME,
   DownloadedByClient BIT, DownloadedByClientDate DATETIME, DownloadedByClientAcknowledged BIT, DownloadedByClientAcknowledgedDate DATETIME, ProcessedByClient BIT, ProcessedByClientDate DATETIME,
   SyncGuid UNIQUEIDENTIFIER);

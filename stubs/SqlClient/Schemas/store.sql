@@ -112,7 +112,7 @@ CREATE TABLE InventoryOffline (ID INTEGER PRIMARY KEY AUTOINCREMENT, StoreID INT
 CREATE TABLE ItemValueLog (ID INTEGER PRIMARY KEY AUTOINCREMENT, ItemID INT, Cost MONEY, Price MONEY, LastUpdated DATETIME, SyncGuid UNIQUEIDENTIFIER);
 CREATE TABLE Accounting (ID INTEGER PRIMARY KEY AUTOINCREMENT, StoreID INT, BatchNumber INT, Amount MONEY, SyncGuid UNIQUEIDENTIFIER);
 
--- synchronisation (the holders of 005 / 016's database preparation)
+-- synchronisation (the central library's holders / the assistant's database preparation)
 CREATE TABLE CentralHolderClient (SyncGuid UNIQUEIDENTIFIER NOT NULL, Date DATETIME, Job NVARCHAR(MAX), JobResponse NVARCHAR(MAX), NotifiedServer BIT, NotifiedServerDate DATETIME,
   Acknowledged BIT, AcknowledgedDate DATETIME, AuthorizedToPushToServer BIT, AuthorizedToPushToServerDate DATETIME, SentToServer BIT, SentToServerDate DATETIME,
   SentToServerAcknowledged BIT, SentToServerAcknowledgedDate DATETIME, ProcessedByServer BIT, ProcessedByServerDate DATETIME, ParentJobs NVARCHAR(MAX));

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace MELDADEX.Tests.StoreCentral
 {
-    // 027's forwarding job, the part of the bridge app that runs behind its tray icon, against the store's hub input gateway.
+    // The bridge app's forwarding job, the part of the bridge app that runs behind its tray icon, against the store's hub input gateway.
     [Collection("StoreCentral")]
     public class BOForwardWorkerTests
     {
