@@ -162,7 +162,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
 
                     CentralHelper.Enqueue(new CentralApiRequest("Extension/InitialSync/SyncTable", request,
                        (string responseText) => { GotSyncTable(request, responseText); },
-                       (centalRequest) => { StartSyncTableRequest(request); }));
+                       (centralRequest) => { StartSyncTableRequest(request); }));
 
                     page++;
                 }
@@ -522,7 +522,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                         var pageFrom = from;
                         CentralHelper.EnqueuePriority(new CentralApiRequest("Extension/InitialSync/SendFeedBack", request,
                            (string responseText) => { GotSendFeedBack(request.TableName, numOfRecordsSynced, (total - pageFrom) <= pageSize); },
-                           (centalRequest) => { StartSendFeedBack(request.TableName, pageFrom + request.DataTable.Rows.Count, total); }));
+                           (centralRequest) => { StartSendFeedBack(request.TableName, pageFrom + request.DataTable.Rows.Count, total); }));
 
                         from += pageSize;
                     }

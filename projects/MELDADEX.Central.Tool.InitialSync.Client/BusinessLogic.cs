@@ -267,7 +267,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                                                                                  {
                                                                                      GotSyncTable(request, responseText);
                                                                                  },
-                                                                                  centalRequest =>
+                                                                                  centralRequest =>
                                                                                   {
                                                                                       StartSyncTableRequest(request);
                                                                                   });
@@ -848,7 +848,7 @@ namespace MELDADEX.Central.Tool.InitialSync.Client
                                                                                                      numOfRecordsSynced,
                                                                                                      (total - pageFrom <= pageSize));
                                                                                  },
-                                                                                  centalRequest =>
+                                                                                  centralRequest =>
                                                                                   {
                                                                                       StartSendFeedBack(request.TableName,
                                                                                                       pageFrom + pageSize,

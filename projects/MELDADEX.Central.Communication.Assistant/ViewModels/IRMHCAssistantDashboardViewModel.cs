@@ -23,7 +23,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
         /// <summary>
         /// Starts the service.
         /// </summary>
-        void OnStarService();
+        void OnStartService();
 
         /// <summary>
         /// Stops the service.

@@ -95,7 +95,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels
                 dashboardApiWorker.RunWorkerAsync();
             }
         }
-        public void OnStarService()
+        public void OnStartService()
         {
             ReloadDashboardData(true);
 

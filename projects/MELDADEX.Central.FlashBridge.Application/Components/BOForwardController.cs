@@ -144,7 +144,7 @@ namespace MELDADEX.Central.FlashBridge.Application.Components
             Worker = new BOForwardWorker();
             // The worker is given the same store's vault plus the hub URL and current destination
             // from the config record.
-            Worker.Initialize(new BOForwardWorkerInitAgurment
+            Worker.Initialize(new BOForwardWorkerInitArgument
             {
                 VaultConnectionString = Constants.GetVaultConnectionString(StoreId),
                 VaultFolder = Constants.VaultFolder,

@@ -21,7 +21,7 @@ using System.Threading.Tasks;
 
 namespace MELDADEX.Central.FlashBridge.Application.Components
 {
-    public class BOForwardWorker : BackgroundWorker, IRMHInitializableComponent<BOForwardWorkerInitAgurment>
+    public class BOForwardWorker : BackgroundWorker, IRMHInitializableComponent<BOForwardWorkerInitArgument>
     {
         private MELDADEXFlashBridgeVault vault;
         private IRMHFlashInputGatewayProxy inputProxy;
@@ -30,7 +30,7 @@ namespace MELDADEX.Central.FlashBridge.Application.Components
 
         public bool   IsInitialized => InitArgument is not null;
         public bool   IsConnected   => shouldRetryHandshake ? false : inputProxy?.IsHandshaked ?? false;
-        protected BOForwardWorkerInitAgurment InitArgument { get; set; }
+        protected BOForwardWorkerInitArgument InitArgument { get; set; }
 
         public BOForwardWorker()
         {
@@ -39,10 +39,10 @@ namespace MELDADEX.Central.FlashBridge.Application.Components
 
         public void Initialize(MELDADEXArgument argument)
         {
-            Initialize((BOForwardWorkerInitAgurment)argument);
+            Initialize((BOForwardWorkerInitArgument)argument);
         }
 
-        public void Initialize(BOForwardWorkerInitAgurment argument)
+        public void Initialize(BOForwardWorkerInitArgument argument)
         {
             InitArgument = argument;
 

@@ -54,7 +54,7 @@ public interface IRMHFlashVault : IRMHVault<MELDADEXFlashVaultInitArgument>
     /// Set the group is processed (or failed rollback).
     /// </summary>
     /// <param name="groupId">The group id to complete.</param>
-    BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, bool successed);
+    BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, bool succeeded);
 
     /// <summary>
     /// Set the group is received by others.

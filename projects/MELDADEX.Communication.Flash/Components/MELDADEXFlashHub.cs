@@ -137,21 +137,21 @@ namespace MELDADEX.Communication.Flash.Components
             }
 
             BOProcessors = new Dictionary<Guid, IRMHFlashBOProcessorProxy>();
-            foreach (var boProcessorrConfigure in argument.Config.BoProcessors)
+            foreach (var boProcessorConfigure in argument.Config.BoProcessors)
             {
                 var boProcessorProxy = new MELDADEXFlashBOProcessorProxy();
                 boProcessorProxy.Initialize(new MELDADEXFlashBOProcessorProxyInitArgument()
                 {
-                    ToServiceConfig = boProcessorrConfigure,
-                    ToServiceName = boProcessorrConfigure.ServiceName,
+                    ToServiceConfig = boProcessorConfigure,
+                    ToServiceName = boProcessorConfigure.ServiceName,
                     Logger = Logger,
                     HandshakeDTO = handshakeDTO,
                     FromServiceID = this.ServiceID,
                     FromServiceName = this.ServiceName,
                     FromDestination = this.CurrentDestination,
                 });
-                BOProcessors.Add(boProcessorrConfigure.ComponentID, boProcessorProxy);
-                this.ServiceContext.Proxies.Add(boProcessorrConfigure.ComponentID, boProcessorProxy);
+                BOProcessors.Add(boProcessorConfigure.ComponentID, boProcessorProxy);
+                this.ServiceContext.Proxies.Add(boProcessorConfigure.ComponentID, boProcessorProxy);
             }
 
             var customServiceProxy = new MELDADEXFlashCustomServiceProxy();
@@ -180,7 +180,7 @@ namespace MELDADEX.Communication.Flash.Components
             base.RegisterPackageProcessors();
 
             PackageProcessors.RegisterProcessor(new MELDADEXFlashHubConfigUpdatedProcessor());
-            PackageProcessors.RegisterProcessor(new MELDADEXFlashHubFeedbackBoStatusProcessorr());
+            PackageProcessors.RegisterProcessor(new MELDADEXFlashHubFeedbackBoStatusProcessor());
             PackageProcessors.RegisterProcessor(new MELDADEXFlashHubFeedbackBoGroupStatusProcessor());
             PackageProcessors.RegisterProcessor(new MELDADEXFlashHubNotifyNewBoProcessor());
             PackageProcessors.RegisterProcessor(new MELDADEXFlashHubReceiveNewBoProcessor());

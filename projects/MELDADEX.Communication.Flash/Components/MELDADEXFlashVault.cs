@@ -66,9 +66,9 @@ namespace MELDADEX.Communication.Flash.Components
 
 		#region Methods
 
-		public BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, bool successed)
+		public BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, bool succeeded)
         {
-            return BusinessObjectGroupHolderTable.GroupPackageProcessed(groupId, successed);
+            return BusinessObjectGroupHolderTable.GroupPackageProcessed(groupId, succeeded);
 		}
 
         public BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, int totalSuccessed)

@@ -24,11 +24,11 @@ namespace MELDADEX.Communication.Flash.Tables
 			SetLimitDate(TimeSpan.FromDays(30), nameof(BusinessObjectGroupHolder.FinishTime));
 		}
 
-		public BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, bool successed)
+		public BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, bool succeeded)
 		{
 			// A success adds (1, 0) and a failure adds (1, 1), so the processed count always grows
 			// by one.
-			return GroupPackageProcessed(groupId, 1, successed ? 0 : 1);
+			return GroupPackageProcessed(groupId, 1, succeeded ? 0 : 1);
 		}
 
 		public BusinessObjectGroupHolder GroupPackageProcessed(Guid groupId, int totalProcessed, int totalFailed)

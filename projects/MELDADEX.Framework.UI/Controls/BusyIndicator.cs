@@ -48,12 +48,12 @@ namespace MELDADEX.Framework.UI.Controls
             StartAsync(action, string.Empty);
         }
 
-        public static void StartAsync(Action<BackgroundWorker> action, string messsage)
+        public static void StartAsync(Action<BackgroundWorker> action, string message)
         {
-            StartAsync(action, null, messsage);
+            StartAsync(action, null, message);
         }
 
-        public static void StartAsync(Action<BackgroundWorker> action, Action<BackgroundWorker> complete, string messsage)
+        public static void StartAsync(Action<BackgroundWorker> action, Action<BackgroundWorker> complete, string message)
         {
             ThreadHelper.RunInMainThread(() =>
             {
@@ -69,7 +69,7 @@ namespace MELDADEX.Framework.UI.Controls
                     HideIndicator();
                     complete?.Invoke(worker);
                 };
-                ShowIndicator(messsage);
+                ShowIndicator(message);
                 worker.RunWorkerAsync();
             });
         }
@@ -79,9 +79,9 @@ namespace MELDADEX.Framework.UI.Controls
             StartAsync(action, string.Empty);
         }
 
-        public static void StartAsync(Action action, string messsage)
+        public static void StartAsync(Action action, string message)
         {
-            StartAsync(action, null, messsage);
+            StartAsync(action, null, message);
         }
 
         public static void StartAsync(Action doAction, Action doAfter, string title)
@@ -111,12 +111,12 @@ namespace MELDADEX.Framework.UI.Controls
             StartAsync(worker, string.Empty);
         }
 
-        public static void StartAsync(BackgroundWorker worker, string messsage)
+        public static void StartAsync(BackgroundWorker worker, string message)
         {
-            StartAsync(worker, null, messsage);
+            StartAsync(worker, null, message);
         }
 
-        public static void StartAsync(BackgroundWorker worker, Action complete, string messsage)
+        public static void StartAsync(BackgroundWorker worker, Action complete, string message)
         {
             ThreadHelper.RunInMainThread(() =>
             {
@@ -127,7 +127,7 @@ namespace MELDADEX.Framework.UI.Controls
                     HideIndicator();
                     complete?.Invoke();
                 };
-                ShowIndicator(messsage);
+                ShowIndicator(message);
                 worker.RunWorkerAsync();
             });
         }

@@ -40,7 +40,7 @@ namespace MELDADEX.Tests.StoreCentral
                 Assert.Equal(2, MELDADEXFlashBridgeTests.OpenVault(StoreCentralRun.StoreID, folder).GetAll<BusinessObjectHolder>().Count());
 
                 var worker = new BOForwardWorker();
-                worker.Initialize(new BOForwardWorkerInitAgurment { VaultConnectionString = Constants.GetVaultConnectionString(StoreCentralRun.StoreID), VaultFolder = folder + Path.DirectorySeparatorChar,
+                worker.Initialize(new BOForwardWorkerInitArgument { VaultConnectionString = Constants.GetVaultConnectionString(StoreCentralRun.StoreID), VaultFolder = folder + Path.DirectorySeparatorChar,
                     CurrentDestination = new Destination(StoreCentralRun.StoreID), HubInputUrl = run.Config.InputGateways.Single().FullUrl, Logger = run.Logger });
                 var done = new TaskCompletionSource<RunWorkerCompletedEventArgs>();
                 worker.RunWorkerCompleted += (sender, e) => done.SetResult(e);

@@ -131,7 +131,7 @@ namespace MELDADEX.Central.Communication.Assistant.ViewModels.Dashboard
             },
             () =>
             {
-                this.Dashboard.OnStarService();
+                this.Dashboard.OnStartService();
             }
             , Strings.StartServices);
         }

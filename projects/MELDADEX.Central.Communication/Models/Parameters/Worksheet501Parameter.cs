@@ -7,17 +7,17 @@ namespace MELDADEX.Central.Communication.Models.Parameters
     {
         #region Default Value
 
-        private int _bachSize;
+        private int _batchSize;
         #endregion
 
         #region Properties
 
         public int BachSize
         {
-            get { return this._bachSize; }
+            get { return this._batchSize; }
             set
             {
-                this._bachSize = value;
+                this._batchSize = value;
             }
         }
 
@@ -31,7 +31,7 @@ namespace MELDADEX.Central.Communication.Models.Parameters
 
         public Worksheet501Parameter()
         {
-            this._bachSize = 500;
+            this._batchSize = 500;
         }
 
         #endregion

@@ -23,11 +23,11 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Models
 
         public ConcurrentDictionary<int, string> Logs { get; } = new ConcurrentDictionary<int, string>();
 
-        public void AppendLog(string messsage)
+        public void AppendLog(string message)
         {
             lock (this.Logs)
             {
-                this.Logs.TryAdd(this.Logs.Count, messsage);
+                this.Logs.TryAdd(this.Logs.Count, message);
             }
         }
 

@@ -29,13 +29,13 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Models
         public int TotalMissing { get; set;  }
         public int Processed { get; set; }
 
-        public void AppendLog(string messsage)
+        public void AppendLog(string message)
         {
             // The key is the count before the line is added, which gives the keys 0, 1, 2 and so
             // on in append order. GetLogs relies on this to index the lines.
             lock (this.Logs)
             {
-                this.Logs.TryAdd(this.Logs.Count, messsage);
+                this.Logs.TryAdd(this.Logs.Count, message);
             }
         }
 

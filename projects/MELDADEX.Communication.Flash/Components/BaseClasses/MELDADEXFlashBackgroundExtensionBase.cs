@@ -20,7 +20,7 @@ namespace MELDADEX.Communication.Flash.Components.BaseClasses
 		/// <summary>
 		/// Gets a value indicating whether processing is in progress.
 		/// </summary>
-		public bool Isprocessing { get; protected set; } = false;
+		public bool IsProcessing { get; protected set; } = false;
 
 		/// <summary>
 		/// Gets the database connection string for the extension.
@@ -42,12 +42,12 @@ namespace MELDADEX.Communication.Flash.Components.BaseClasses
 		/// </summary>
 		public async void Execute()
 		{
-			if (Isprocessing || IsInitialized == false)
+			if (IsProcessing || IsInitialized == false)
 			{
 				return;
 			}
 
-			Isprocessing = true;
+			IsProcessing = true;
 			try
 			{
 				await OnExecuteAsync();
@@ -59,7 +59,7 @@ namespace MELDADEX.Communication.Flash.Components.BaseClasses
 			}
 			finally
 			{
-				Isprocessing = false;
+				IsProcessing = false;
 			}
 		}
 

@@ -39,7 +39,7 @@ namespace MELDADEX.Communication.Flash.Components.BaseClasses
 		/// <summary>
 		/// Gets a value indicating whether processing is in progress.
 		/// </summary>
-		public bool Isprocessing { get; protected set; }
+		public bool IsProcessing { get; protected set; }
 
 		/// <summary>
 		/// Executes the specified command.

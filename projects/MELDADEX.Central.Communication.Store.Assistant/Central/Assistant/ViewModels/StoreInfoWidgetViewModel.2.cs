@@ -12,8 +12,8 @@ namespace MELDADEX.Central.Communication.Central.Assistant.ViewModels
 {
     public class StoreInfoWidgetViewModel : DashboardWidgetViewModel
     {
-        private StoreInforModel storeInfor;
-        public StoreInforModel StoreInfor
+        private StoreInfoModel storeInfor;
+        public StoreInfoModel StoreInfo
         {
             get => this.storeInfor;
             set => base.SetProperty(ref this.storeInfor, value);
@@ -22,14 +22,14 @@ namespace MELDADEX.Central.Communication.Central.Assistant.ViewModels
         {
             if (base.IsServiceRunning)
             {
-                StoreInfor = Task.Run(async () =>
+                StoreInfo = Task.Run(async () =>
                 {
                     return await GetStoreInfo(((MELDADEXFlashServiceConfig)((MELDADEXFlashContext)AssistantContext).Config).MainDatabaseConnectionString);
                 }).GetAwaiter().GetResult();
             }
             return base.OnNotifyDataChanged(dashboardData);
         }
-        public async Task<StoreInforModel> GetStoreInfo(string connectionString)
+        public async Task<StoreInfoModel> GetStoreInfo(string connectionString)
         {
             var queryString = @"SELECT 
 (SELECT COUNT(1) FROM [Transaction] WHERE CONVERT(DATE,[Time])=CONVERT(Date,GETDATE())) as PosTransactions,
@@ -38,12 +38,12 @@ namespace MELDADEX.Central.Communication.Central.Assistant.ViewModels
 (SELECT COUNT(1) FROM  [PurchaseOrder] WHERE CONVERT(DATE,[DateCreated])=CONVERT(Date,GETDATE()) AND POType != 5 AND POType = 2 AND [Status] = 5) as TransferIn,
 (SELECT COUNT(1) FROM  [PurchaseOrder] WHERE CONVERT(DATE,[DateCreated])=CONVERT(Date,GETDATE()) AND POType != 5 AND POType = 3 AND [Status] = 5) as TransferOut
 ";
-            var data = await MELDADEX.Framework.Helpers.DataHelpers.Map<StoreInforModel>(connectionString, queryString);
-            return data.FirstOrDefault() ?? new StoreInforModel();
+            var data = await MELDADEX.Framework.Helpers.DataHelpers.Map<StoreInfoModel>(connectionString, queryString);
+            return data.FirstOrDefault() ?? new StoreInfoModel();
         }
     }
 
-    public class StoreInforModel: ViewModelBase
+    public class StoreInfoModel: ViewModelBase
     {
         private int posTransactions;
         private int posOrders;

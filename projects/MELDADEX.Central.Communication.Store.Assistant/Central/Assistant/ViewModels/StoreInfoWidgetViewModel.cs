@@ -2,7 +2,7 @@
  * Shows today's store activity counts on a dashboard widget. Each dashboard data change re-runs
  * GetStoreInfo against the main store database, but only while the service reports as running.
  * GetStoreInfo runs one query that returns a single row of five counts and maps it onto a
- * StoreInforModel.
+ * StoreInfoModel.
  */
 using MELDADEX.Central.Communication.Assistant.ViewModels.Dashboard;
 using MELDADEX.Central.Communication.Components;
@@ -19,9 +19,9 @@ namespace MELDADEX.Central.Communication.Central.Assistant.ViewModels;
 
 public class StoreInfoWidgetViewModel : DashboardWidgetViewModel
 {
-    private StoreInforModel storeInfor;
+    private StoreInfoModel storeInfor;
 
-    public StoreInforModel StoreInfor
+    public StoreInfoModel StoreInfo
     {
         get => storeInfor;
         set => SetProperty(ref storeInfor, value);
@@ -32,9 +32,9 @@ public class StoreInfoWidgetViewModel : DashboardWidgetViewModel
         if (IsServiceRunning)
         {
             // The query runs on a thread-pool task and GetResult blocks this method until it
-            // finishes, so StoreInfor is set before the base handler runs. When the service is not
+            // finishes, so StoreInfo is set before the base handler runs. When the service is not
             // running, the previous counts stay on screen.
-            StoreInfor = Task.Run(async () =>
+            StoreInfo = Task.Run(async () =>
                         await GetStoreInfo(AssistantContext.Config.MainDatabaseConnectionString)).GetAwaiter().GetResult();
 
 
@@ -47,7 +47,7 @@ public class StoreInfoWidgetViewModel : DashboardWidgetViewModel
 
         return base.OnNotifyDataChanged(dashboardData);
     }
-    public async Task<StoreInforModel> GetStoreInfo(string connectionString)
+    public async Task<StoreInfoModel> GetStoreInfo(string connectionString)
     {
         // Each subquery keeps only rows whose date part equals the server's current date, so time
         // of day is ignored. The three PurchaseOrder counts all require Status 5 and are split by
@@ -59,9 +59,9 @@ public class StoreInfoWidgetViewModel : DashboardWidgetViewModel
 (SELECT COUNT(1) FROM  [PurchaseOrder] WHERE CONVERT(DATE,[DateCreated])=CONVERT(Date,GETDATE()) AND POType != 5 AND POType = 2 AND [Status] = 5) as TransferIn,
 (SELECT COUNT(1) FROM  [PurchaseOrder] WHERE CONVERT(DATE,[DateCreated])=CONVERT(Date,GETDATE()) AND POType != 5 AND POType = 3 AND [Status] = 5) as TransferOut
 ";
-        var valueList = await DataHelpers.Map<StoreInforModel>(connectionString, query);
+        var valueList = await DataHelpers.Map<StoreInfoModel>(connectionString, query);
         // If no row comes back, a new model is returned with every count at 0, so the widget never
         // binds to null.
-        return valueList.FirstOrDefault() ?? new StoreInforModel();
+        return valueList.FirstOrDefault() ?? new StoreInfoModel();
     }
 }

@@ -3,7 +3,7 @@ using MELDADEX.Framework.Arguments;
 
 namespace MELDADEX.Central.FlashBridge.Application.Arguments
 {
-    public class BOForwardWorkerInitAgurment : MELDADEXInitArgument
+    public class BOForwardWorkerInitArgument : MELDADEXInitArgument
     {
         public string      VaultConnectionString { get; set; }
         public string      VaultFolder           { get; set; }

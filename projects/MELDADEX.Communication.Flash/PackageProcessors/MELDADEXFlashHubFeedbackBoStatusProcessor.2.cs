@@ -4,7 +4,7 @@ using MELDADEX.Framework.Structural.Models;
 
 namespace MELDADEX.Communication.Flash.PackageProcessors
 {
-    public class MELDADEXFlashHubFeedbackBoStatusProcessorr : MELDADEXFlashPackageFeedbackBoStatusProcessor
+    public class MELDADEXFlashHubFeedbackBoStatusProcessor : MELDADEXFlashPackageFeedbackBoStatusProcessor
     {
         public MELDADEXFlashHub Hub => (MELDADEXFlashHub) InitArgument.Service;
 

@@ -6,7 +6,7 @@ using MELDADEX.Framework.UI.MVVM;
 
 namespace MELDADEX.Central.Communication.Central.Assistant.ViewModels;
 
-public class StoreInforModel : ViewModelBase
+public class StoreInfoModel : ViewModelBase
 {
     private int posTransactions;
     private int posOrders;
