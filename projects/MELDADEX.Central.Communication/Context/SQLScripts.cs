@@ -297,7 +297,7 @@ END;";
         /// The existence test matches sysobjects by name only, with no type filter, so any object
         /// called WorksheetStoreJob skips creation. On an existing table, StoreID and
         /// WorksheetRecordID2 are each added when INFORMATION_SCHEMA.COLUMNS lacks them.
-        /// WorksheetRecordID2 carries DEFAULT(0), which fills every existing row with 0 when the
+        /// Each added column carries DEFAULT(0), which fills every existing row with 0 when the
         /// column is added. The primary key on the IDENTITY column ID is nonclustered, so no
         /// clustered index orders the table.
         /// </summary>
@@ -326,7 +326,7 @@ BEGIN
         AND COLUMN_NAME = 'StoreID')
     BEGIN
       ALTER TABLE WorksheetStoreJob
-        ADD [StoreID] [int] NOT NULL
+        ADD [StoreID] [int] NOT NULL DEFAULT(0)
     END
     IF NOT EXISTS(
       SELECT *
