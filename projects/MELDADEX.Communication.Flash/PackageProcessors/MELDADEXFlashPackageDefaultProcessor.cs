@@ -11,6 +11,7 @@ namespace MELDADEX.Communication.Flash.PackageProcessors;
 public class MELDADEXFlashPackageDefaultProcessor : MELDADEXFlashPackageProcessor
 {
 	public override MELDADEXDataTransferObjectPackageType PackageType => MELDADEXDataTransferObjectPackageType.All;
+	public override bool ShouldEnqueuePackage => false;
 
 	protected override Task<IRMHServiceResult> OnReceived(IRMHDataTransferObject package)
 	{

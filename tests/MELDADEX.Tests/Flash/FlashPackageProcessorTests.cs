@@ -59,13 +59,14 @@ namespace MELDADEX.Tests.Flash
             new RMHDTOUpdateStatusPackage(service) { State = MELDADEXFlashServiceState.Ready },
         };
 
-        private string Send(MELDADEXFlashDTOPackageBase package)
+        private string Send(MELDADEXFlashDTOPackageBase package, int? packageType = null)
         {
             package.PackageId = Guid.NewGuid();
             package.ToDestination = service.CurrentDestination;
             var dto = (IRMHDataTransferObject)typeof(MELDADEX.Communication.Flash.Extensions.MELDADEXDataTransferObjectExtensions).GetMethod("SerializePackage")
                 .MakeGenericMethod(package.GetType()).Invoke(null, new object[] { package });
             dto.Multiple = 1;
+            if (packageType != null) dto.PackageType = packageType.Value;
             return service.Received(dto.SerializeDTOParam()).GetAwaiter().GetResult();
         }
 
@@ -99,6 +100,16 @@ namespace MELDADEX.Tests.Flash
 
             Assert.False(ServiceResults.IsOk(refused));
             Assert.Equal(new[] { MELDADEXFlashDTOPackageType.UpdateStatus }, Reached.Select(o => o.Type));
+        }
+
+        [Fact]
+        public void A_package_that_only_the_default_processor_takes_is_queued_once()
+        {
+            service.UpdateState(MELDADEXFlashServiceState.Ready);
+
+            Assert.True(ServiceResults.IsOk(Send(new RMHDTONotifyBOPackage(service), packageType: 99).DeserializeDTOParam<MELDADEXServiceResult>()));
+
+            Assert.Single(service.Context.PackageQueue);
         }
 
         [Fact]
