@@ -106,6 +106,9 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
         // Accumulates IDs across batches when we query existing IDs in sub-batches.
         private List<TId> mergedIdCollection = new List<TId>();
 
+        // The last batch reply that brought IDs; the merged model copies its header.
+        private T mergedHeaderModel;
+
         // Public configuration properties
         public string CentralRestServerUrl => InitArgument.CentralRestServerUrl;
 
@@ -353,7 +356,7 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
 
                 this.CheckMissingCallback(checkerModel);
             }
-            catch (Exception)
+            catch (JsonException)
             {
                 try
                 {
@@ -411,6 +414,7 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
                 if (checkerModel?.IdCollection != null)
                 {
                     this.mergedIdCollection.AddRange(checkerModel.IdCollection);
+                    this.mergedHeaderModel = checkerModel;
                 }
 
                 // Decremented for every response, parsed or not, so a failed batch can't stall the
@@ -421,11 +425,11 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
                 {
                     // all batches received, prepare final model with merged IDs
                     allBatchesReceived = true;
-                    // The merged model copies its header from the batch that arrived last; with no
-                    // merged IDs finalModel stays null, and the run ends with nothing to resend.
-                    if (this.mergedIdCollection.Count > 0 && checkerModel != null)
+                    // The merged model copies its header from the last batch that brought IDs; with
+                    // no merged IDs finalModel stays null, and the run ends with nothing to resend.
+                    if (this.mergedIdCollection.Count > 0)
                     {
-                        finalModel = this.CloneCheckerModelWithIds(checkerModel, this.mergedIdCollection);
+                        finalModel = this.CloneCheckerModelWithIds(this.mergedHeaderModel, this.mergedIdCollection);
                     }
                 }
             }
