@@ -1008,9 +1008,9 @@ namespace MELDADEX.Framework.Helpers
             using (var cmd = GetInsertCommand(properties, sourceModel, tableName))
             {
                 var key = await ExecuteScalarAsync(sqlConnection, cmd);
-                if (key != null && key is Tout)
+                if (key != null && key is not DBNull)
                 {
-                    return (Tout)key;
+                    return (Tout)Convert.ChangeType(key, Nullable.GetUnderlyingType(typeof(Tout)) ?? typeof(Tout));
                 }
                 return default(Tout);
             }

@@ -1031,11 +1031,11 @@ namespace MELDADEX.Framework.Helpers
             using (var cmd = GetInsertCommand(properties, sourceModel, tableName))
             {
                 object result = await ExecuteScalarAsync(sqlConnection, cmd);
-                // SCOPE_IDENTITY comes back as a decimal, so only Tout of decimal or object passes
-                // this check. Any other Tout, and a DBNull result, gives default(Tout).
-                if (result != null && result is Tout)
+                // SCOPE_IDENTITY comes back as a decimal and is converted to Tout; a DBNull
+                // result gives default(Tout).
+                if (result != null && result is not DBNull)
                 {
-                    return (Tout)result;
+                    return (Tout)Convert.ChangeType(result, Nullable.GetUnderlyingType(typeof(Tout)) ?? typeof(Tout));
                 }
 
                 return default(Tout);
