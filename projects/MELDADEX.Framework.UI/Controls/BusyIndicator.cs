@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -67,6 +68,7 @@ namespace MELDADEX.Framework.UI.Controls
                 worker.RunWorkerCompleted += (s, e) =>
                 {
                     HideIndicator();
+                    if (e.Error != null) ExceptionDispatchInfo.Throw(e.Error);
                     complete?.Invoke(worker);
                 };
                 ShowIndicator(message);
@@ -99,6 +101,7 @@ namespace MELDADEX.Framework.UI.Controls
                 worker.RunWorkerCompleted += (s, e) =>
                 {
                     HideIndicator();
+                    if (e.Error != null) ExceptionDispatchInfo.Throw(e.Error);
                     doAfter?.Invoke();
                 };
                 ShowIndicator(title);
