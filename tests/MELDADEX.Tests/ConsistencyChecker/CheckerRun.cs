@@ -78,6 +78,9 @@ namespace MELDADEX.Tests.ConsistencyChecker
             command.ExecuteNonQuery();
         }
 
+        /// <summary>Stops central; the checkers still post to its address, which no longer answers.</summary>
+        public Task StopCentral() => central.StopAsync();
+
         /// <summary>Runs the checkers one after another, as the console does, and returns their reports' missing totals.</summary>
         public async Task<int[]> Check(bool updateExistingData, params IEntityChecker[] checkers)
         {

@@ -129,6 +129,17 @@ namespace MELDADEX.Tests.ConsistencyChecker
         }
 
         [Fact]
+        public async Task A_central_that_cannot_be_reached_ends_the_number_checks_with_nothing_missing()
+        {
+            await using var run = await CheckerRun.Start();
+            var tables = new[] { Groups["sales"][0], Groups["sales"][2] };
+            foreach (var table in tables) Seed(run, table, 3, 0);
+            await run.StopCentral();
+
+            Assert.Equal(new[] { 0, 0 }, await run.Check(false, tables.Select(o => o.Checker()).ToArray()));
+        }
+
+        [Fact]
         public async Task More_than_5000_ids_are_compared_in_batches_and_posted_in_jobs_of_50()
         {
             await using var run = await CheckerRun.Start();

@@ -17,6 +17,14 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
         {
             int lastNumber = 0;
 
+            // A reply that failed or could not be read arrives as a null model: nothing to resend.
+            if (checkerModel == null)
+            {
+                this.Report.CheckMissingComplete();
+
+                return false;
+            }
+
             var existNumbers = this.OnGetExistNumbers(checkerModel.FromDate, checkerModel.ToDate);
 
             if (existNumbers.Count == 0)

@@ -36,6 +36,14 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
             var intialNumber = 0;
             var endNumber = 0;
 
+            // A reply that failed or could not be read arrives as a null model: nothing to resend.
+            if (checkerModel == null)
+            {
+                this.Report.CheckMissingComplete();
+
+                return false;
+            }
+
             var numbers = this.OnGetExistNumbers(checkerModel.FromDate, checkerModel.ToDate);
             
             if (numbers.Count == 0)

@@ -78,6 +78,14 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.BusinessLogic
         {
             var existingEntryCount = 0;
 
+            // A reply that failed or could not be read arrives as a null model: nothing to resend.
+            if (checkerModel == null)
+            {
+                this.Report.CheckMissingComplete();
+
+                return false;
+            }
+
             var queryResult = OnGetExistNumbers(checkerModel.FromTransactionNumber, checkerModel.ToTransactionNumber);
             // With no store numbers in range, the check is marked complete without worker data and
             // nothing is queued.

@@ -43,9 +43,9 @@ namespace MELDADEX.Central.Tool.ConsistencyChecker.BusinessLogic.Workers
 
         protected override void OnRunWorkerCompleted(RunWorkerCompletedEventArgs e)
         {
-            base.OnRunWorkerCompleted(e);
-
             this.IsRunning = false;
+
+            base.OnRunWorkerCompleted(e);
         }
     }
 }
